@@ -12,7 +12,7 @@ using System.Timers;
 using CalleVik.Parameter;
 using CalleVik.Connection.UI;
 using System.Drawing;
-using Utils = CalleVik.Utils.Utils;
+using Utils = CalleVik.Utils;
 using System.Security;
 using System.Diagnostics;
 

@@ -14,9 +14,9 @@ using Rhino.Geometry;
 using CalleVik.Stream;
 using CalleVik.Stream.Util;
 using CalleVik.Parameter;
-using Utils = CalleVik.Utils.Utils;
-using ActionFlag = CalleVik.Utils.Utils.ActionFlag;
-using TypeFlag = CalleVik.Utils.Utils.TypeFlag;
+using Utils = CalleVik.Utils;
+using ActionFlag = CalleVik.Utils.ActionFlag;
+using TypeFlag = CalleVik.Utils.TypeFlag;
 
 using g = CalleVik.Localization.RhsEng;
 using j = CalleVik.Resources;

@@ -437,10 +437,10 @@ public class PublishReference : GH_Component
         if (fileGrid == null)
         {
           fileGrid = new GridView() { AllowMultipleSelection = false };
-          _ = fileGrid.Columns.Add(new GridColumn() { DataCell = new ImageViewCell(g.ImageFile), AutoSize = true });
-          _ = fileGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.NameFile), HeaderText = g.TableTitleFile, Width = 140 });
-          _ = fileGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.DateCreationFile) { TextAlignment = TextAlignment.Right }, HeaderText = g.DateCreationFile, AutoSize = true });
-          _ = fileGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.SizeFile), HeaderText = g.SizeFile, AutoSize = true });
+          fileGrid.Columns.Add(new GridColumn() { DataCell = new ImageViewCell(g.ImageFile), AutoSize = true });
+          fileGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.NameFile), HeaderText = g.TableTitleFile, Width = 140 });
+          fileGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.DateCreationFile) { TextAlignment = TextAlignment.Right }, HeaderText = g.DateCreationFile, AutoSize = true });
+          fileGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.SizeFile), HeaderText = g.SizeFile, AutoSize = true });
           fileGrid.CellDoubleClick += (s, e) =>
           {
             if (e.Row < 0)
@@ -496,10 +496,10 @@ public class PublishReference : GH_Component
         if (mapGrid == null)
         {
           mapGrid = new GridView() { AllowMultipleSelection = true };
-          _ = mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.TableTitleFile), HeaderText = g.TableTitleFile, Width = 140 });
-          _ = mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.ActiveValue) { TextAlignment = TextAlignment.Center }, HeaderText = g.ActiveValue, AutoSize = true });
-          _ = mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.VisibleValue) { TextAlignment = TextAlignment.Center }, HeaderText = g.VisibleValue, AutoSize = true });
-          _ = mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.DeleteValue) { TextAlignment = TextAlignment.Center }, HeaderText = g.DeleteValue, AutoSize = true });
+          mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.TableTitleFile), HeaderText = g.TableTitleFile, Width = 140 });
+          mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.ActiveValue) { TextAlignment = TextAlignment.Center }, HeaderText = g.ActiveValue, AutoSize = true });
+          mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.VisibleValue) { TextAlignment = TextAlignment.Center }, HeaderText = g.VisibleValue, AutoSize = true });
+          mapGrid.Columns.Add(new GridColumn() { DataCell = new TextBoxCell(g.DeleteValue) { TextAlignment = TextAlignment.Center }, HeaderText = g.DeleteValue, AutoSize = true });
           mapGrid.CellDoubleClick += (s, e) =>
           {
             if (e.Row < 0)

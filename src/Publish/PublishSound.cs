@@ -7,7 +7,7 @@ using Grasshopper.Kernel;
 using GH_IO.Serialization;
 using Rhino.Geometry;
 using MessagePack;
-using static Utils;
+using static CalleVik.Utils;
 using CalleVik.Stream;
 using CalleVik.Stream.Util;
 using CalleVik.Parameter;
