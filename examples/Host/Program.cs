@@ -34,8 +34,8 @@ static class Program
 		var doc = new GH_Document();
 		Instances.ActiveCanvas.Document = doc;
 		var connect = Place(doc, plugin, "CalleVik.Connection.ConnectGlobal");
-		var publish = Place(doc, plugin, "CalleVik.Publish.PublishMesh");
 		var subscribe = Place(doc, plugin, "CalleVik.Subscribe.SubscribeMesh");
+		var publish = Place(doc, plugin, "CalleVik.Publish.PublishMesh");
 		((GH_BooleanToggle)connect.Params.Input[0].Sources[0]).Value = true;
 		publish.Params.Input[0].AddSource(connect.Params.Output[0]);
 		publish.Params.Input[1].SetPersistentData(Mesh.CreateFromBox(new Box(new BoundingBox(new Point3d(0, 0, 0), new Point3d(1, 2, 3))), 1, 1, 1));

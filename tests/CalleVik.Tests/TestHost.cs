@@ -81,12 +81,14 @@ namespace CalleVik.Tests
         }
 
         /// <summary>
-        /// A ConnectGlobal logged in (guest unless given) and connected to the local RabbitMQ.
+        /// A ConnectGlobal logged in (guest unless given) and connected to the local RabbitMQ, on
+        /// its own sub-topic unless one is given (the topic is then "domain.subtopic").
         /// </summary>
-        public static ConnectGlobal Connect(GH_Document doc, string user = null, string password = null)
+        public static ConnectGlobal Connect(GH_Document doc, string subTopic = null, string user = null, string password = null)
         {
             StartService();
             var connect = new ConnectGlobal();
+            connect.SetValue(Lang.Txt.OtherParams[17], subTopic ?? NewTopic());
             if (user != null)
             {
                 connect.SetValue(Lang.Txt.UserName, user);
@@ -97,6 +99,8 @@ namespace CalleVik.Tests
             doc.NewSolution(false);
             return connect;
         }
+
+        public static string NewTopic() { return "t" + Guid.NewGuid().ToString("N").Substring(0, 12); }
 
         public static Connector ConnectorOf(GH_Component connect)
         {
