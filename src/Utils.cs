@@ -15,7 +15,10 @@ namespace CalleVik
     /// </summary>
     public static partial class Utils
     {
-        public enum ActionFlag : byte { NONE, INIT, UPDATE, PUSH, SYNC, CONNECT, DISCONNECT }
+        /// <summary>
+        /// INIT is the default, so a publisher's first pack starts the receiver's copy.
+        /// </summary>
+        public enum ActionFlag : byte { INIT, UPDATE, PUSH, SYNC, CONNECT, DISCONNECT, NONE }
 
         /// <summary>
         /// Pack types on the wire. 5 is the command pack (PublishMessage) and 18 the sequence pack

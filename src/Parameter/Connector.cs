@@ -342,7 +342,6 @@ namespace CalleVik.Parameter
         public StreamPack SortStream(ref List<StreamPack> buffer, StreamPack incoming)
         {
             var entry = buffer.Find(p => p.Owner == incoming.Owner);
-            incoming.Create ??= new List<IStream>();
             switch ((Utils.ActionFlag)incoming.Action)
             {
                 case Utils.ActionFlag.DISCONNECT:
@@ -350,9 +349,10 @@ namespace CalleVik.Parameter
                     return incoming;
                 case Utils.ActionFlag.UPDATE when entry != null:
                     var expire = incoming.Expire ?? new int[0];
-                    var names = incoming.Create.Select(s => s.Name).ToList();
-                    entry.Create.RemoveAll(s => expire.Contains(s.Name) || names.Contains(s.Name));
-                    entry.Create.AddRange(incoming.Create);
+                    var create = incoming.Create ?? new List<IStream>();
+                    entry.Create ??= new List<IStream>();
+                    entry.Create.RemoveAll(s => expire.Contains(s.Name) || create.Exists(c => c.Name == s.Name));
+                    entry.Create.AddRange(create);
                     entry.Nick = incoming.Nick;
                     entry.Unit = incoming.Unit;
                     entry.Share = incoming.Share;

@@ -332,6 +332,8 @@ namespace CalleVik.Publish
                     dictionary[SLMaterial.Id] = SLTexture;
                     streams.Add(SLTexture);
                 }
+                // The cached texture stays in the list, so the connector's update does not expire it.
+                else if (dictionary.ContainsKey(SLMaterial.Id)) streams.Add(dictionary[SLMaterial.Id]);
             }
 
             return streams;

@@ -78,10 +78,12 @@ namespace Grasshopper.Kernel
 			ExpireSolution(false);
 		}
 
+		/// <summary>Unwires the source; the data it gave goes with it, as the param is expired.</summary>
 		public void RemoveSource(IGH_Param source)
 		{
 			lock (sources) sources.Remove(source);
 			(source as IGH_ParamLinks)?.RemoveRecipient(this);
+			m_data = new GH_Structure<T>();
 			ExpireSolution(false);
 		}
 

@@ -36,8 +36,13 @@ namespace CalleVik.Tests
                 var port = FreePort();
                 var dir = AppDomain.CurrentDomain.BaseDirectory;
                 var storage = Path.Combine(Path.GetTempPath(), "callevik-storage-" + port);
-                service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(dir, "CalleVikService.exe")}\" {port} \"{Path.Combine(dir, "accounts.json")}\" \"{storage}\"") { UseShellExecute = false });
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { service.Kill(); } catch (Exception) { } };
+                service = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(dir, "CalleVikService.exe")}\" {port} \"{Path.Combine(dir, "accounts.json")}\" \"{storage}\"")
+                    { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                service.BeginOutputReadLine();
+                service.BeginErrorReadLine();
+                EventHandler stop = (s, e) => { try { service.Kill(); } catch (Exception) { } };
+                AppDomain.CurrentDomain.ProcessExit += stop;
+                AppDomain.CurrentDomain.DomainUnload += stop;
                 Environment.SetEnvironmentVariable("CALLEVIK_SERVICE", $"http://127.0.0.1:{port}/");
                 for (int i = 0; i < 100 && !Listening(port); i++) Thread.Sleep(100);
             }
@@ -76,7 +81,9 @@ namespace CalleVik.Tests
 
         public static void Toggle(GH_Component component, int input, bool value)
         {
-            ((GH_BooleanToggle)component.Params.Input[input].Sources[0]).Value = value;
+            var toggle = (GH_BooleanToggle)component.Params.Input[input].Sources[0];
+            toggle.Value = value;
+            toggle.ExpireSolution(false);
             component.ExpireSolution(false);
         }
 
@@ -97,6 +104,7 @@ namespace CalleVik.Tests
             doc.AddObject(connect, false);
             Toggle(connect, 0, true);
             doc.NewSolution(false);
+            doc.WaitForScheduledSolutions(5000);
             return connect;
         }
 

@@ -66,6 +66,9 @@ namespace Grasshopper.Headless
             Raise(control, "OnLostFocus");
         }
 
+        /// <summary>Raised while a common dialog is shown (ShowDialog), so a test acts in it as the user.</summary>
+        public static Action<CommonDialog> DialogShown;
+
         /// <summary>The user picks a colour in the open dialog.</summary>
         public static void PickColor(ColorDialog dialog, Color color)
         {

@@ -32,6 +32,16 @@ namespace Grasshopper.Headless
         }
     }
 
+    static class ModuleStart
+    {
+        /// <summary>
+        /// Runs when this assembly loads, so the platform exists even for a component whose own
+        /// field initializers build Eto windows (they run before any base constructor).
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start() { EtoPlatform.Ensure(); }
+    }
+
     public class HeadlessPlatform : Platform
     {
         static readonly MethodInfo create = typeof(DispatchProxy).GetMethod(nameof(DispatchProxy.Create));
@@ -62,4 +72,11 @@ namespace Grasshopper.Headless
             return proxy;
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>The C# module-initializer attribute, which net48 lacks; the compiler only needs its name.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
 }

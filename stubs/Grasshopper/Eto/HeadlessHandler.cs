@@ -45,6 +45,10 @@ namespace Grasshopper.Headless
                 case "Show":
                     Set("Visible", true);
                     break;
+                case "ShowDialog":
+                    // A common dialog (colour, file...) is open while this runs: the user acts in it.
+                    EtoEvents.DialogShown?.Invoke((CommonDialog)Widget);
+                    break;
                 case "ShowModal":
                 case "ShowModalAsync":
                     // A modal window is closed again by the time ShowModal returns.
