@@ -61,7 +61,7 @@ namespace CalleVik
 		public const string TooltipClear = "TooltipClear";
 		public const string TooltipFollow = "TooltipFollow";
 		public const string UserHeader = "UserHeader";
-		public const string UserOwner = "user";
+		public const string UserOwner = "boi";
 		public const string Users = "Users";
 		public const string UsersOutput = "UsersOutput";
 		public const string Viewport = "Viewport";

@@ -458,7 +458,7 @@ namespace CalleVik
 			public const string command = "command";
 			public const string inactive = "inactive";
 			public const string init = "init";
-			public const string publish = "mesh";
+			public const string publish = "publish";
 			public const string publishCMD = "publishCMD";
 			public const string publishFail = "publishFail";
 			public const string publishSize = "publishSize";

@@ -16,8 +16,8 @@ namespace g
 		public static string blu() => "blu";
 		public static string blv() => "blv";
 		public static string bns() => "bns";
-		public static string boi() => "user";
-		public static string cfo() => "sync";
+		public static string boi() => "boi";
+		public static string cfo() => "cfo";
 		public static string cfp() => "cfp";
 		public static string cfq() => "cfq";
 		public static string cfr() => "cfr";

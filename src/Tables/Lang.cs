@@ -42,7 +42,7 @@ namespace CalleVik
 		public static class Txt
 		{
 			public const string AddrHeader = "AddrHeader";
-			public const string CallevikStreamTopic = "user";
+			public const string CallevikStreamTopic = "boi";
 			public const string Category = "Category";
 			public const string Connect = "Connect";
 			public const string ConnectDescription = "ConnectDescription";
@@ -132,7 +132,7 @@ namespace CalleVik
 			public static string owner006() => "owner006";
 			public static string owner008() => "owner008";
 			public static string owner010() => "owner010";
-			public static string owner012() => "mesh";
+			public static string owner012() => "publish";
 			public static string owner013() => "owner013";
 			public static string owner018() => "parameter";
 			public static string owner023() => "owner023";

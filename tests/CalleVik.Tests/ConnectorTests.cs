@@ -53,18 +53,18 @@ namespace CalleVik.Tests
 				var connector = Output(doc, connect);
 				Assert.True(connector.HaveConnection());
 
-				var hello = listener.Next("user");
+				var hello = listener.Next(Lang.Txt.CallevikStreamTopic);
 				Assert.Equal(new object[] { connector.Session, (byte)PlatformFlag.RHINO, UnitScale, "guest", (byte)TypeFlag.USER, (byte)ActionFlag.CONNECT },
 					new object[] { hello.Session, hello.Platform, hello.Unit, hello.Nick, hello.Type, hello.Action });
 				Assert.Null(hello.Create);
 				Assert.True(Guid.TryParse(hello.Owner, out _));
 
-				var first = (StreamUser)listener.Next("user").Create.Single();
+				var first = (StreamUser)listener.Next(Lang.Txt.CallevikStreamTopic).Create.Single();
 				Assert.Equal(new float[] { 0, -10, 0 }, first.Position);
 
 				// The timer sends the moved camera without a solution.
 				Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetCameraLocation(new Point3d(1, 2, 3), false);
-				var moved = NextWhere(listener, "user", p => ((StreamUser)p.Create.Single()).Position[0] == 1);
+				var moved = NextWhere(listener, Lang.Txt.CallevikStreamTopic, p => ((StreamUser)p.Create.Single()).Position[0] == 1);
 				Assert.Equal((byte)UPDATE, moved.Action);
 				Assert.Equal(new float[] { 1, 2, 3 }, ((StreamUser)moved.Create.Single()).Position);
 				Assert.Equal(hello.Owner, moved.Owner);
@@ -74,7 +74,7 @@ namespace CalleVik.Tests
 				toggle.Value = false;
 				toggle.ExpireSolution(false);
 				doc.NewSolution(false);
-				var bye = NextWhere(listener, "user", p => p.Action == (byte)ActionFlag.DISCONNECT);
+				var bye = NextWhere(listener, Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.DISCONNECT);
 				Assert.Null(bye.Create);
 				Assert.False(connector.HaveConnection());
 			}
@@ -113,9 +113,9 @@ namespace CalleVik.Tests
 				using (var viewer = new Mqtt())
 				{
 					// The timer may send the camera before the connect pack, which waits 250 ms for the viewer to subscribe.
-					var hello = viewer.Next("user", p => p.Action == (byte)ActionFlag.CONNECT);
+					var hello = viewer.Next(Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.CONNECT);
 					Assert.Null(hello.Create);
-					var camera = viewer.Next("user");
+					var camera = viewer.Next(Lang.Txt.CallevikStreamTopic);
 					Assert.Equal(new float[] { 0, -10, 0 }, ((StreamUser)camera.Create.Single()).Position);
 
 					var connector = Output(doc, direct);
@@ -123,12 +123,12 @@ namespace CalleVik.Tests
 					Assert.False(Output(doc, second).HaveConnection());
 					var sync = new BlockingCollection<string>();
 					connector.OnSync += (s, e) => sync.Add(e.Receiver);
-					viewer.Publish("sync", "viewer-session");
+					viewer.Publish(global::g.dc.cfo(), "viewer-session");
 					Assert.True(sync.TryTake(out var receiver, 5000));
 					Assert.Equal("viewer-session", receiver);
 
 					doc.RemoveObject(direct, false);
-					Assert.Null(viewer.Next("user", p => p.Action == (byte)ActionFlag.DISCONNECT).Create);
+					Assert.Null(viewer.Next(Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.DISCONNECT).Create);
 				}
 			}
 			finally

@@ -60,7 +60,7 @@ namespace CalleVik.Tests
 				comp.Params.Input[1].SetPersistentData(new GH_Box(box), new GH_Mesh(TwoFaces()));
 				doc.NewSolution(false);
 
-				var pack = listener.Next("mesh");
+				var pack = listener.Next(Lang.Get.owner012());
 				Assert.Equal((byte)Utils.TypeFlag.MESH, pack.Type);
 				var meshes = pack.Create.Cast<StreamMesh>().ToList();
 				Assert.Equal(2, meshes.Count);
@@ -83,7 +83,7 @@ namespace CalleVik.Tests
 				comp.Params.Input[1].SetPersistentData(new GH_Curve(new LineCurve(new Point3d(0, 0, 0), new Point3d(1, 0, 0))));
 				doc.NewSolution(false);
 				Assert.Contains(g.PublishMesh.render1, comp.RuntimeMessages(GH_RuntimeMessageLevel.Error));
-				Assert.Null(listener.Next("mesh", 500));
+				Assert.Null(listener.Next(Lang.Get.owner012(), 500));
 			}
 		}
 

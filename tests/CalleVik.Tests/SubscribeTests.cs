@@ -134,11 +134,11 @@ namespace CalleVik.Tests
 			{
 				var mesh = new StreamMesh { Vertice = new float[9], Face = new[] { 0, 1, 2 }, Uv = new float[0], Normal = new float[0], Color = new[] { 255, 255, 0, 0 } };
 				own.CreateSingleStreamPack(mesh, Utils.TypeFlag.MESH, owner, Utils.ActionFlag.INIT, out var packs, out _, share, false);
-				own.PublishStream("mesh", packs, null, null);
+				own.PublishStream(Lang.Get.owner012(), packs, null, null);
 			}
 
 			// A payload that is not MessagePack is dropped without harm.
-			own.Channel.BasicPublish("callevik", own.Topic + ".mesh", null, Encoding.ASCII.GetBytes("not a pack"));
+			own.Channel.BasicPublish("callevik", own.Topic + "." + Lang.Get.owner012(), null, Encoding.ASCII.GetBytes("not a pack"));
 			Send("a", false);
 			Send("b", true);
 			TestHost.Settle(doc);
@@ -237,7 +237,7 @@ namespace CalleVik.Tests
 				var user = new StreamUser { Position = new float[] { 5, 6, 7 }, Forward = new float[] { 0, 1, 0 }, Upward = new float[] { 0, 0, 1 }, FOV = 40, Scale = 1 };
 				pub.CreateSingleStreamPack(user, Utils.TypeFlag.USER, "viewer", Utils.ActionFlag.INIT, out var packs, out _, false, false);
 				packs[0].Nick = "viewer";
-				pub.PublishStream("user", packs, null, null);
+				pub.PublishStream(Lang.Txt.CallevikStreamTopic, packs, null, null);
 				TestHost.Settle(doc);
 			}
 			Viewer();
