@@ -266,10 +266,10 @@ namespace CalleVik.Parameter
         List<StreamPack> Split(StreamPack header, List<IStream> streams)
         {
             var packs = new List<StreamPack>();
-            int size = 0;
+            int size = 0, packSize = CurrentClientConfig().PackSize;
             foreach (var stream in streams)
             {
-                if (packs.Count == 0 || (size + stream.Size > CurrentClientConfig().PackSize && size > 0))
+                if (packs.Count == 0 || (size + stream.Size > packSize && size > 0))
                 {
                     var chunk = header.Clone();
                     if (packs.Count > 0)

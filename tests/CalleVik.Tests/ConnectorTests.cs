@@ -33,15 +33,6 @@ namespace CalleVik.Tests
 
 		static int[] Names(StreamPack pack) { return pack.Create.Select(s => s.Name).ToArray(); }
 
-		/// <summary>
-		/// The connector output once the solutions that connecting schedules have run (each clears it while it solves).
-		/// </summary>
-		static Connector Output(GH_Document doc, GH_Component connect)
-		{
-			doc.WaitForScheduledSolutions();
-			return TestHost.ConnectorOf(connect);
-		}
-
 		[Fact]
 		public void ConnectGlobalAnnouncesUserStreamsCameraAndSaysGoodbye()
 		{
@@ -50,7 +41,7 @@ namespace CalleVik.Tests
 			using (var listener = new Listener("public." + subTopic + ".#"))
 			{
 				var connect = TestHost.Connect(doc, subTopic);
-				var connector = Output(doc, connect);
+				var connector = TestHost.ConnectorOf(connect);
 				Assert.True(connector.HaveConnection());
 
 				var hello = listener.Next(Lang.Txt.CallevikStreamTopic);
@@ -85,7 +76,7 @@ namespace CalleVik.Tests
 		{
 			var doc = TestHost.NewDocument();
 			var connect = TestHost.Connect(doc, null, "anna", "wrong");
-			var connector = Output(doc, connect);
+			var connector = TestHost.ConnectorOf(connect);
 			Assert.False(connector.HaveLogin());
 			Assert.False(connector.HaveConnection());
 			// The service's refusal is a warning until the solve, which leaves ConnectRabbitMQ's.
@@ -93,7 +84,7 @@ namespace CalleVik.Tests
 			Assert.Empty(connect.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 
 			// The listed account with its password logs in to its own first domain.
-			var anna = Output(doc, TestHost.Connect(doc, "s1", "anna", "anna-pass"));
+			var anna = TestHost.ConnectorOf(TestHost.Connect(doc, "s1", "anna", "anna-pass"));
 			Assert.True(anna.HaveConnection());
 			Assert.Equal("studio.s1", anna.Topic);
 		}
@@ -118,9 +109,9 @@ namespace CalleVik.Tests
 					var camera = viewer.Next(Lang.Txt.CallevikStreamTopic);
 					Assert.Equal(new float[] { 0, -10, 0 }, ((StreamUser)camera.Create.Single()).Position);
 
-					var connector = Output(doc, direct);
+					var connector = TestHost.ConnectorOf(direct);
 					Assert.True(connector.HaveConnection());
-					Assert.False(Output(doc, second).HaveConnection());
+					Assert.False(TestHost.ConnectorOf(second).HaveConnection());
 					var sync = new BlockingCollection<string>();
 					connector.OnSync += (s, e) => sync.Add(e.Receiver);
 					viewer.Publish(global::g.dc.cfo(), "viewer-session");
@@ -145,7 +136,7 @@ namespace CalleVik.Tests
 			var subTopic = TestHost.NewTopic();
 			using (var listener = new Listener("public." + subTopic + ".#"))
 			{
-				var connector = Output(doc, TestHost.Connect(doc, subTopic));
+				var connector = TestHost.ConnectorOf(TestHost.Connect(doc, subTopic));
 				var limit = connector.CurrentClientConfig().PublishLimit;
 				var size = connector.CurrentClientConfig().PackSize;
 				var streams = new[] { 1000, limit + 1, 1000 }.Select((n, i) => (IStream)new StreamAudio { Name = i, Data = new byte[n], Size = size }).ToList();

@@ -51,9 +51,7 @@ namespace CalleVik.Tests
 		/// <summary>Clicks the item of the component's context menu.</summary>
 		static void Click(GH_Component comp, string text)
 		{
-			var menu = new ToolStripDropDown();
-			comp.AppendMenuItems(menu);
-			menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == text).PerformClick();
+			TestHost.MenuItem(comp, text).PerformClick();
 		}
 
 		static string Png()

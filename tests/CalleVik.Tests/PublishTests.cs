@@ -31,13 +31,6 @@ namespace CalleVik.Tests
 			return (doc, comp, listener, TestHost.ConnectorOf(connect));
 		}
 
-		static ToolStripItem MenuItem(GH_Component comp, string text)
-		{
-			var menu = new ToolStripDropDown();
-			comp.AppendMenuItems(menu);
-			return menu.Items.Cast<ToolStripItem>().First(i => i.Text.StartsWith(text));
-		}
-
 		static Mesh TwoFaces()
 		{
 			var mesh = new Mesh();
@@ -231,7 +224,7 @@ namespace CalleVik.Tests
 				var input = comp.Params.Input[1];
 				input.SetPersistentData(new GH_Mesh(TwoFaces()));
 				doc.NewSolution(false);
-				((ToolStripMenuItem)MenuItem(comp, g.printMesh.recordOn)).PerformClick();
+				((ToolStripMenuItem)TestHost.MenuItem(comp, g.printMesh.recordOn)).PerformClick();
 				for (int i = 1; i <= 2; i++)
 				{
 					var mesh = TwoFaces();
@@ -239,7 +232,7 @@ namespace CalleVik.Tests
 					input.SetPersistentData(new GH_Mesh(mesh));
 					doc.NewSolution(false);
 				}
-				((ToolStripMenuItem)MenuItem(comp, g.printMesh.recordOff)).PerformClick();
+				((ToolStripMenuItem)TestHost.MenuItem(comp, g.printMesh.recordOff)).PerformClick();
 				TestHost.Settle(doc);
 
 				var pack = (StreamPack)comp.Params.Output[2].VolatileData.AllData(true).Single().ScriptVariable();
@@ -255,7 +248,7 @@ namespace CalleVik.Tests
 				doc.AddObject(fresh, false);
 				fresh.Params.Input[0].AddSource(comp.Params.Input[0].Sources[0]);
 				doc.NewSolution(false);
-				MenuItem(fresh, g.printMesh.viewSequence + "1").PerformClick();
+				TestHost.MenuItem(fresh, g.printMesh.viewSequence + "1" + g.printMesh.ignore).PerformClick();
 				var grid = Eto.Forms.Application.Instance.Windows.OfType<Eto.Forms.Form>().Last().Children.OfType<Eto.Forms.GridView>().Single();
 				Grasshopper.Headless.EtoEvents.EditCell(grid, 0, 0, true);
 				TestHost.Settle(doc);
@@ -296,7 +289,7 @@ namespace CalleVik.Tests
 				comp.ExpireSolution(true);
 				Assert.Null(listener.Next(" ", 500));
 
-				MenuItem(comp, g.PUBLISH__FORCE_UPDATE).PerformClick();
+				TestHost.MenuItem(comp, g.PUBLISH__FORCE_UPDATE).PerformClick();
 				TestHost.Settle(doc);
 				var pack = listener.Next(" ");
 				Assert.Equal((byte)Utils.ActionFlag.PUSH, pack.Action);

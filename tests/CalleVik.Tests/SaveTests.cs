@@ -28,13 +28,6 @@ namespace CalleVik.Tests
             return new StreamPack { Type = (byte)type, Owner = "o" + name, Create = new List<IStream> { stream } };
         }
 
-        static WinForms.ToolStripItem MenuItem(GH_Component component, string text)
-        {
-            var menu = new WinForms.ToolStripDropDown();
-            component.AppendMenuItems(menu);
-            return menu.Items.Cast<WinForms.ToolStripItem>().First(i => i.Text == text);
-        }
-
         static SaveStream SaveStreamWith(GH_Document doc, out Parameter.Connector connector, params StreamPack[] packs)
         {
             var save = TestHost.Place<SaveStream>(doc);
@@ -101,7 +94,7 @@ namespace CalleVik.Tests
 
             var file = Path.Combine(Path.GetTempPath(), "callevik-" + Guid.NewGuid().ToString("N") + ".upfb");
             AnswerFileDialog(file);
-            MenuItem(save, Lang.Local).PerformClick();
+            TestHost.MenuItem(save, Lang.Local).PerformClick();
 
             var saved = MessagePackSerializer.Deserialize<StreamFile>(File.ReadAllBytes(file));
             File.Delete(file);
@@ -116,7 +109,7 @@ namespace CalleVik.Tests
         public void LocalSaveWithoutPacksWarns()
         {
             var save = SaveStreamWith(TestHost.NewDocument(), out _);
-            MenuItem(save, Lang.Local).PerformClick();
+            TestHost.MenuItem(save, Lang.Local).PerformClick();
             Assert.Equal(new[] { Lang.MissObj }, save.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
         }
 
@@ -127,7 +120,7 @@ namespace CalleVik.Tests
             var save = SaveStreamWith(doc, out var connector, Pack(Utils.TypeFlag.MESH, 1), Pack(Utils.TypeFlag.CONTROL, 2));
             var folder = StorageFolder(connector.Topic);
 
-            MenuItem(save, Lang.CloudManager).PerformClick();
+            TestHost.MenuItem(save, Lang.CloudManager).PerformClick();
             var window = Window(Lang.CloudManager);
             var grid = window.Children.OfType<GridView>().Single();
             var name = window.Children.OfType<TextBox>().Single();
@@ -165,7 +158,7 @@ namespace CalleVik.Tests
             new Random(3).NextBytes(data);
             var save = SaveStreamWith(doc, out var connector, Pack(Utils.TypeFlag.ASSET, 1, data));
 
-            MenuItem(save, Lang.CloudManager).PerformClick();
+            TestHost.MenuItem(save, Lang.CloudManager).PerformClick();
             var window = Window(Lang.CloudManager);
             window.Children.OfType<TextBox>().Single().Text = "too_big";
             Button(window, Lang.RandomName).PerformClick();
@@ -187,7 +180,7 @@ namespace CalleVik.Tests
             scenario.Params.Input[1].SetPersistentData(Pack(Utils.TypeFlag.MESH, 1), Pack(Utils.TypeFlag.CONTROL, 2));
             doc.NewSolution(false);
 
-            MenuItem(scenario, NameSpace.SaveScenario.INDI_ACTION_EDIT + 0 + NameSpace.SaveScenario.INDI_ACTION_LIST).PerformClick();
+            TestHost.MenuItem(scenario, NameSpace.SaveScenario.INDI_ACTION_EDIT + 0 + NameSpace.SaveScenario.INDI_ACTION_LIST).PerformClick();
             var window = Window(NameSpace.SaveScenario.INDI_ACTION_MANAGE);
             window.Children.OfType<TextBox>().First().Text = "intro";
             Button(window, NameSpace.SaveScenario.SECTION).PerformClick();
@@ -236,14 +229,14 @@ namespace CalleVik.Tests
             // Two recordings: the newer one is the output until the first one is ticked.
             for (int i = 0; i < 2; i++)
             {
-                MenuItem(mesh, g.printMesh.recordOn).PerformClick();
-                MenuItem(mesh, g.printMesh.recordOff).PerformClick();
+                TestHost.MenuItem(mesh, g.printMesh.recordOn).PerformClick();
+                TestHost.MenuItem(mesh, g.printMesh.recordOff).PerformClick();
                 TestHost.Settle(doc);
             }
             StreamSequence Output() => (StreamSequence)((StreamPack)mesh.Params.Output[2].VolatileData.AllData(true).Single()).Create?.Single();
             var second = Output();
 
-            MenuItem(mesh, g.printMesh.viewSequence + 2 + g.printMesh.ignore).PerformClick();
+            TestHost.MenuItem(mesh, g.printMesh.viewSequence + 2 + g.printMesh.ignore).PerformClick();
             var window = Window(g.dc.bpm());
             var grid = window.Children.OfType<GridView>().Single();
             var first = ((Stream.Util.SequenceItem)grid.DataStore.First()).StreamSequence;
@@ -278,7 +271,7 @@ namespace CalleVik.Tests
             doc.NewSolution(false);
             using (var listener = new Listener($"public.{topic}.#"))
             {
-                MenuItem(reference, g.MapGridBtn).PerformClick();
+                TestHost.MenuItem(reference, g.MapGridBtn).PerformClick();
                 var window = Window(g.TopicLoadGoCloudMessage);
                 var grids = window.Children.OfType<GridView>().ToArray();
                 var box = window.Children.OfType<TextBox>().Single();
@@ -314,7 +307,7 @@ namespace CalleVik.Tests
             using (var listener = new Listener($"public.{topic}.#"))
             {
                 EtoEvents.DialogShown = dialog => EtoEvents.PickColor((ColorDialog)dialog, Eto.Drawing.Color.FromArgb(10, 20, 30));
-                try { MenuItem(control, g.dc.btp()).PerformClick(); }
+                try { TestHost.MenuItem(control, g.dc.btp()).PerformClick(); }
                 finally { EtoEvents.DialogShown = null; }
                 TestHost.Settle(doc);
                 var sent = (StreamControl)listener.Next(g.dc.bpw()).Create.Single();

@@ -85,9 +85,7 @@ namespace CalleVik.Tests
 
 		static void Click(GH_Component comp, string text)
 		{
-			var menu = new ToolStripDropDown();
-			comp.AppendMenuItems(menu);
-			menu.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
+			TestHost.MenuItem(comp, text).PerformClick();
 		}
 
 		static Mesh Fan(int vertices)

@@ -110,9 +110,24 @@ namespace CalleVik.Tests
 
         public static string NewTopic() { return "t" + Guid.NewGuid().ToString("N").Substring(0, 12); }
 
+        /// <summary>
+        /// The connector output once the solutions that connecting schedules have run (each clears
+        /// it while it solves).
+        /// </summary>
         public static Connector ConnectorOf(GH_Component connect)
         {
+            connect.OnPingDocument()?.WaitForScheduledSolutions(5000);
             return (Connector)((Grasshopper.Kernel.Types.GH_ObjectWrapper)connect.Params.Output[0].VolatileData.AllData(true).First()).Value;
+        }
+
+        /// <summary>
+        /// The item of the component's context menu with this text.
+        /// </summary>
+        public static System.Windows.Forms.ToolStripItem MenuItem(GH_Component component, string text)
+        {
+            var menu = new System.Windows.Forms.ToolStripDropDown();
+            component.AppendMenuItems(menu);
+            return menu.Items.Cast<System.Windows.Forms.ToolStripItem>().First(i => i.Text == text);
         }
 
         public static void Wire(GH_Component from, int output, GH_Component to, int input)
