@@ -91,6 +91,8 @@ namespace CalleVik.Publish
             // pack left over from an earlier run.
             pack = null;
 
+            // A rewired input must leave no sync handler on the connector wired before.
+            if (_connector != null) _connector.OnSync -= ConnectorSync;
             if (!DA.GetData(0, ref _connector)) return;
 
             DA.GetDataTree(1, out GH_Structure<GH_Curve> curve_structure);
@@ -163,9 +165,9 @@ namespace CalleVik.Publish
         private void ExpireSolutionLayerChanged()
         {
             // Expiring straight from an event or menu handler could land in the middle of a
-            // running solution; scheduling it on the active document defers the expire until after
-            // the current solution finishes.
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, ExpireSolutionDelegate);
+            // running solution; scheduling it on the component's own document defers the expire
+            // until after the current solution finishes.
+            OnPingDocument()?.ScheduleSolution(1, ExpireSolutionDelegate);
         }
 
         private void ExpireSolutionDelegate(GH_Document doc)
@@ -307,7 +309,7 @@ namespace CalleVik.Publish
 
         public override void AddedToDocument(GH_Document document)
         {
-            // Restores the auto-match choice saved when the component was removed from a document.
+            // Restores the auto-match choice kept in the component's values.
             _autoMatch = GetValue(g.PC_SYNC_TAG, false);
             Rhino.RhinoDoc.LayerTableEvent += LayerEvent;
             _sequencer.Update += _sequencer_Update;
@@ -316,13 +318,14 @@ namespace CalleVik.Publish
 
         /// <summary>
         /// Detaches the handlers added in AddedToDocument and in SolveInstance, so a removed
-        /// component stops reacting to layer changes and sync events.
+        /// component stops reacting to layer changes, sequencer updates and sync events.
         /// </summary>
         public override void RemovedFromDocument(GH_Document document)
         {
             SetValue(g.PC_SYNC_TAG, _autoMatch);
             Rhino.RhinoDoc.LayerTableEvent -= LayerEvent;
             if (_connector != null) _connector.OnSync -= ConnectorSync;
+            _sequencer.Update -= _sequencer_Update;
         }
 
         public override bool AppendMenuItems(System.Windows.Forms.ToolStripDropDown menu)
@@ -412,7 +415,7 @@ namespace CalleVik.Publish
         /// </summary>
         private void Menu_PushHander_FORCE(object sender, EventArgs e)
         {
-            _action = ActionFlag.UPDATE;
+            _action = ActionFlag.INIT;
             ExpireSolutionLayerChanged();
         }
         private void Menu_PushHander_UPDATE(object sender, EventArgs e)
@@ -430,6 +433,7 @@ namespace CalleVik.Publish
         private void AutoMatch_CheckChanged(object sender, EventArgs e)
         {
             _autoMatch = ((ToolStripMenuItem)sender).Checked;
+            SetValue(g.PC_SYNC_TAG, _autoMatch);
             _action = ActionFlag.PUSH;
             ExpireSolutionLayerChanged();
         }

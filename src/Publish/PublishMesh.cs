@@ -50,8 +50,8 @@ namespace CalleVik.Publish
         /// </summary>
         private bool thinking = false;
         /// <summary>
-        /// Saved with the component's values under renderKey when it is removed from a document,
-        /// and read back when it is added.
+        /// Kept in the component's values under renderKey when toggled or removed from a
+        /// document, and read back when it is added.
         /// </summary>
         private bool baking = false;
         /// <summary>
@@ -114,6 +114,9 @@ namespace CalleVik.Publish
             // instead of the previous solve's pack.
             currentStreamPack = null;
 
+            // A rewired input must leave no sync handler on the connector wired before.
+            if (connector != null)
+                connector.OnSync -= OnSync;
             if (!DA.GetData(0, ref connector))
                 return;
 
@@ -184,8 +187,6 @@ namespace CalleVik.Publish
             RhinoDoc.LayerTableEvent += OnLayerTable;
             RhinoDoc.TextureMappingEvent += OnTextureMapping;
             RhinoDoc.MaterialTableEvent += OnMaterialTable;
-            // This handler is never removed in RemovedFromDocument. The sequencer belongs to this
-            // component, so the link goes away with it.
             sequencer.Update += LinkUpdateSender;
 
             Utils.CreateLogEntry(ref log, g.log.push);
@@ -196,6 +197,7 @@ namespace CalleVik.Publish
             RhinoDoc.LayerTableEvent -= OnLayerTable;
             RhinoDoc.TextureMappingEvent -= OnTextureMapping;
             RhinoDoc.MaterialTableEvent -= OnMaterialTable;
+            sequencer.Update -= LinkUpdateSender;
 
             if (connector != null)
                 connector.OnSync -= OnSync;
@@ -260,8 +262,7 @@ namespace CalleVik.Publish
         }
         /// <summary>
         /// Builds one StreamMesh for each valid goo. If both collision and render are off, the
-        /// result is empty. An unsupported type ends the loop, so every later item is dropped, not
-        /// just the bad one.
+        /// result is empty. An item of an unsupported type is skipped with an error.
         /// </summary>
         private List<Stream.IStream> CreateStream(List<IGH_GeometricGoo> geometries, in GH_MeshingParameters meshParam, in ObjectTable objectTable, in MaterialTable materialTable, in LayerTable layerTable)
         {
@@ -307,13 +308,21 @@ namespace CalleVik.Publish
                         mesh.Append(Mesh.CreateFromSurface(surface, meshParam.Value));
                     }
                     else if (geom.GetType() == typeof(GH_Plane))
-                        geom.CastTo(out mesh);
+                    {
+                        // A plane has no extent and does not cast to a mesh, so it is skipped
+                        // with the unsupported-type error.
+                        if (!geom.CastTo(out mesh))
+                        {
+                            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.PublishMesh.render1);
+                            continue;
+                        }
+                    }
                     else
                     {
                         // UnSupported Type
                         // Invalid
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.PublishMesh.render1);
-                        break;
+                        continue;
                     }
                     // Counted before the referenced-object lookup, so faces of an item later
                     // skipped by continue are still counted in totalFaces.
@@ -476,6 +485,7 @@ namespace CalleVik.Publish
                     bake.CheckedChanged += (a, b) =>
                     {
                         baking = bake.Checked;
+                        SetValue(g.PublishMesh.renderKey, baking);
                         // Changing the bake setting forces a full push on the next solve.
                         action = Utils.ActionFlag.PUSH;
                         SetSequenceTimer();
@@ -588,11 +598,8 @@ namespace CalleVik.Publish
         }
         private void SetSequenceTimer()
         {
-            // Uses the active canvas's document, not OnPingDocument, so it assumes this component
-            // lives on the active canvas.
-            var canvas = Grasshopper.Instances.ActiveCanvas.Document;
             // request a recomputation after 1ms has passed, or merge this request into an existing one
-            canvas.ScheduleSolution(1, OnSequence);
+            OnPingDocument()?.ScheduleSolution(1, OnSequence);
         }
         protected override System.Drawing.Bitmap Icon => Icon_24x24.PUBLISH_MESH;
         public override Guid ComponentGuid => new Guid(g.PublishMesh.id);
@@ -603,8 +610,7 @@ namespace CalleVik.Publish
         }
         private void LinkInitSender(object sender, EventArgs eventArgs)
         {
-            // Init sends UPDATE, the same action as the normal post-publish state.
-            action = Utils.ActionFlag.UPDATE;
+            action = Utils.ActionFlag.INIT;
             SetSequenceTimer();
         }
         private void LinkPushSender(object sender, EventArgs eventArgs)

@@ -78,8 +78,8 @@ namespace CalleVik.Publish
                                     // refresh.
                                     ScheduleUpdate();
                                 }
-                                catch (Exception)
-                                { }
+                                catch (Exception ex)
+                                { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ex.Message); }
                             }
                             else
                                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, g.PublishMessage.inactiveMessage);
@@ -109,7 +109,7 @@ namespace CalleVik.Publish
         /// </summary>
         private void ScheduleUpdate()
         {
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, LinkUpdateSender);
+            OnPingDocument()?.ScheduleSolution(1, LinkUpdateSender);
         }
         protected override System.Drawing.Bitmap Icon => Icon_24x24.PUBLISH_MESSAGE;
         public override Guid ComponentGuid => new Guid(g.PublishMessage.id);

@@ -64,6 +64,10 @@ namespace CalleVik.Tests
 				Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 1, 4, 2 }, meshes[1].Face);
 				Assert.Equal(new[] { 255, 255, 0, 0 }, meshes[1].VertexColor.Take(4));
 				Assert.True(meshes[0].Collision && meshes[0].Render);
+
+				TestHost.MenuItem(comp, "&Init (Ctrl + I)").PerformClick();
+				TestHost.Settle(doc);
+				Assert.Equal((byte)Utils.ActionFlag.INIT, listener.Next(Lang.Get.owner012()).Action);
 			}
 		}
 
@@ -77,6 +81,19 @@ namespace CalleVik.Tests
 				doc.NewSolution(false);
 				Assert.Contains(g.PublishMesh.render1, comp.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 				Assert.Null(listener.Next(Lang.Get.owner012(), 500));
+			}
+		}
+
+		[Fact]
+		public void MeshPlaneInputGivesItsErrorAndTheNextItemArrives()
+		{
+			var (doc, comp, listener, _) = Setup<PublishMesh>();
+			using (listener)
+			{
+				comp.Params.Input[1].SetPersistentData(new GH_Plane(Plane.WorldXY), new GH_Mesh(TwoFaces()));
+				doc.NewSolution(false);
+				Assert.Contains(g.PublishMesh.render1, comp.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+				Assert.Equal(15, ((StreamMesh)listener.Next(Lang.Get.owner012()).Create.Single()).Vertice.Length);
 			}
 		}
 
@@ -294,6 +311,10 @@ namespace CalleVik.Tests
 				var pack = listener.Next(" ");
 				Assert.Equal((byte)Utils.ActionFlag.PUSH, pack.Action);
 				Assert.Single(pack.Create);
+
+				TestHost.MenuItem(comp, g.PUBLISH__FORCE_INIT).PerformClick();
+				TestHost.Settle(doc);
+				Assert.Equal((byte)Utils.ActionFlag.INIT, listener.Next(" ").Action);
 			}
 		}
 
