@@ -103,6 +103,8 @@ namespace CalleVik.Publish
             GH_Structure<GH_Number> fov = new GH_Structure<GH_Number>();
             GH_Structure<StreamPack> contentTree = new GH_Structure<StreamPack>();
 
+            // A rewired input must leave no sync handler on the connector wired before.
+            if (connector != null) connector.OnSync -= Streaming;
             // Get input connector
             if (!DA.GetData(0, ref connector)) return;
             DA.GetDataTree(1, out streamPoint);
@@ -199,6 +201,7 @@ namespace CalleVik.Publish
             // Detaching from the connector stops syncs from expiring a component that is no longer
             // in the document.
             if (connector != null) connector.OnSync -= Streaming;
+            sequencer.Update -= OnSequencerUpdate;
         }
 
         private void DocumentPropertiesChanged(object sender, DocumentEventArgs e)
@@ -276,8 +279,8 @@ namespace CalleVik.Publish
                 {
                     // Process surfaces
                     inputPoint[i].CastTo(out Surface surface);
-                    // Only planar surfaces add a position. A curved surface produces no position
-                    // entry.
+                    // Only planar surfaces make a frame. A curved surface is skipped, so no
+                    // orientation, lens or scale entry goes in without its position.
                     if (surface.TryGetPlane(out geoPlane))
                     {
                         // A surface frame sits at its area centroid rather than at the plane
@@ -291,6 +294,7 @@ namespace CalleVik.Publish
                             (float)centroid.Z
                         });
                     }
+                    else continue;
                 }
                 else if (inputPoint[i].GetType() == typeof(GH_Plane))
                 {
@@ -406,6 +410,7 @@ namespace CalleVik.Publish
                 publishAutoMenu.CheckedChanged += (s, e) =>
                 {
                     autoPublish = publishAutoMenu.Checked;
+                    base.SetValue(g.dc.brs(), autoPublish);
                     // Toggling auto publish also requests a PUSH on the next solve.
                     action = Utils.ActionFlag.PUSH;
                     ExpireSolutionThreadSafe();
@@ -586,7 +591,7 @@ namespace CalleVik.Publish
             get
             {
                 // With no streams the box stays empty, so nothing adds to the viewport extents.
-                BoundingBox preBox = new BoundingBox();
+                BoundingBox preBox = BoundingBox.Empty;
                 if (stream.Count > 0)
                 {
                     foreach (var item in stream)
@@ -645,7 +650,7 @@ namespace CalleVik.Publish
             // The solution is scheduled with a 1 ms delay instead of expiring at once. Callers
             // include connector, document and sequencer events, and menu handlers, which may fire
             // while a solution is running.
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, ExpireDelegate);
+            OnPingDocument()?.ScheduleSolution(1, ExpireDelegate);
         }
 
         protected override System.Drawing.Bitmap Icon

@@ -63,6 +63,7 @@ namespace CalleVik.Publish
             // Reset first, so any early return or missing login outputs a null stream instead of
             // the previous solve's pack.
             controlStream = null;
+            if (connector is not null) connector.OnSync -= OnSynchronization;                  // leave the connector wired before
             if (!DA.GetData(0, ref connector)) { return; }          // Collect connecter data
             int year = DateTime.Now.Year;
             bool sunDaylightSaving = false;
@@ -106,9 +107,8 @@ namespace CalleVik.Publish
                 // While recording, the action becomes UPDATE even without a connection. The else
                 // branch below can still turn it to INIT.
                 if (sequencer.Recording) { action = ActionFlag.UPDATE; }                                                                                        // call UPDATE action
-                // CreateSingleStreamPack gets ActionFlag.NONE here, not the action field, so the
-                // field only records state between solves and is never passed to it.
-                connector.CreateSingleStreamPack(sceneControl, TypeFlag.CONTROL, owner, ActionFlag.NONE, out List<StreamPack> control, out controlStream, setLocation, setSynConfig);          // convert control to control stream
+                // The pack carries the action: INIT, UPDATE, or SYNC after a sync request.
+                connector.CreateSingleStreamPack(sceneControl, TypeFlag.CONTROL, owner, action, out List<StreamPack> control, out controlStream, setLocation, setSynConfig);          // convert control to control stream
                 // Ticks on every solve that has a login, before and whether or not anything is
                 // published, so recording captures offline changes too.
                 sequencer.Tick(control, controlStream);                                                                                                   // tick the sequencer
@@ -335,12 +335,12 @@ namespace CalleVik.Publish
             // defaults.
             AddSliderInput(Params, Attributes, 1, 365, 1, 0, 100);         // Generate default YearDay slider 
             AddSliderInput(Params, Attributes, 2, 24, 0, 1, 10);        // Generate default DayHour slider
-            // This handler is attached here but not detached on removal, unlike the sun handler.
             sequencer.Update += OnSequencerChange;          // Register sequencer change event
         }
         public override void RemovedFromDocument(GH_Document document)
         {
             Rhino.Render.Sun.Changed -= OnRhinoSunChange;
+            sequencer.Update -= OnSequencerChange;
         }
         private void OnRhinoSunChange(object sender, RenderPropertyChangedEvent e) { RhinoExpireSolution(); }
         private void OnSynchronization(object s, Stream.SyncEventArgs e)
@@ -388,7 +388,7 @@ namespace CalleVik.Publish
             {
                 // An empty box when there is no preview, so the component adds nothing to the
                 // viewport clipping bounds.
-                BoundingBox bb = new();
+                BoundingBox bb = BoundingBox.Empty;
                 if (sceneControl.Preview is not null)
                 {
                     bb.Union(sceneControl.Preview.GetBoundingBox(false));
@@ -424,7 +424,7 @@ namespace CalleVik.Publish
         /// Schedules the re-solve 1 ms later rather than expiring at once, so it is safe to call
         /// from menu, dialog and event handlers while a solve may be running.
         /// </summary>
-        private void RhinoExpireSolution() { Instances.ActiveCanvas.Document.ScheduleSolution(1, assignmentexSol); }
+        private void RhinoExpireSolution() { OnPingDocument()?.ScheduleSolution(1, assignmentexSol); }
         protected override System.Drawing.Bitmap Icon => j.bu.ayj();
         public override Guid ComponentGuid => new(g.dc.bul());
         private void OnSequencerChange(object s, EventArgs e) { RhinoExpireSolution(); }

@@ -47,6 +47,8 @@ namespace CalleVik.Publish
         {
             streamPack = null;
 
+            // A rewired input must leave no sync handler on the connector wired before.
+            if (conn != null) conn.OnSync -= OnSync;
             if (!DA.GetData(0, ref conn)) return;
             if (conn != null && conn.HaveLogin())
             {
@@ -120,6 +122,7 @@ namespace CalleVik.Publish
             base.SetValue(g.dc.brs(), _isPublic);
 
             Rhino.RhinoDoc.MaterialTableEvent -= MaterialTableEventHandler;
+            sequencer.Update -= sequencer_Update;
             if (conn != null)
                 conn.OnSync -= OnSync;
         }
@@ -364,7 +367,7 @@ namespace CalleVik.Publish
 
                             img.Dispose();
                         }
-                        catch (Exception) { } // silence exception
+                        catch (Exception ex) { AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Warning, refr.FullPath + ": " + ex.Message); }
                     }
                     else
                     {
@@ -394,7 +397,7 @@ namespace CalleVik.Publish
                 publicToggle.Checked = _isPublic;
                 // Changing visibility forces a push, so every texture is sent again with the new
                 // setting.
-                publicToggle.CheckedChanged += delegate { _isPublic = publicToggle.Checked; _actionFlag = Utils.ActionFlag.PUSH; ExpireComponent(); };
+                publicToggle.CheckedChanged += delegate { _isPublic = publicToggle.Checked; base.SetValue(g.dc.brs(), _isPublic); _actionFlag = Utils.ActionFlag.PUSH; ExpireComponent(); };
                 Menu_AppendSeparator(menu);
 
                 ToolStripMenuItem sequenceToggle = Menu_AppendItem(menu, sequencer.Recording ? g.dc.bsm() : g.dc.bsl());
@@ -449,7 +452,7 @@ namespace CalleVik.Publish
         {
             // The solution is scheduled with a 1 ms delay rather than expired directly, because
             // these handlers can run during a solution or from events outside Grasshopper.
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, ScheduleCallback);
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallback);
         }
         private void ScheduleCallback(Grasshopper.Kernel.GH_Document a)
         {

@@ -140,6 +140,26 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void MaterialPublicSettingSurvivesWriteRead()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishMaterial>(doc, connect);
+				doc.NewSolution(false);
+				Click(comp, g.dc.bsa());
+				TestHost.Settle(doc);
+				var chunk = new GH_LooseChunk("material");
+				comp.Write(chunk);
+				var fresh = new PublishMaterial();
+				fresh.Read(chunk);
+				Place(doc, connect, fresh);
+				doc.NewSolution(false);
+				Assert.True(Output(fresh).Save);
+			}
+		}
+
+		[Fact]
 		public void ViewSendsPlanesWithTheLensFovAndTheTrackedOne()
 		{
 			var (doc, connect, listener) = Connected();
@@ -327,6 +347,31 @@ namespace CalleVik.Tests
 			}
 		}
 
+		/// <summary>A surface that is not planar.</summary>
+		class CurvedSurface : Surface
+		{
+			public override bool Transform(Transform xform) => true;
+			public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Point3d.Origin, new Point3d(1, 1, 1));
+			public override GeometryBase Duplicate() => new CurvedSurface();
+		}
+
+		[Fact]
+		public void AnimationSkipsACurvedSurfaceFrame()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishAnimation>(doc, connect);
+				comp.Params.Input[1].SetPersistentData(XY(0), new Grasshopper.Kernel.Types.GH_Surface(new CurvedSurface()), XY(1), XY(2));
+
+				doc.NewSolution(false);
+
+				var animation = (StreamAnimation)listener.Next(g.dc.brr()).Create.Single();
+				Assert.Equal(new float[] { 0, 0, 0, 1, 0, 0, 2, 0, 0 }, animation.Position);
+				Assert.Equal(new float[] { 0, 0, 1, 0, 0, 1, 0, 0, 1 }, animation.Forward);
+			}
+		}
+
 		[Fact]
 		public void ControlClampsDayAndHourAndFallsBackToTheSun()
 		{
@@ -356,6 +401,10 @@ namespace CalleVik.Tests
 				doc.NewSolution(false);
 				control = (StreamControl)listener.Next(g.dc.bpw()).Create.Single();
 				Assert.Equal((365, 24f), (control.TOY, control.TOD));
+
+				TestHost.ConnectorOf(connect).Sync();
+				TestHost.Settle(doc);
+				Assert.Equal((byte)Utils.ActionFlag.SYNC, listener.Next(g.dc.bpw()).Action);
 			}
 		}
 
