@@ -85,9 +85,11 @@ namespace CalleVik.Publish
 			GH_Structure<IGH_GeometricGoo> inGeoTree = new GH_Structure<IGH_GeometricGoo>();
 			sectionGeoIndex = -1;
 
+			if (!(connector is null)) connector.OnSync -= ReceivePack;
 			if (!DA.GetData(0, ref connector)) return;
 
 			DA.GetDataTree(1, out inGeoTree);
+			sectionGeo = inGeoTree.FlattenData();
 
 			DA.GetData(2, ref sectionGeoIndex);
 
@@ -108,12 +110,17 @@ namespace CalleVik.Publish
 					{
 						Surface srf;
 						sections[i].CastTo(out srf);
-						// If the surface is not planar, plane stays unassigned and center stays at
-						// the origin; the section is still built from that result.
+						// A surface that is not planar is skipped with the same remark as a wrong
+						// input type.
 						if (srf.TryGetPlane(out plane))
 						{
 							AreaMassProperties areaCenter = AreaMassProperties.Compute(srf);
 							center = areaCenter.Centroid;
+						}
+						else
+						{
+							AddRuntimeMessage(GH_RuntimeMessageLevel.Blank, wrnIncorType());
+							continue;
 						}
 					}
 					else if (sections[i].GetType() == typeof(GH_Plane))
@@ -266,6 +273,7 @@ namespace CalleVik.Publish
 			publishN = base.GetValue(doPublish(), false);
 			RhinoDoc.BeforeTransformObjects += RhinoTransform;
 			RhinoDoc.DeleteRhinoObject += RhinoDelete;
+			sequencer.Update -= UpdateRecord;
 			sequencer.Update += UpdateRecord;
 			CreateLogEntry(ref logEntries, messageCreate());
 		}
@@ -319,7 +327,7 @@ namespace CalleVik.Publish
 		/// The solve is scheduled 1 ms later rather than run at once, because these calls arrive
 		/// from Rhino events and menu handlers while a solution may be in progress.
 		/// </summary>
-		private void ScheduleSolve() => Instances.ActiveCanvas.Document.ScheduleSolution(1, (s) => ExpireSolution(false));
+		private void ScheduleSolve() => OnPingDocument()?.ScheduleSolution(1, (s) => ExpireSolution(false));
 
 		/*
 		*	USER INTERFACE
@@ -339,7 +347,7 @@ namespace CalleVik.Publish
 				optionReceive.Image = ImageAutoUpdate();
 				optionReceive.CheckOnClick = true;
 				optionReceive.Checked = publishN;
-				optionReceive.CheckedChanged += (s, e) => { publishN = optionReceive.Checked; UpdateAction(ActionFlag.PUSH); };
+				optionReceive.CheckedChanged += (s, e) => { publishN = optionReceive.Checked; base.SetValue(doPublish(), publishN); UpdateAction(ActionFlag.PUSH); };
 
 				GH_DocumentObject.Menu_AppendCustomItem(menu, CreateHeader(headerModelSection()));
 				ToolStripTextBox optionDuration = GH_DocumentObject.Menu_AppendTextItem(menu, duration.ToString(), null, null, false);

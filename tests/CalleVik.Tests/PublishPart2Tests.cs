@@ -48,6 +48,24 @@ namespace CalleVik.Tests
 
 		static StreamPack Output(GH_Component comp) => (StreamPack)comp.Params.Output[1].VolatileData.AllData(true).SingleOrDefault();
 
+		/// <summary>A new component read from what comp writes, as after saving and reopening the file.</summary>
+		static T Reopen<T>(T comp) where T : GH_Component, new()
+		{
+			var saved = new GH_LooseChunk("saved");
+			comp.Write(saved);
+			var again = new T();
+			again.Read(saved);
+			return again;
+		}
+
+		/// <summary>A curved surface: it has no plane.</summary>
+		class Curved : Surface
+		{
+			public override bool Transform(Transform xform) => true;
+			public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(new[] { Point3d.Origin });
+			public override GeometryBase Duplicate() => new Curved();
+		}
+
 		/// <summary>Clicks the item of the component's context menu.</summary>
 		static void Click(GH_Component comp, string text)
 		{
@@ -228,13 +246,30 @@ namespace CalleVik.Tests
 			using (listener)
 			{
 				var comp = Place<PublishSection>(doc, connect);
-				comp.Params.Input[1].SetPersistentData(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0)), XY(3));
+				comp.Params.Input[1].SetPersistentData(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0)), new Curved(), XY(3));
 
 				doc.NewSolution(false);
 
 				Assert.Contains(g.dc.wrnIncorType(), comp.RuntimeMessages(GH_RuntimeMessageLevel.Blank));
 				var section = Assert.Single(listener.Next(g.dc.packageName()).Create.Cast<StreamSection>());
-				Assert.Equal(g.dc.sectionName() + "1", section.Title);
+				Assert.Equal(g.dc.sectionName() + "2", section.Title);
+			}
+		}
+
+		[Fact]
+		public void SectionKeepsItsPublishToggleInTheSavedFile()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishSection>(doc, connect);
+				doc.NewSolution(false);
+				Click(comp, g.dc.localUpdateOption());
+
+				var again = Place(doc, connect, Reopen(comp));
+				doc.NewSolution(false);
+
+				Assert.True(Output(again).Save);
 			}
 		}
 
