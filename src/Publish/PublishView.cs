@@ -71,8 +71,10 @@ namespace CalleVik.Publish
             // it untouched when unconnected.
             trackIndex = -1;
 
+            if (connector != null) { connector.OnSync -= this.OnConnectorSync; }
             if ( !DA.GetData(0, ref connector) ) { return; }
             DA.GetDataTree(1, out geometryTree);
+            geometryInput = geometryTree.FlattenData();
             if (!DA.GetDataList(2, lensLengths)) { return; }
             DA.GetData(3, ref trackIndex);
 
@@ -96,14 +98,19 @@ namespace CalleVik.Publish
                     {
                         Surface surface;
                         geometry[i].CastTo(out surface);
-                        // A non-planar surface leaves origin at the world origin and plane
-                        // unassigned by this branch; TryGetPlane's output is still used below.
+                        // A non-planar surface gives the same error as a wrong input type and
+                        // no view.
                         if ( surface.TryGetPlane(out plane) )
                         {
                             // A planar surface is placed at its area centroid rather than the
                             // plane origin.
                             AreaMassProperties massProperties = AreaMassProperties.Compute(surface);
                             origin = massProperties.Centroid;
+                        }
+                        else
+                        {
+                            AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.dc.brw());
+                            continue;
                         }
                     }
                     else if ( geometry[i].GetType() == typeof(GH_Plane) ) 
@@ -216,6 +223,7 @@ namespace CalleVik.Publish
             duration = (float)GetValue( g.dc.bzr(), 0.3 );
             // Changes to the Rhino document, including named views, trigger a new solve.
             RhinoDoc.DocumentPropertiesChanged += this.OnDocumentPropertiesChanged;
+            sequencer.Update -= this.OnSequencerUpdate;
             sequencer.Update += this.OnSequencerUpdate;
             Utils.CreateLogEntry( ref log, g.dc.bqd() );
         }
@@ -340,9 +348,9 @@ namespace CalleVik.Publish
                 Menu_AppendCustomItem( menu, Utils.CreateHeader(g.dc.cay()) );
                 if (Utils.Doc != null) { namedViews = Utils.Doc.NamedViews; }
                 // When the document is null, namedViews keeps the table from the last solve.
-                if (namedViews.Count > 0)
+                if (namedViews != null && namedViews.Count > 0)
                 {
-                    foreach (ViewInfo namedView in Utils.Doc.NamedViews)
+                    foreach (ViewInfo namedView in namedViews)
                     {
                         ToolStripMenuItem viewMenu = Menu_AppendItem(menu, namedView.Name);
                         // Tracking a named view is only possible when no geometry is in use and no
@@ -458,7 +466,7 @@ namespace CalleVik.Publish
         { 
             // A 1 ms delayed solution avoids expiring the component from inside an event or a
             // running solve.
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, this.OnScheduled);
+            OnPingDocument()?.ScheduleSolution(1, this.OnScheduled);
         }
 
         protected override Bitmap Icon

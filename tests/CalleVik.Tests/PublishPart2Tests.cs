@@ -182,6 +182,23 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void ViewOfACurvedSurfaceGivesTheErrorAndNoView()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishView>(doc, connect);
+				comp.Params.Input[1].SetPersistentData(new Curved(), XY(5));
+
+				doc.NewSolution(false);
+
+				Assert.Contains(g.dc.brw(), comp.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+				var view = Assert.Single(listener.Next(g.dc.brr()).Create.Cast<StreamView>());
+				Assert.Equal(g.dc.cau() + "1", view.Title);
+			}
+		}
+
+		[Fact]
 		public void ViewWithNoInputSendsTheNamedViews()
 		{
 			var (doc, connect, listener) = Connected();
