@@ -96,6 +96,10 @@ namespace CalleVik.Publish
             // solution.
             pack = null;
 
+            if (connector != null)
+            {
+                connector.OnSync -= OnSync;
+            }
             // Without a connector nothing is published and the outputs keep their previous values,
             // because the method returns before SetData.
             if (!DA.GetData(0, ref connector))
@@ -213,6 +217,7 @@ namespace CalleVik.Publish
             duration = (float)GetValue(durationkeyname, 0d);
             action = (byte)(int)GetValue(piweiname, 0b11100000);
             // Each sequencer update schedules a new solution, so playback drives the component.
+            SS.Update -= Sequencer_Update;
             SS.Update += Sequencer_Update;
             CreateLogEntry(ref loglist, github_change_logname);
         }
@@ -242,7 +247,7 @@ namespace CalleVik.Publish
         /// </summary>
         private void UpdateVisual()
         {
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, UpdateVisual);
+            OnPingDocument()?.ScheduleSolution(1, UpdateVisual);
         }
 
         private void UpdateVisual(GH_Document _)
@@ -330,9 +335,8 @@ namespace CalleVik.Publish
                     tsDurationBox.ForeColor = valid ? Color.Black : Color.Orange;
                     if (e.KeyCode == System.Windows.Forms.Keys.Return)
                     {
-                        // Return stores the parsed value without the 0 to 10 clamp that focus loss
-                        // applies to the text.
-                        duration = valid ? float.Parse(tsDurationBox.Text) : duration;
+                        // Return stores the parsed value clamped to 0 to 10, as focus loss shows it.
+                        duration = valid ? Clamp(res, 0f, 10f) : duration;
                         SetValue(durationkeyname, duration);
                         UpdateVisual();
                         menu.Close();
@@ -393,11 +397,10 @@ namespace CalleVik.Publish
                 tsToggleMaterial.Checked = GetByteSetting(action, (int)Setting.MATERIAL);
 
                 tsToggleMaterial.ToolTipText = pan_material_buttonix;
-                // Unlike the other toggles, this one does not persist action with SetValue, so the
-                // material bit is saved only when another toggle writes the value.
                 tsToggleMaterial.CheckedChanged += (s, e) =>
                 {
                     action = SetByteSetting(action, (int)Setting.MATERIAL, tsToggleMaterial.Checked);
+                    SetValue(piweiname, action);
                     UpdateVisual();
                 };
 

@@ -344,6 +344,25 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void TransformKeepsItsMaterialToggleInTheSavedFile()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishTransform>(doc, connect);
+				comp.Params.Input[2].SetPersistentData(new StreamPack { Owner = "a" });
+				doc.NewSolution(false);
+				Click(comp, Properties.Strings.pan_material_basename);
+
+				var again = Place(doc, connect, Reopen(comp));
+				again.Params.Input[2].SetPersistentData(new StreamPack { Owner = "a" });
+				doc.NewSolution(false);
+
+				Assert.Equal(0b11000000, ((StreamTransform)Output(again).Create.Single()).Action);
+			}
+		}
+
+		[Fact]
 		public void AnimationSendsABranchOfFourPlanesAsFourFrames()
 		{
 			var (doc, connect, listener) = Connected();
