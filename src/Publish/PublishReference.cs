@@ -73,6 +73,10 @@ public class PublishReference : GH_Component
       // Cleared on every solve so the pack output and the record menu only ever see a pack built
       // in this solve, or null.
       streamPack = null;
+      if (connector != null)
+      {
+        connector.OnSync -= ReceiveSync;
+      }
       if (!DA.GetData(0, ref connector))
       {
         return;
@@ -138,6 +142,7 @@ public class PublishReference : GH_Component
       // The visible flag is restored from stored settings when the component is added, defaulting
       // to false, and saved again when it is removed.
       visible = GetValue(g.PublishReferenceVisible, false);
+      sequencer.Update -= RusolveReferenceState;
       sequencer.Update += RusolveReferenceState;
       Utils.CreateLogEntry(ref log, g.PublishedReferenceInitialized);
     }
@@ -203,7 +208,7 @@ public class PublishReference : GH_Component
         useFastPacking.Image = Properties.Resources.IconVisible;
         useFastPacking.CheckOnClick = true;
         useFastPacking.Checked = visible;
-        useFastPacking.CheckedChanged += (s, e) => { visible = useFastPacking.Checked; action = Utils.ActionFlag.PUSH; DocUpdate(); };
+        useFastPacking.CheckedChanged += (s, e) => { visible = useFastPacking.Checked; SetValue(g.PublishReferenceVisible, visible); action = Utils.ActionFlag.PUSH; DocUpdate(); };
 
         _ = Menu_AppendCustomItem(menu, Utils.CreateHeader(g.Behaviour));
         var mapPathButton = Menu_AppendItem(menu, g.MapGridBtn, (s, e) => OpenMapping(menu));
@@ -360,7 +365,7 @@ public class PublishReference : GH_Component
     {
       // The solution is scheduled one millisecond ahead and the component is expired inside the
       // callback. This way UI handlers never expire it in the middle of a running solution.
-      Instances.ActiveCanvas.Document.ScheduleSolution(1, (doc) =>
+      OnPingDocument()?.ScheduleSolution(1, (doc) =>
       {
         ExpireSolution(false);
       });
@@ -450,7 +455,7 @@ public class PublishReference : GH_Component
 
             // The mapped reference takes its path from the topic currently shown in the form.
             var cloudItem = (CloudItem)e.Item;
-            if (referenceFilter.Any(Path => Path._path == topic) && referenceFilter.Any(File => File._file == cloudItem.File))
+            if (referenceFilter.Any(Item => Item._path == topic && Item._file == cloudItem.File))
             {
               ActionLoading(g.PathMappedAlreadyMessage);
               return;

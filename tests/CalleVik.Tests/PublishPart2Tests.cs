@@ -458,6 +458,12 @@ namespace CalleVik.Tests
 				Assert.Equal(new[] { "file/a.upfb", "file/b.upfb" }, references.Select(r => r.File));
 				Assert.All(references, r => Assert.Equal("public.p", r.Path));
 				Assert.Equal(new byte[] { 2, 1 }, references.Select(r => r.Action));
+
+				// A push while another document is shown still solves the component's own one.
+				Grasshopper.Instances.ActiveCanvas.Document = new GH_Document();
+				Click(comp, g.Push);
+				TestHost.Settle(doc);
+				Assert.Equal((byte)Utils.ActionFlag.PUSH, listener.Next(Localization.Locale.ReceiveCommonCachedHold).Action);
 			}
 		}
 

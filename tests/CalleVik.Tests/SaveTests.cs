@@ -296,6 +296,37 @@ namespace CalleVik.Tests
         }
 
         [Fact]
+        public void ReferenceMapAddsAFileMappedOnlyUnderAnotherTopic()
+        {
+            var doc = TestHost.NewDocument();
+            var owner = TestHost.ConnectorOf(TestHost.Connect(doc));
+            Assert.True(owner.UploadChunkService(Program.S.ClientConfig.UploadPath, "hall", false, new byte[] { 1, 2, 3 }, new byte[0], null).Result);
+            var stored = new GH_LooseChunk("reference");
+            stored.SetByteArray(g.WriteMapTable, MessagePackSerializer.Serialize(new List<StreamReference>
+            {
+                new StreamReference { Path = owner.Topic, File = "yard" },
+                new StreamReference { Path = "public.other", File = "hall" },
+            }));
+            var reference = new PublishReference();
+            reference.Read(stored);
+            doc.AddObject(reference, false);
+            TestHost.Wire(TestHost.Connect(doc), 0, reference, 0);
+            doc.NewSolution(false);
+
+            TestHost.MenuItem(reference, g.MapGridBtn).PerformClick();
+            var window = Window(g.TopicLoadGoCloudMessage);
+            var grids = window.Children.OfType<GridView>().ToArray();
+            var box = window.Children.OfType<TextBox>().Single();
+            box.Text = owner.Topic;
+            EtoEvents.KeyDown(box, Keys.Enter);
+            Until(() => grids[0].DataStore.Cast<Publish.CloudItem>().Any(c => c.File == "hall"));
+            EtoEvents.CellDoubleClick(grids[0], 0, 1);
+
+            Assert.Equal(3, grids[1].DataStore.Count());
+            Button(window, g.Close).PerformClick();
+        }
+
+        [Fact]
         public void ControlBackgroundColourComesFromTheColourDialog()
         {
             var doc = TestHost.NewDocument();
