@@ -80,6 +80,8 @@ namespace CalleVik.Publish
             List<StreamPack> transform, sound;
             StreamPack pack = new StreamPack(), packSound = new StreamPack();
             streamPackCache = new List<StreamPack>();
+            if (connector != null)
+                connector.OnSync -= SyncReceive;
             // Without a connector the solve stops here, and none of the outputs are set.
             if (!DA.GetData(0, ref connector)) return;
             DA.GetDataTree(1, out paths);
@@ -196,7 +198,7 @@ namespace CalleVik.Publish
                         // The minimum is clamped so it never exceeds the maximum. A negative
                         // minimum is made positive; for example -3 with a maximum of 10 gives 3. A
                         // minimum of 12 with a maximum of 10 gives 10.
-                        ss.Minimum = minimum[i].Value >= ss.Maximum ? ss.Maximum : (float)Math.Abs(minimum[i].Value);
+                        ss.Minimum = Math.Abs(minimum[i].Value) >= ss.Maximum ? ss.Maximum : (float)Math.Abs(minimum[i].Value);
                     }
                     else
                     {
@@ -234,6 +236,7 @@ namespace CalleVik.Publish
                 a_p.CheckedChanged += (s, e) =>
                 {
                     enableAutomaticPublish = a_p.Checked;
+                    base.SetValue(ApplicationSetting.KEY_AUTOMATICPUBLISH, enableAutomaticPublish);
                     prevAction = ActionFlag.PUSH;
                     PublishStart();
                 };
@@ -358,6 +361,7 @@ namespace CalleVik.Publish
             // Only the automatic-publish flag is stored in the component's value table. The
             // template and the sequencer are stored by Write and Read instead.
             enableAutomaticPublish = base.GetValue(ApplicationSetting.KEY_AUTOMATICPUBLISH, false);
+            sequencer.Update -= Sequencer_Update;
             sequencer.Update += Sequencer_Update;
             CreateLogEntry(ref Log, ApplicationSetting.SEQUENCERWARNING);
         }
@@ -458,7 +462,7 @@ namespace CalleVik.Publish
         {
             // Scheduling the solve with a 1 ms delay lets the menu or event handler return before
             // the component expires, instead of recomputing inside the callback.
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, ScheduleCallBack);
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallBack);
         }
 
         /// <summary>
