@@ -52,6 +52,8 @@ namespace CalleVik.Publish
     {
       _streamPack = null;
 
+      if (_connector != null)
+        _connector.OnSync -= A_OnStreamPackReceived;
       // Without a connection input nothing is published and no outputs are set for this solution.
       if (!DA.GetData(0, ref _connector)) return;
       if (_connector != null && _connector.HaveLogin())
@@ -97,6 +99,7 @@ namespace CalleVik.Publish
       // Restores the save-in-document setting, which RemovedFromDocument stores under the same
       // key.
       _saveInDocument = GetValue(V_SIMPLE, false);
+      _snapshotter.Update -= Sequence_Update;
       _snapshotter.Update += Sequence_Update;
       CreateLogEntry(ref _log, D_PU_STARTUP);
     }
@@ -167,6 +170,7 @@ namespace CalleVik.Publish
         addToFile.CheckedChanged += (sender, e) =>
         {
           _saveInDocument = addToFile.Checked;
+          SetValue(V_SIMPLE, _saveInDocument);
           // Changing the save-in-document setting forces a full push so the new setting reaches
           // the server.
           _action = ActionFlag.PUSH;
@@ -219,6 +223,7 @@ namespace CalleVik.Publish
             item.Type = (int)PropType.FLOAT;
             item.Float = (float)number;
             stream.Add(item);
+            _publishCount++;
 
             break;
           }
@@ -228,6 +233,7 @@ namespace CalleVik.Publish
             item.Type = (int)PropType.INT;
             item.Integer = integer;
             stream.Add(item);
+            _publishCount++;
 
             break;
           }
@@ -237,6 +243,7 @@ namespace CalleVik.Publish
             item.Type = (int)PropType.BOOL;
             item.Boolean = boolean;
             stream.Add(item);
+            _publishCount++;
 
             break;
           }
@@ -307,7 +314,7 @@ namespace CalleVik.Publish
     private void ExpireSolutionLater()
     {
       GH_Document.GH_ScheduleDelegate writer = OnPingDocument;
-      Instances.ActiveCanvas.Document.ScheduleSolution(1, writer);
+      this.OnPingDocument()?.ScheduleSolution(1, writer);
 
       void OnPingDocument(GH_Document doc)
       {

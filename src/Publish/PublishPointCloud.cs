@@ -57,6 +57,8 @@ namespace CalleVik.Publish
       List<PointCloud> pointCloud = new List<PointCloud>();
       _streamPack = null;
 
+      if (_connector != null)
+        _connector.OnSync -= A_OnStreamPackReceived;
       // Without a connection input nothing is published and no outputs are set for this solution.
       if (!DA.GetData(0, ref _connector)) return;
       DA.GetDataList(1, pointCloud);
@@ -122,7 +124,7 @@ namespace CalleVik.Publish
       if (success)
       {
         Message = D_PU_MSG_C + inUse + D_PU_MSG_PART + limit + D_PU_MSG_P;
-        CreateLogEntry(ref _log, D_PU_FINAL_S + ConvertToMB(count) + D_PU_FINAL_C + limit + D_QUEUE_POSTFIX);
+        CreateLogEntry(ref _log, D_PU_FINAL_S + ConvertToMB(count) + D_PU_FINAL_C + inUse + D_PU_FINAL_PART + limit + D_QUEUE_POSTFIX);
       }
       else
       {
@@ -216,6 +218,7 @@ namespace CalleVik.Publish
       // Restores the save-in-document setting, which RemovedFromDocument stores under the same
       // key.
       _saveInDocument = GetValue(V_SIMPLE, false);
+      _snapshotter.Update -= Sequence_Update;
       _snapshotter.Update += Sequence_Update;
       CreateLogEntry(ref _log, D_PU_STARTUP);
     }
@@ -250,6 +253,7 @@ namespace CalleVik.Publish
         addToFile.CheckedChanged += (sender, e) =>
         {
           _saveInDocument = addToFile.Checked;
+          SetValue(V_SIMPLE, _saveInDocument);
           // Changing the save-in-document setting forces a full push so the new setting reaches
           // the server.
           _action = ActionFlag.PUSH;
@@ -331,7 +335,7 @@ namespace CalleVik.Publish
     private void ExpireSolutionLater()
     {
       GH_Document.GH_ScheduleDelegate writer = OnPingDocument;
-      Instances.ActiveCanvas.Document.ScheduleSolution(1, writer);
+      this.OnPingDocument()?.ScheduleSolution(1, writer);
 
       void OnPingDocument(GH_Document doc)
       {
