@@ -48,6 +48,24 @@ namespace CalleVik.Tests
 
 		static StreamPack Output(GH_Component comp) => (StreamPack)comp.Params.Output[1].VolatileData.AllData(true).SingleOrDefault();
 
+		/// <summary>A new component read from what comp writes, as after saving and reopening the file.</summary>
+		static T Reopen<T>(T comp) where T : GH_Component, new()
+		{
+			var saved = new GH_LooseChunk("saved");
+			comp.Write(saved);
+			var again = new T();
+			again.Read(saved);
+			return again;
+		}
+
+		/// <summary>A curved surface: it has no plane.</summary>
+		class Curved : Surface
+		{
+			public override bool Transform(Transform xform) => true;
+			public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(new[] { Point3d.Origin });
+			public override GeometryBase Duplicate() => new Curved();
+		}
+
 		/// <summary>Clicks the item of the component's context menu.</summary>
 		static void Click(GH_Component comp, string text)
 		{
@@ -184,6 +202,23 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void ViewOfACurvedSurfaceGivesTheErrorAndNoView()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishView>(doc, connect);
+				comp.Params.Input[1].SetPersistentData(new Curved(), XY(5));
+
+				doc.NewSolution(false);
+
+				Assert.Contains(g.dc.brw(), comp.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+				var view = Assert.Single(listener.Next(g.dc.brr()).Create.Cast<StreamView>());
+				Assert.Equal(g.dc.cau() + "1", view.Title);
+			}
+		}
+
+		[Fact]
 		public void ViewWithNoInputSendsTheNamedViews()
 		{
 			var (doc, connect, listener) = Connected();
@@ -248,13 +283,30 @@ namespace CalleVik.Tests
 			using (listener)
 			{
 				var comp = Place<PublishSection>(doc, connect);
-				comp.Params.Input[1].SetPersistentData(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0)), XY(3));
+				comp.Params.Input[1].SetPersistentData(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0)), new Curved(), XY(3));
 
 				doc.NewSolution(false);
 
 				Assert.Contains(g.dc.wrnIncorType(), comp.RuntimeMessages(GH_RuntimeMessageLevel.Blank));
 				var section = Assert.Single(listener.Next(g.dc.packageName()).Create.Cast<StreamSection>());
-				Assert.Equal(g.dc.sectionName() + "1", section.Title);
+				Assert.Equal(g.dc.sectionName() + "2", section.Title);
+			}
+		}
+
+		[Fact]
+		public void SectionKeepsItsPublishToggleInTheSavedFile()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishSection>(doc, connect);
+				doc.NewSolution(false);
+				Click(comp, g.dc.localUpdateOption());
+
+				var again = Place(doc, connect, Reopen(comp));
+				doc.NewSolution(false);
+
+				Assert.True(Output(again).Save);
 			}
 		}
 
@@ -308,6 +360,25 @@ namespace CalleVik.Tests
 				Assert.Equal(new float[] { 1, 0, 0, 1, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }, transforms[0].Matrix);
 				Assert.Equal(Transform.Identity.ToFloatArray(true), transforms[1].Matrix);
 				Assert.All(transforms, t => Assert.Equal(224, t.Action));
+			}
+		}
+
+		[Fact]
+		public void TransformKeepsItsMaterialToggleInTheSavedFile()
+		{
+			var (doc, connect, listener) = Connected();
+			using (listener)
+			{
+				var comp = Place<PublishTransform>(doc, connect);
+				comp.Params.Input[2].SetPersistentData(new StreamPack { Owner = "a" });
+				doc.NewSolution(false);
+				Click(comp, Properties.Strings.pan_material_basename);
+
+				var again = Place(doc, connect, Reopen(comp));
+				again.Params.Input[2].SetPersistentData(new StreamPack { Owner = "a" });
+				doc.NewSolution(false);
+
+				Assert.Equal(0b11000000, ((StreamTransform)Output(again).Create.Single()).Action);
 			}
 		}
 
@@ -436,6 +507,12 @@ namespace CalleVik.Tests
 				Assert.Equal(new[] { "file/a.upfb", "file/b.upfb" }, references.Select(r => r.File));
 				Assert.All(references, r => Assert.Equal("public.p", r.Path));
 				Assert.Equal(new byte[] { 2, 1 }, references.Select(r => r.Action));
+
+				// A push while another document is shown still solves the component's own one.
+				Grasshopper.Instances.ActiveCanvas.Document = new GH_Document();
+				Click(comp, g.Push);
+				TestHost.Settle(doc);
+				Assert.Equal((byte)Utils.ActionFlag.PUSH, listener.Next(Localization.Locale.ReceiveCommonCachedHold).Action);
 			}
 		}
 
