@@ -217,13 +217,13 @@ namespace CalleVik.Subscribe
           }
 
           // Checked against NameList from the last Preview, which can lag Buffer by one message.
-          if (Follow && NameList.Count > 0 && FollowIndex < NameList.Count)
+          if (Follow && NameList.Count > 0 && FollowIndex >= 0 && FollowIndex < NameList.Count)
           {
             // Only the first user in a pack is followed.
             StreamUser user = (StreamUser)Buffer[FollowIndex].Create[0];
 
-            // Position scales from the sender's unit, the same factor PreviewPlane uses.
-            Point3d position = new Point3d(user.Position[0], user.Position[1], user.Position[2]) * (result.Unit / UnitScale);
+            // Position scales from the followed sender's unit, the same factor PreviewPlane uses.
+            Point3d position = new Point3d(user.Position[0], user.Position[1], user.Position[2]) * (Buffer[FollowIndex].Unit / UnitScale);
             Vector3d forward = new Vector3d(user.Forward[0], user.Forward[1], user.Forward[2]);
             Vector3d upward = new Vector3d(user.Upward[0], user.Upward[1], user.Upward[2]);
 

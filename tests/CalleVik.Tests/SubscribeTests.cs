@@ -230,11 +230,12 @@ namespace CalleVik.Tests
 			Assert.Equal((double)Utils.LensLengthToFOV(viewport), (double)Out(sub, 4).Single(), 3);
 
 			// A viewer elsewhere, followed from the menu.
-			void Viewer()
+			void Viewer(string owner = "viewer", string nick = "viewer", float unit = 1)
 			{
 				var user = new StreamUser { Position = new float[] { 5, 6, 7 }, Forward = new float[] { 0, 1, 0 }, Upward = new float[] { 0, 0, 1 }, FOV = 40, Scale = 1 };
-				pub.CreateSingleStreamPack(user, Utils.TypeFlag.USER, "viewer", Utils.ActionFlag.INIT, out var packs, out _, false, false);
-				packs[0].Nick = "viewer";
+				pub.CreateSingleStreamPack(user, Utils.TypeFlag.USER, owner, Utils.ActionFlag.INIT, out var packs, out _, false, false);
+				packs[0].Nick = nick;
+				packs[0].Unit = unit;
 				pub.PublishStream(Lang.Txt.CallevikStreamTopic, packs, null, null);
 				TestHost.Settle(doc);
 			}
@@ -246,6 +247,18 @@ namespace CalleVik.Tests
 			Assert.Equal(new Point3d(5, 6, 7), viewport.CameraLocation);
 			Assert.Equal(new Vector3d(0, 1, 0), viewport.CameraDirection);
 			Assert.Equal(Utils.FOVToLensLength(40), viewport.Camera35mmLensLength, 6);
+
+			// The viewer in another unit: a pack of another sender keeps the camera in the viewer's unit.
+			Viewer("viewer", "viewer", 2);
+			Viewer("other", "other");
+			Assert.Equal(new Point3d(10, 12, 14), viewport.CameraLocation);
+
+			// A follow pick whose name has gone (the viewer renamed itself) does not stop later messages.
+			var stale = TestHost.MenuItem(sub, Out(sub, 0).Cast<string>().First(n => n.StartsWith("viewer")));
+			Viewer("viewer", "renamed", 2);
+			stale.PerformClick();
+			Viewer("other", "other2");
+			Assert.Contains(Out(sub, 0), n => ((string)n).StartsWith("other2"));
 		}
 
 		[Fact]
