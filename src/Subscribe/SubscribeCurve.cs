@@ -198,6 +198,10 @@ namespace CalleVik.Subscribe
             {
                 GH_Path path = new GH_Path(index); index++;
 
+                // A pack without curves keeps its branch number but adds nothing.
+                if (item.Create == null)
+                    continue;
+
                 foreach (StreamCurve poly in item.Create)
                 {
                     dataTree.Add(poly.Geometry, path);

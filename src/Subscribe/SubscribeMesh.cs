@@ -175,7 +175,9 @@ namespace CalleVik.Subscribe
                 // sender's branch number can shift after SortStream reorders or removes entries.
                 GH_Path path = new GH_Path(count);
                 count++;
-                // A pack whose Create is null throws here and aborts the rebuild.
+                // A pack whose Create is null keeps its branch number but adds no mesh.
+                if (streamPack.Create == null)
+                    continue;
                 foreach (StreamMesh stream in streamPack.Create)
                 {
                     mesh.Add(stream.Geometry, path);

@@ -243,6 +243,10 @@ namespace CalleVik.Subscribe
         GH_Path path = new GH_Path(Index);
         Index++;
 
+        // A pack without clouds keeps its branch number but adds nothing.
+        if (item.Create == null)
+          continue;
+
         PointCloud outCloud = new PointCloud();
 
         // Every cloud from one sender is merged into a single PointCloud, one item per branch.

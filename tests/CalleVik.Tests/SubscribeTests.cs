@@ -153,8 +153,11 @@ namespace CalleVik.Tests
 		public void CurveArrivesAsPolyline()
 		{
 			var pub = new PublishCurve();
-			var (doc, sub, _, _) = Setup<SubscribeCurve>(pub);
+			var (doc, sub, conn, _) = Setup<SubscribeCurve>(pub);
 			Toggle(sub, 2, true);
+			// A sender's pack without streams (Create null) must not stop later rebuilds.
+			conn.PublishStream(" ", new StreamPack { Session = conn.Session, Owner = "empty", Type = (byte)Utils.TypeFlag.CURVE, Action = (byte)Utils.ActionFlag.INIT });
+			TestHost.Settle(doc);
 
 			var points = new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 2, 3) };
 			pub.Params.Input[1].SetPersistentData(new PolylineCurve(points));
