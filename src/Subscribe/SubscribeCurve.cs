@@ -181,7 +181,7 @@ namespace CalleVik.Subscribe
 
         private void UpdateSolution()
         {
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
+            OnPingDocument()?.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
         }
 
         /// <summary>

@@ -162,7 +162,7 @@ namespace CalleVik.Subscribe
         {
             // Schedules a solution 1 ms out instead of expiring directly, because this may run off
             // the UI thread; the callback expires the component just before that solution runs.
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, Doc_Document);
+            OnPingDocument()?.ScheduleSolution(1, Doc_Document);
         }
 
         private DataTree<Mesh> Construct()

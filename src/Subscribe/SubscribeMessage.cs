@@ -119,7 +119,7 @@ namespace CalleVik.Subscribe
 
         private void Solve()
         {
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, Doc_Document);
+            OnPingDocument()?.ScheduleSolution(1, Doc_Document);
         }
 
         protected override Bitmap Icon => Resources.Icons.OnMess;

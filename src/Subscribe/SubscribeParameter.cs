@@ -219,7 +219,7 @@ namespace CalleVik.Subscribe
 
         private void Solve ()
         {
-            Instances.ActiveCanvas.Document.ScheduleSolution (1, Doc_Document);
+            OnPingDocument ()?.ScheduleSolution (1, Doc_Document);
         }
 
         public override bool AppendMenuItems (ToolStripDropDown menu)

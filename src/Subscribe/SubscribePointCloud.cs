@@ -62,10 +62,10 @@ namespace CalleVik.Subscribe
     {
       // Stream runs on the consumer thread, so it asks for a delayed solve instead of expiring
       // directly.
-      GH_Document doc = Instances.ActiveCanvas.Document;
+      GH_Document doc = OnPingDocument();
       // The one millisecond delay runs the callback on the next solution, which expires this
       // component without recomputing the rest.
-      doc.ScheduleSolution(1, ExpireMyDocument);
+      doc?.ScheduleSolution(1, ExpireMyDocument);
     }
 
     /// <summary>

@@ -72,8 +72,8 @@ namespace CalleVik.Subscribe
     /// </summary>
     private void ExpireDocument()
     {
-      GH_Document doc = Instances.ActiveCanvas.Document;
-      doc.ScheduleSolution(1, ExpireMyDocument);
+      GH_Document doc = OnPingDocument();
+      doc?.ScheduleSolution(1, ExpireMyDocument);
     }
 
     /// <summary>
