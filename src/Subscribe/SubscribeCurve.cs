@@ -36,6 +36,11 @@ namespace CalleVik.Subscribe
         private string[] logs = new string[10];
         private List<StreamPack> receivedPacks = new List<StreamPack>();
         private DataTree<Polyline> pTree = new DataTree<Polyline>();
+        /// <summary>
+        /// Guards receivedPacks, pTree and logs, which the consumer thread and the UI thread both
+        /// change.
+        /// </summary>
+        private readonly object packLock = new object();
 
         #endregion
 
@@ -98,14 +103,16 @@ namespace CalleVik.Subscribe
                 {
                     if (connector.SubscribeStream(" ", ref consumer, SynchronousConsumer, true))
                     {
-                        Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... New Connection is General Grasshopper Clients/ Streams!");
+                        lock (packLock)
+                            Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... New Connection is General Grasshopper Clients/ Streams!");
 
                         Message = "Topic: " + connector.Topic;
                     }
                 }
                 else
                 {
-                    Utils.CreateLogEntry(ref logs, "Subscriber connector not set.Please define connector first!");
+                    lock (packLock)
+                        Utils.CreateLogEntry(ref logs, "Subscriber connector not set.Please define connector first!");
                     Message = "Connection not set";
                 }
             }
@@ -115,24 +122,33 @@ namespace CalleVik.Subscribe
                 {
                     connector.Channel.BasicCancel(tag);
                 }
-                receivedPacks.Clear();
-                pTree.Clear();
+                lock (packLock)
+                {
+                    receivedPacks.Clear();
+                    pTree.Clear();
 
-                Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... Connection closed.");
+                    Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... Connection closed.");
+                }
 
                 Message = "Connection closed";
             }
             else
             {
-                receivedPacks.Clear();
-                pTree.Clear();
-                Utils.CreateLogEntry(ref logs, "Exchance not linked");
+                lock (packLock)
+                {
+                    receivedPacks.Clear();
+                    pTree.Clear();
+                    Utils.CreateLogEntry(ref logs, "Exchance not linked");
+                }
                 Message = "Connection closed";
             }
 
-            DA.SetDataList(0, logs);
+            lock (packLock)
+            {
+                DA.SetDataList(0, logs);
 
-            DA.SetDataTree(1, pTree);
+                DA.SetDataTree(1, pTree);
+            }
 
         }
 
@@ -158,15 +174,19 @@ namespace CalleVik.Subscribe
                         {
                             ((StreamCurve)(object)i).Create(pack.Unit);
                         }
-                        Utils.CreateLogEntry(ref logs, "Received" + pack.Create.Count.ToString() + " new curve(s) from " + pack.Nick);
+                        lock (packLock)
+                            Utils.CreateLogEntry(ref logs, "Received" + pack.Create.Count.ToString() + " new curve(s) from " + pack.Nick);
                     }
 
-                    // 2. Sort the item into the pTree
-                    connector.SortStream(ref receivedPacks, pack);
+                    lock (packLock)
+                    {
+                        // 2. Sort the item into the pTree
+                        connector.SortStream(ref receivedPacks, pack);
 
-                    // The output tree is rebuilt from the whole received list each time and
-                    // replaced as a new object rather than changed in place.
-                    pTree = new DataTree<Polyline>(SortDataTree());
+                        // The output tree is rebuilt from the whole received list each time and
+                        // replaced as a new object rather than changed in place.
+                        pTree = new DataTree<Polyline>(SortDataTree());
+                    }
 
                     // Recomputing has to be scheduled, because this runs outside the Grasshopper
                     // solution.
@@ -232,10 +252,13 @@ namespace CalleVik.Subscribe
         }
         private void ClearDataClick(object sender, EventArgs e)
         {
-            receivedPacks.Clear();
-            pTree.Clear();
+            lock (packLock)
+            {
+                receivedPacks.Clear();
+                pTree.Clear();
 
-            Utils.CreateLogEntry(ref logs, "Cleared incmoing pack");
+                Utils.CreateLogEntry(ref logs, "Cleared incmoing pack");
+            }
             UpdateSolution();
         }
 

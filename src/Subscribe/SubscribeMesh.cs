@@ -32,6 +32,11 @@ namespace CalleVik.Subscribe
         private string[] var_info = new string[10];
         private List<StreamPack> var_pack = new List<StreamPack>();
         private DataTree<Mesh> var_mesh = new DataTree<Mesh>();
+        /// <summary>
+        /// Guards var_pack, var_mesh and var_info, which the consumer thread and the UI thread both
+        /// change.
+        /// </summary>
+        private readonly object var_lock = new object ();
 
         public SubscribeMesh() : base (Lang.Get.name004 (), Lang.Get.name004 (), Lang.Get.description004 (), CalleVik.Utils.CATE, CalleVik.Utils.SUBCATE_SUBSCRIBE)
         {
@@ -79,13 +84,15 @@ namespace CalleVik.Subscribe
                     // on failure both keep their previous text.
                     if (par_conn.SubscribeStream (Lang.Get.owner012 (), ref eve_cons, Operation, true))
                     {
-                        Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message004 ());
+                        lock (var_lock)
+                            Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message004 ());
                         Message = Lang.Get.message005 () + par_conn.Topic;
                     }
                 }
                 else
                 {
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message006 ());
+                    lock (var_lock)
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message006 ());
                     Message = Lang.Get.message001 ();
                 }
             }
@@ -97,22 +104,31 @@ namespace CalleVik.Subscribe
                     // after a stop.
                     foreach (var tag in eve_cons.ConsumerTags)
                         par_conn.Channel.BasicCancel (tag);
-                    var_pack.Clear ();
-                    var_mesh.Clear ();
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message007 ());
+                    lock (var_lock)
+                    {
+                        var_pack.Clear ();
+                        var_mesh.Clear ();
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message007 ());
+                    }
                     Message = Lang.Get.message008 ();
                 }
                 else
                 {
-                    var_pack.Clear ();
-                    var_mesh.Clear ();
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message009 ());
+                    lock (var_lock)
+                    {
+                        var_pack.Clear ();
+                        var_mesh.Clear ();
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message009 ());
+                    }
                     Message = Lang.Get.message008 ();
                 }
             }
 
-            DA.SetDataList (0, var_info);
-            DA.SetDataTree (1, var_mesh);
+            lock (var_lock)
+            {
+                DA.SetDataList (0, var_info);
+                DA.SetDataTree (1, var_mesh);
+            }
         }
 
         /// <summary>
@@ -138,16 +154,20 @@ namespace CalleVik.Subscribe
                         {
                             ((StreamMesh)stream).Create (streamPack.Unit);
                         }
-                        Utils.CreateLogEntry (ref var_info, Lang.Get.message013 () + streamPack.Create.Count.ToString () + Lang.Get.message014 () + streamPack.Nick);
+                        lock (var_lock)
+                            Utils.CreateLogEntry (ref var_info, Lang.Get.message013 () + streamPack.Create.Count.ToString () + Lang.Get.message014 () + streamPack.Nick);
                     }
                     
-                    // SortStream merges the new pack into var_pack before the tree is rebuilt, so
-                    // Construct always sees the updated set.
-                    par_conn.SortStream (ref var_pack, streamPack);
+                    lock (var_lock)
+                    {
+                        // SortStream merges the new pack into var_pack before the tree is rebuilt,
+                        // so Construct always sees the updated set.
+                        par_conn.SortStream (ref var_pack, streamPack);
 
-                    // The tree is replaced as a whole rather than cleared and refilled, so
-                    // SolveInstance never sees a half-built tree.
-                    var_mesh = new DataTree<Mesh>(Construct ());
+                        // The tree is replaced as a whole rather than cleared and refilled, so
+                        // SolveInstance never sees a half-built tree.
+                        var_mesh = new DataTree<Mesh>(Construct ());
+                    }
 
                     Solve ();
                 }
@@ -206,9 +226,12 @@ namespace CalleVik.Subscribe
         {
             // Clearing only local state; the subscription stays active, so new deliveries
             // repopulate the tree.
-            var_pack.Clear ();
-            var_mesh.Clear ();
-            Utils.CreateLogEntry (ref var_info, Lang.Get.message012 ());
+            lock (var_lock)
+            {
+                var_pack.Clear ();
+                var_mesh.Clear ();
+                Utils.CreateLogEntry (ref var_info, Lang.Get.message012 ());
+            }
 
             Solve ();
         }

@@ -19,6 +19,10 @@ namespace CalleVik.Subscribe
         private EventingBasicConsumer eve_cons = null;
         private bool par_init = false;
         private string[] var_info = new string[10];
+        /// <summary>
+        /// Guards var_info, which the consumer thread and the UI thread both change.
+        /// </summary>
+        private readonly object var_lock = new object ();
 
         public SubscribeMessage() : base (Lang.Get.name006 (), Lang.Get.name006 (), Lang.Get.description006 (), CalleVik.Utils.CATE, CalleVik.Utils.SUBCATE_SUBSCRIBE)
         {
@@ -57,13 +61,15 @@ namespace CalleVik.Subscribe
                     // pass true.
                     if (par_conn.SubscribeStream (Lang.Get.owner025 (), ref eve_cons, Operation, false))
                     {
-                        Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message004 ());
+                        lock (var_lock)
+                            Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message004 ());
                         Message = Lang.Get.message005 () + par_conn.Topic;
                     }
                 }
                 else
                 {
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message006 ());
+                    lock (var_lock)
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message006 ());
                     Message = Lang.Get.message001 ();
                 }
             }
@@ -73,24 +79,28 @@ namespace CalleVik.Subscribe
                 {
                     foreach (var tag in eve_cons.ConsumerTags)
                         par_conn.Channel.BasicCancel (tag);
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message007 ());
+                    lock (var_lock)
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message007 ());
                     Message = Lang.Get.message008 ();
                 }
                 else
                 {
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message009 ());
+                    lock (var_lock)
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message009 ());
                     Message = Lang.Get.message008 ();
                 }
             }
 
-            DA.SetDataList (0, var_info);
+            lock (var_lock)
+                DA.SetDataList (0, var_info);
         }
 
         private void Operation(ReadOnlyMemory<byte> memory)
         {
             // Raw bytes are decoded with the system default code page, so non-ASCII text is only
             // correct when the sender used the same encoding. Each message becomes one log entry.
-            Utils.CreateLogEntry (ref var_info, Encoding.Default.GetString(memory.ToArray()));
+            lock (var_lock)
+                Utils.CreateLogEntry (ref var_info, Encoding.Default.GetString(memory.ToArray()));
             Solve ();
         }
 
@@ -130,7 +140,8 @@ namespace CalleVik.Subscribe
         {
             // Replaces the log with an empty ten-slot array but schedules no solution, so the
             // output only changes on the next solve.
-            var_info = new string[10];
+            lock (var_lock)
+                var_info = new string[10];
         }
 
         private void Doc_Document(GH_Document Source)

@@ -46,6 +46,10 @@ namespace CalleVik.Subscribe
     /// Rebuilt from Buffer on each message and only read back out in SolveInstance.
     /// </summary>
     private DataTree<CalleVikPointCloud> OutTree = new DataTree<CalleVikPointCloud>();
+    /// <summary>
+    /// Guards Buffer, OutTree and Log, which the consumer thread and the UI thread both change.
+    /// </summary>
+    private readonly object BufferLock = new object();
 
     /// <summary>
     /// Expire solution with expiration delegate
@@ -129,13 +133,15 @@ namespace CalleVik.Subscribe
           // SubscribeStream.
           if (connector.SubscribeStream(CalleVikRes.PointCloudOwner, ref consumer, Stream, true))
           {
-            CreateLogEntry(ref Log, CalleVikRes.Subscribing + connector.Topic + CalleVikRes.To);
+            lock (BufferLock)
+              CreateLogEntry(ref Log, CalleVikRes.Subscribing + connector.Topic + CalleVikRes.To);
             Message = CalleVikRes.Streaming + connector.Topic;
           }
         }
         else
         {
-          CreateLogEntry(ref Log, CalleVikRes.ErrorConnect);
+          lock (BufferLock)
+            CreateLogEntry(ref Log, CalleVikRes.ErrorConnect);
           Message = CalleVikRes.Idle;
         }
       }
@@ -151,25 +157,34 @@ namespace CalleVik.Subscribe
 
           // Clearing both caches means a later re-enable starts from an empty tree rather than
           // stale clouds.
-          Buffer.Clear();
-          OutTree.Clear();
+          lock (BufferLock)
+          {
+            Buffer.Clear();
+            OutTree.Clear();
 
-          CreateLogEntry(ref Log, CalleVikRes.Subscribing + connector.Topic + CalleVikRes._Unsubscribe);
+            CreateLogEntry(ref Log, CalleVikRes.Subscribing + connector.Topic + CalleVikRes._Unsubscribe);
+          }
           Message = CalleVikRes.Off;
         }
         else
         {
-          Buffer.Clear();
-          OutTree.Clear();
+          lock (BufferLock)
+          {
+            Buffer.Clear();
+            OutTree.Clear();
 
-          CreateLogEntry(ref Log, CalleVikRes.Disconnect);
+            CreateLogEntry(ref Log, CalleVikRes.Disconnect);
+          }
           Message = CalleVikRes.Off;
         }
       }
 
       // Output is sent even while idle, so a cleared state shows up as an empty tree.
-      DA.SetDataList(0, Log);
-      DA.SetDataTree(1, OutTree);
+      lock (BufferLock)
+      {
+        DA.SetDataList(0, Log);
+        DA.SetDataTree(1, OutTree);
+      }
     }
 
     /// <summary>
@@ -194,14 +209,18 @@ namespace CalleVik.Subscribe
             foreach (var item in result.Create)
               ((StreamPointCloud)item).Create(result.Unit);
 
-            CreateLogEntry(ref Log, CalleVikRes.AddPointCloud + result.Create.Count + CalleVikRes.For + result.Nick);
+            lock (BufferLock)
+              CreateLogEntry(ref Log, CalleVikRes.AddPointCloud + result.Create.Count + CalleVikRes.For + result.Nick);
           }
 
-          connector.SortStream(ref Buffer, result);
+          lock (BufferLock)
+          {
+            connector.SortStream(ref Buffer, result);
 
-          // A fresh tree is assigned instead of clearing the old one, so a solve never sees a
-          // half-built tree.
-          OutTree = new DataTree<CalleVikPointCloud>(CreateDataSet());
+            // A fresh tree is assigned instead of clearing the old one, so a solve never sees a
+            // half-built tree.
+            OutTree = new DataTree<CalleVikPointCloud>(CreateDataSet());
+          }
 
           ExpireDocument();
         }
@@ -280,10 +299,13 @@ namespace CalleVik.Subscribe
     {
       // Only clears local state; the subscription stays active and new messages fill the buffer
       // again.
-      Buffer.Clear();
-      OutTree.Clear();
+      lock (BufferLock)
+      {
+        Buffer.Clear();
+        OutTree.Clear();
 
-      CreateLogEntry(ref Log, CalleVikRes.ClearBuffer);
+        CreateLogEntry(ref Log, CalleVikRes.ClearBuffer);
+      }
 
       ExpireDocument();
     }
