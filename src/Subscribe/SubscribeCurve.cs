@@ -156,7 +156,7 @@ namespace CalleVik.Subscribe
         /// <summary>
         /// Runs on the message client's thread for each delivery. It deserialises a StreamPack,
         /// builds its curves, merges the pack into the received list and schedules a recompute. Any
-        /// exception ends that message silently.
+        /// exception ends that message and is written to the log.
         /// </summary>
         private void SynchronousConsumer(ReadOnlyMemory<byte> message)
         {
@@ -194,8 +194,11 @@ namespace CalleVik.Subscribe
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                lock (packLock)
+                    Utils.CreateLogEntry(ref logs, ex.Message);
+                UpdateSolution();
             }
         }
 

@@ -139,8 +139,8 @@ namespace CalleVik.Subscribe
         {
             try
             {
-                // A payload that fails to deserialize, or any later error, is swallowed by the
-                // empty catch and the message is dropped without a log entry.
+                // A payload that fails to deserialize, or any later error, drops the message and
+                // is written to the log.
                 StreamPack streamPack = MessagePackSerializer.Deserialize<StreamPack> (memory);
 
                 // A pack is accepted when it comes from another session, when sharing is off, or
@@ -172,9 +172,11 @@ namespace CalleVik.Subscribe
                     Solve ();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                lock (var_lock)
+                    Utils.CreateLogEntry (ref var_info, ex.Message);
+                Solve ();
             }
         }
 

@@ -195,7 +195,7 @@ namespace CalleVik.Subscribe
     {
       try
       {
-        // Any malformed payload throws here and is dropped silently by the empty catch below.
+        // Any malformed payload throws here and is written to the log by the catch below.
         StreamPack result = MessagePackSerializer.Deserialize<StreamPack>(dataPack);
 
         // Messages from this session pass only when hash filtering is off or the pack is marked
@@ -225,8 +225,12 @@ namespace CalleVik.Subscribe
           ExpireDocument();
         }
       }
-      catch (Exception)
-      { }
+      catch (Exception ex)
+      {
+        lock (BufferLock)
+          CreateLogEntry(ref Log, ex.Message);
+        ExpireDocument();
+      }
     }
 
     /// <summary>
