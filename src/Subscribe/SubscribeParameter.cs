@@ -25,6 +25,11 @@ namespace CalleVik.Subscribe
         private string[] var_info = new string[10];
         private List<StreamPack> var_pack = new List<StreamPack> ();
         private DataTree<object> var_data = new DataTree<object> ();
+        /// <summary>
+        /// Guards var_pack, var_info and the outputs, which the consumer thread and the UI thread
+        /// both change.
+        /// </summary>
+        private readonly object var_lock = new object ();
 
         public SubscribeParameter() : base (Lang.Get.name030 (), Lang.Get.name030 (), Lang.Get.description013 (), CalleVik.Utils.CATE, CalleVik.Utils.SUBCATE_SUBSCRIBE)
         {
@@ -63,13 +68,15 @@ namespace CalleVik.Subscribe
                 {
                     if (par_conn.SubscribeStream (Lang.Get.owner018 (), ref eve_cons, Operation, true))
                     {
-                        Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message004 ());
+                        lock (var_lock)
+                            Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message004 ());
                         Message = Lang.Get.message005 () + par_conn.Topic;
                     }
                 }
                 else
                 {
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message006 ());
+                    lock (var_lock)
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message006 ());
                     Message = Lang.Get.message001 ();
                 }
             }
@@ -79,52 +86,62 @@ namespace CalleVik.Subscribe
                 {
                     foreach (var tag in eve_cons.ConsumerTags)
                         par_conn.Channel.BasicCancel (tag);
-                    var_pack.Clear ();
-                    var_data.Clear ();
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message007 ());
+                    lock (var_lock)
+                    {
+                        var_pack.Clear ();
+                        var_data.Clear ();
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message003 () + par_conn.Topic + Lang.Get.message007 ());
+                    }
                     Message = Lang.Get.message008 ();
                 }
                 else
                 {
-                    var_pack.Clear ();
-                    var_data.Clear ();
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message009 ());
+                    lock (var_lock)
+                    {
+                        var_pack.Clear ();
+                        var_data.Clear ();
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message009 ());
+                    }
                     Message = Lang.Get.message008 ();
                 }
             }
 
-            DA.SetDataList (0, var_info);
-
-            // Outputs are addressed by nickname; each must already have been registered by
-            // Operation, otherwise SetData has no matching output.
-            foreach (StreamPack streamPack in var_pack)
+            lock (var_lock)
             {
-                for (int i = 0; i < streamPack.Create.Count; i++)
+                DA.SetDataList (0, var_info);
+
+                // Outputs are addressed by nickname; each must already have been registered by
+                // Operation, otherwise SetData has no matching output.
+                foreach (StreamPack streamPack in var_pack)
                 {
-                    StreamParameter parameter = (StreamParameter)streamPack.Create[i];
-                    // Types outside BOOLEAN, INTEGER and FLOAT are skipped and leave their output
-                    // empty.
-                    switch((Utils.ParameterFlag)parameter.Type)
+                    if (streamPack.Create == null)
+                        continue;
+                    for (int i = 0; i < streamPack.Create.Count; i++)
                     {
-                        case Utils.ParameterFlag.BOOLEAN:
-                            // When two packs carry the same nickname, the later one in var_pack
-                            // overwrites the earlier value.
-                            DA.SetData(parameter.Nick, parameter.Boolean);
-                            break;
-                        case Utils.ParameterFlag.INTEGER:
-                            DA.SetData(parameter.Nick, parameter.Integer);
-                            break;
-                        case Utils.ParameterFlag.FLOAT:
-                            DA.SetData(parameter.Nick, parameter.Float);
-                            break;
+                        StreamParameter parameter = (StreamParameter)streamPack.Create[i];
+                        // Types outside BOOLEAN, INTEGER and FLOAT are skipped and leave their output
+                        // empty.
+                        switch((Utils.ParameterFlag)parameter.Type)
+                        {
+                            case Utils.ParameterFlag.BOOLEAN:
+                                // When two packs carry the same nickname, the later one in var_pack
+                                // overwrites the earlier value.
+                                DA.SetData(parameter.Nick, parameter.Boolean);
+                                break;
+                            case Utils.ParameterFlag.INTEGER:
+                                DA.SetData(parameter.Nick, parameter.Integer);
+                                break;
+                            case Utils.ParameterFlag.FLOAT:
+                                DA.SetData(parameter.Nick, parameter.Float);
+                                break;
+                        }
                     }
                 }
             }
         }
 
         /// <summary>
-        /// Runs on the consumer thread and edits Params directly; any error is swallowed by the
-        /// empty catch.
+        /// Runs on the consumer thread and edits Params directly; any error is written to the log.
         /// </summary>
         private void Operation(ReadOnlyMemory<byte> memory)
         {
@@ -132,61 +149,68 @@ namespace CalleVik.Subscribe
             {
                 StreamPack streamPack = MessagePackSerializer.Deserialize<StreamPack> (memory);
 
-                if (streamPack.Create != null)
+                lock (var_lock)
                 {
-                    Utils.CreateLogEntry (ref var_info, Lang.Get.message015 () + streamPack.Create.Count.ToString() + Lang.Get.message016 () + streamPack.Nick);
-                }
-
-                par_conn.SortStream (ref var_pack, streamPack);
-
-                List<string> Outputs = new List<string>();
-                List<IGH_Param> Destorys = new List<IGH_Param>();
-                foreach(StreamPack newstreamPack in var_pack)
-                {
-                    foreach(StreamParameter streamParameter in newstreamPack.Create)
+                    if (streamPack.Create != null)
                     {
-                        Outputs.Add(streamParameter.Nick);
-                        // Only one output is created per nickname, so a duplicate nickname from
-                        // another sender reuses it.
-                        if(!Params.Output.Exists(i => i.NickName == streamParameter.Nick))
+                        Utils.CreateLogEntry (ref var_info, Lang.Get.message015 () + streamPack.Create.Count.ToString() + Lang.Get.message016 () + streamPack.Nick);
+                    }
+
+                    par_conn.SortStream (ref var_pack, streamPack);
+
+                    List<string> Outputs = new List<string>();
+                    List<IGH_Param> Destorys = new List<IGH_Param>();
+                    foreach(StreamPack newstreamPack in var_pack)
+                    {
+                        if (newstreamPack.Create == null)
+                            continue;
+                        foreach(StreamParameter streamParameter in newstreamPack.Create)
                         {
-                            // The index argument is ignored by CreateParameter, which always
-                            // returns a generic object parameter.
-                            IGH_Param param = CreateParameter(GH_ParameterSide.Output, newstreamPack.Create.Count + 2);
-                            param.NickName = streamParameter.Nick;
-                            param.MutableNickName = false;
-                            Params.RegisterOutputParam(param);
+                            Outputs.Add(streamParameter.Nick);
+                            // Only one output is created per nickname, so a duplicate nickname from
+                            // another sender reuses it.
+                            if(!Params.Output.Exists(i => i.NickName == streamParameter.Nick))
+                            {
+                                // The index argument is ignored by CreateParameter, which always
+                                // returns a generic object parameter.
+                                IGH_Param param = CreateParameter(GH_ParameterSide.Output, newstreamPack.Create.Count + 2);
+                                param.NickName = streamParameter.Nick;
+                                param.MutableNickName = false;
+                                Params.RegisterOutputParam(param);
+                            }
                         }
                     }
-                }
 
-                foreach(IGH_Param param in Params.Output)
-                {
-                    // Outputs without a current nickname are removed, except the log output and
-                    // the one named by nickname014.
-                    if (!Outputs.Contains(param.NickName) && param.NickName != Lang.Get.name010() && param.NickName != Lang.Get.nickname014())
+                    foreach(IGH_Param param in Params.Output)
                     {
-                        Destorys.Add(param);
+                        // Outputs without a current nickname are removed, except the log output and
+                        // the one named by nickname014.
+                        if (!Outputs.Contains(param.NickName) && param.NickName != Lang.Get.nickname010() && param.NickName != Lang.Get.nickname014())
+                        {
+                            Destorys.Add(param);
+                        }
                     }
-                }
 
-                // Removal happens in a separate pass because Params.Output cannot be modified
-                // while it is being enumerated.
-                foreach(IGH_Param param in Destorys)
-                {
-                    Params.UnregisterOutputParameter(param);
-                }
+                    // Removal happens in a separate pass because Params.Output cannot be modified
+                    // while it is being enumerated.
+                    foreach(IGH_Param param in Destorys)
+                    {
+                        Params.UnregisterOutputParameter(param);
+                    }
 
-                Params.OnParametersChanged();
-                // Run after registration so that every current nickname has an output for Find to
-                // return.
-                VariableParameterMaintenance ();
+                    Params.OnParametersChanged();
+                    // Run after registration so that every current nickname has an output for Find to
+                    // return.
+                    VariableParameterMaintenance ();
+                }
 
                 Solve ();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                lock (var_lock)
+                    Utils.CreateLogEntry (ref var_info, ex.Message);
+                Solve ();
             }
         }
 
@@ -198,6 +222,8 @@ namespace CalleVik.Subscribe
             {
                 GH_Path path = new GH_Path (count);
                 count ++;
+                if (streamPack.Create == null)
+                    continue;
                 foreach(StreamParameter stream in streamPack.Create)
                 {
                     switch((Utils.ParameterFlag)stream.Type)
@@ -239,21 +265,24 @@ namespace CalleVik.Subscribe
 
         private void Refresh_Click (object sender, EventArgs e)
         {
-            var_pack.Clear ();
-            var_data.Clear ();
-            List<IGH_Param> temp = new List<IGH_Param> ();
-            // Starting at 1 keeps output 0, the log, and removes every dynamic output.
-            for (int i = 1; i < Params.Output.Count; i++)
+            lock (var_lock)
             {
-                temp.Add (Params.Output[i]);
+                var_pack.Clear ();
+                var_data.Clear ();
+                List<IGH_Param> temp = new List<IGH_Param> ();
+                // Starting at 1 keeps output 0, the log, and removes every dynamic output.
+                for (int i = 1; i < Params.Output.Count; i++)
+                {
+                    temp.Add (Params.Output[i]);
+                }
+                foreach (IGH_Param param in temp)
+                {
+                    Params.UnregisterOutputParameter (param);
+                }
+                Params.OnParametersChanged ();
+                VariableParameterMaintenance ();
+                Utils.CreateLogEntry (ref var_info, Lang.Get.message012 ());
             }
-            foreach (IGH_Param param in temp)
-            {
-                Params.UnregisterOutputParameter (param);
-            }
-            Params.OnParametersChanged ();
-            VariableParameterMaintenance ();
-            Utils.CreateLogEntry (ref var_info, Lang.Get.message012 ());
 
             Solve ();
         }
@@ -299,6 +328,8 @@ namespace CalleVik.Subscribe
         {
             foreach (StreamPack streamPack in var_pack)
             {
+                if (streamPack.Create == null)
+                    continue;
                 for (int i = 0; i < streamPack.Create.Count; i++)
                 {
                     StreamParameter stream = (StreamParameter)streamPack.Create[i];
