@@ -36,6 +36,11 @@ namespace CalleVik.Subscribe
         private string[] logs = new string[10];
         private List<StreamPack> receivedPacks = new List<StreamPack>();
         private DataTree<Polyline> pTree = new DataTree<Polyline>();
+        /// <summary>
+        /// Guards receivedPacks, pTree and logs, which the consumer thread and the UI thread both
+        /// change.
+        /// </summary>
+        private readonly object packLock = new object();
 
         #endregion
 
@@ -98,14 +103,16 @@ namespace CalleVik.Subscribe
                 {
                     if (connector.SubscribeStream(" ", ref consumer, SynchronousConsumer, true))
                     {
-                        Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... New Connection is General Grasshopper Clients/ Streams!");
+                        lock (packLock)
+                            Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... New Connection is General Grasshopper Clients/ Streams!");
 
                         Message = "Topic: " + connector.Topic;
                     }
                 }
                 else
                 {
-                    Utils.CreateLogEntry(ref logs, "Subscriber connector not set.Please define connector first!");
+                    lock (packLock)
+                        Utils.CreateLogEntry(ref logs, "Subscriber connector not set.Please define connector first!");
                     Message = "Connection not set";
                 }
             }
@@ -115,24 +122,33 @@ namespace CalleVik.Subscribe
                 {
                     connector.Channel.BasicCancel(tag);
                 }
-                receivedPacks.Clear();
-                pTree.Clear();
+                lock (packLock)
+                {
+                    receivedPacks.Clear();
+                    pTree.Clear();
 
-                Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... Connection closed.");
+                    Utils.CreateLogEntry(ref logs, "Subscriber to topic: " + connector.Topic + " ... Connection closed.");
+                }
 
                 Message = "Connection closed";
             }
             else
             {
-                receivedPacks.Clear();
-                pTree.Clear();
-                Utils.CreateLogEntry(ref logs, "Exchance not linked");
+                lock (packLock)
+                {
+                    receivedPacks.Clear();
+                    pTree.Clear();
+                    Utils.CreateLogEntry(ref logs, "Exchance not linked");
+                }
                 Message = "Connection closed";
             }
 
-            DA.SetDataList(0, logs);
+            lock (packLock)
+            {
+                DA.SetDataList(0, logs);
 
-            DA.SetDataTree(1, pTree);
+                DA.SetDataTree(1, pTree);
+            }
 
         }
 
@@ -140,7 +156,7 @@ namespace CalleVik.Subscribe
         /// <summary>
         /// Runs on the message client's thread for each delivery. It deserialises a StreamPack,
         /// builds its curves, merges the pack into the received list and schedules a recompute. Any
-        /// exception ends that message silently.
+        /// exception ends that message and is written to the log.
         /// </summary>
         private void SynchronousConsumer(ReadOnlyMemory<byte> message)
         {
@@ -158,15 +174,19 @@ namespace CalleVik.Subscribe
                         {
                             ((StreamCurve)(object)i).Create(pack.Unit);
                         }
-                        Utils.CreateLogEntry(ref logs, "Received" + pack.Create.Count.ToString() + " new curve(s) from " + pack.Nick);
+                        lock (packLock)
+                            Utils.CreateLogEntry(ref logs, "Received" + pack.Create.Count.ToString() + " new curve(s) from " + pack.Nick);
                     }
 
-                    // 2. Sort the item into the pTree
-                    connector.SortStream(ref receivedPacks, pack);
+                    lock (packLock)
+                    {
+                        // 2. Sort the item into the pTree
+                        connector.SortStream(ref receivedPacks, pack);
 
-                    // The output tree is rebuilt from the whole received list each time and
-                    // replaced as a new object rather than changed in place.
-                    pTree = new DataTree<Polyline>(SortDataTree());
+                        // The output tree is rebuilt from the whole received list each time and
+                        // replaced as a new object rather than changed in place.
+                        pTree = new DataTree<Polyline>(SortDataTree());
+                    }
 
                     // Recomputing has to be scheduled, because this runs outside the Grasshopper
                     // solution.
@@ -174,14 +194,17 @@ namespace CalleVik.Subscribe
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                lock (packLock)
+                    Utils.CreateLogEntry(ref logs, ex.Message);
+                UpdateSolution();
             }
         }
 
         private void UpdateSolution()
         {
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
+            OnPingDocument()?.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
         }
 
         /// <summary>
@@ -197,6 +220,10 @@ namespace CalleVik.Subscribe
             foreach (var item in receivedPacks)
             {
                 GH_Path path = new GH_Path(index); index++;
+
+                // A pack without curves keeps its branch number but adds nothing.
+                if (item.Create == null)
+                    continue;
 
                 foreach (StreamCurve poly in item.Create)
                 {
@@ -228,10 +255,13 @@ namespace CalleVik.Subscribe
         }
         private void ClearDataClick(object sender, EventArgs e)
         {
-            receivedPacks.Clear();
-            pTree.Clear();
+            lock (packLock)
+            {
+                receivedPacks.Clear();
+                pTree.Clear();
 
-            Utils.CreateLogEntry(ref logs, "Cleared incmoing pack");
+                Utils.CreateLogEntry(ref logs, "Cleared incmoing pack");
+            }
             UpdateSolution();
         }
 
