@@ -369,8 +369,10 @@ namespace CalleVik.Save
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetStatus(ex.Message);
+                    _cloudCloudDialog.Enabled = true;
                 }
             else
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Lang.Logon);
@@ -392,8 +394,10 @@ namespace CalleVik.Save
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetStatus(ex.Message);
+                    _cloudCloudDialog.Enabled = true;
                 }
             else
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Lang.Logon);
@@ -415,8 +419,10 @@ namespace CalleVik.Save
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetStatus(ex.Message);
+                    _cloudCloudDialog.Enabled = true;
                 }
             else
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Lang.Logon);
@@ -478,8 +484,10 @@ namespace CalleVik.Save
                             else
                                 _cloudCloudDialog.Enabled = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            SetStatus(ex.Message);
+                            _cloudCloudDialog.Enabled = true;
                         }
                     }
                     else
