@@ -126,7 +126,7 @@ namespace CalleVik.Save{
                     if(flag == ScenarioFlag.LOAD && scenario.Content != null){
                         Stream.StreamScenario s = scenario.Clone();
                         s.Content = null;
-						Stream.StreamPack p = save[0].Clone();
+						Stream.StreamPack p = rscenario.Clone();
 						p.Create.Add (s);
 						rconn.PublishStream (CalleVik.NameSpace.SaveScenario.INDI_ACTION_SCENARIO, new List<Stream.StreamPack>() { p }, null, ReturnResult);
                         foreach(Stream.StreamPack x in scenario.Content){
@@ -438,6 +438,8 @@ namespace CalleVik.Save{
 						scenarios.Insert(i-1, tmp);
 						grid.DataStore = menu_UpdateEditScenario();
 						grid.SelectedRow = i-1;
+						flag = ScenarioFlag.CREATE;
+						ScheduleSolution();
 					}
                 };
                 flush.Click += (o, e) => { Export(); };
@@ -447,7 +449,7 @@ namespace CalleVik.Save{
 						// row indices. The selection is cleared afterwards because those indices
 						// no longer fit the shortened list.
 						int num = scenarios.RemoveAll(IsRowSelected);
-                        name.Text = CalleVik.NameSpace.SaveScenario.INDI_ACTION_PLACEHOLDER;
+                        name.Text = string.Empty;
                         flag = ScenarioFlag.CREATE;
                         grid.DataStore = menu_UpdateEditScenario();
                         selections.Clear();
@@ -525,7 +527,7 @@ namespace CalleVik.Save{
                         flush.Enabled = true;
                         import.Enabled = true;
                     } else if (selections.Count > 1){
-                        name.Text = CalleVik.NameSpace.SaveScenario.INDI_ACTION_PLACEHOLDER;
+                        name.Text = string.Empty;
                         raise.Enabled = false;
                         lower.Enabled = false;
                         remove.Enabled = false;
@@ -535,7 +537,7 @@ namespace CalleVik.Save{
                         flush.Enabled = false;
                         import.Enabled = false;
                     } else{
-                        name.Text = CalleVik.NameSpace.SaveScenario.INDI_ACTION_PLACEHOLDER;
+                        name.Text = string.Empty;
                         raise.Enabled = false;
                         lower.Enabled = false;
                         remove.Enabled = false;
@@ -643,7 +645,7 @@ namespace CalleVik.Save{
                     }
 
                     grid.DataStore = menu_UpdateEditScenario();
-                    name.Text = CalleVik.NameSpace.SaveScenario.INDI_ACTION_PLACEHOLDER;
+                    name.Text = string.Empty;
                     flag = ScenarioFlag.CREATE;
                     ScheduleSolution();
                 }
@@ -674,7 +676,7 @@ namespace CalleVik.Save{
                         // Packages are matched to scenario content by Owner. A pack with Create
                         // items replaces the matching one, or is added if there is none. A pack
                         // with no Create items removes the matching one, and when the scenario's
-                        // content becomes empty the scenario itself is removed.
+                        // content becomes empty the scenario itself is removed and the import ends.
                         Stream.StreamPack found = sc.Content.FirstOrDefault(x => x.Owner == pack.Owner);
                         if (pack.Create != null && pack.Create.Count > 0){
                             if (found != null){
@@ -692,6 +694,7 @@ namespace CalleVik.Save{
                             if (sc.Content.Count == 0){
                                 scenarios.Remove(sc);
                                 update_Message (CalleVik.NameSpace.SaveScenario.INDI_ACTION_IMPORT_SYNC_EMPTY);
+                                break;
                             } else{
                                 update_Message (CalleVik.NameSpace.SaveScenario.INDI_ACTION_IMPORT_SYNC_REMOVE);
                             }
@@ -712,6 +715,8 @@ namespace CalleVik.Save{
                         scenarios.Insert(selection + 1, tmp);
                         grid.DataStore = menu_UpdateEditScenario();
                         grid.SelectedRow = selection + 1;
+                        flag = ScenarioFlag.CREATE;
+                        ScheduleSolution();
                     }
                 }
             }

@@ -170,6 +170,21 @@ namespace CalleVik.Tests
         }
 
         [Fact]
+        public void CloudUploadThatFailsOnTheSnapshotIsReportedInTheWindow()
+        {
+            var save = SaveStreamWith(TestHost.NewDocument(), out _, Pack(Utils.TypeFlag.MESH, 1));
+            TestHost.MenuItem(save, Lang.CloudManager).PerformClick();
+            var window = Window(Lang.CloudManager);
+            var view = Utils.Doc.Views.ActiveView;
+            Utils.Doc.Views.ActiveView = null;
+            try { EtoEvents.KeyDown(window.Children.OfType<TextBox>().Single(), Keys.Enter); }
+            finally { Utils.Doc.Views.ActiveView = view; }
+            Assert.NotEqual(Lang.Uploading, window.Children.OfType<Label>().ElementAt(1).Text);
+            Assert.True(window.Enabled);
+            window.Close();
+        }
+
+        [Fact]
         public void ScenarioEditorCreatesAScenarioThatTheLoadIndexPublishesAndThatSurvivesWriteRead()
         {
             var doc = TestHost.NewDocument();
@@ -215,6 +230,44 @@ namespace CalleVik.Tests
             var back = (StreamScenario)((StreamPack)read.Params.Output[1].VolatileData.AllData(true).Single()).Create.Single();
             Assert.Equal("intro", back.Title);
             Assert.Equal(new[] { "o2", "o1" }, back.Content.Select(p => p.Owner));
+        }
+
+        static Window ScenarioEditor(GH_Document doc, out SaveScenario scenario, params StreamPack[] packs)
+        {
+            var connect = TestHost.Connect(doc);
+            scenario = TestHost.Place<SaveScenario>(doc);
+            TestHost.Wire(connect, 0, scenario, 0);
+            scenario.Params.Input[1].SetPersistentData(packs);
+            doc.NewSolution(false);
+            TestHost.MenuItem(scenario, NameSpace.SaveScenario.INDI_ACTION_EDIT + 0 + NameSpace.SaveScenario.INDI_ACTION_LIST).PerformClick();
+            return Window(NameSpace.SaveScenario.INDI_ACTION_MANAGE);
+        }
+
+        [Fact]
+        public void ScenarioSavedAgainWithoutANameTakesTheDefaultName()
+        {
+            var window = ScenarioEditor(TestHost.NewDocument(), out _, Pack(Utils.TypeFlag.MESH, 1));
+            window.Children.OfType<TextBox>().First().Text = "intro";
+            Button(window, NameSpace.SaveScenario.SECTION).PerformClick();
+            Button(window, NameSpace.SaveScenario.SECTION).PerformClick();
+            var titles = window.Children.OfType<GridView>().Single().DataStore.Cast<ScenarioItem>().Select(s => s.Scenario);
+            Assert.Equal(new[] { "intro", NameSpace.Stream.SCENARIO_DEFAULT_NAME }, titles);
+            window.Close();
+        }
+
+        [Fact]
+        public void ScenarioImportEndsWhenAnEmptyPackRemovesTheScenario()
+        {
+            var doc = TestHost.NewDocument();
+            var window = ScenarioEditor(doc, out var scenario, Pack(Utils.TypeFlag.MESH, 1));
+            Button(window, NameSpace.SaveScenario.SECTION).PerformClick();
+            scenario.Params.Input[1].SetPersistentData(new StreamPack { Type = (byte)Utils.TypeFlag.MESH, Owner = "o1", Create = new List<IStream>() }, Pack(Utils.TypeFlag.MESH, 3));
+            doc.NewSolution(false);
+            var grid = window.Children.OfType<GridView>().Single();
+            EtoEvents.SelectRows(grid, 0);
+            Button(window, NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_IMPORT).PerformClick();
+            Assert.Empty(grid.DataStore);
+            window.Close();
         }
 
         [Fact]
