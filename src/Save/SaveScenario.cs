@@ -253,7 +253,7 @@ namespace CalleVik.Save{
 
         // Threadsafe ExpireSolution
         private void ScheduleSolution (){
-            Instances.ActiveCanvas.Document.ScheduleSolution (1, new GH_Document.GH_ScheduleDelegate (ExpireComponent));
+            OnPingDocument()?.ScheduleSolution (1, new GH_Document.GH_ScheduleDelegate (ExpireComponent));
         }
 
         /// <summary>

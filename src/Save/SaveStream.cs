@@ -524,7 +524,7 @@ namespace CalleVik.Save
         }
         private void AutoUpdateSelectConnector()
         {
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, doc => ExpireSolution(false));
+            OnPingDocument()?.ScheduleSolution(1, doc => ExpireSolution(false));
         }
     }
 }
