@@ -369,8 +369,10 @@ namespace CalleVik.Save
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetStatus(ex.Message);
+                    _cloudCloudDialog.Enabled = true;
                 }
             else
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Lang.Logon);
@@ -392,8 +394,10 @@ namespace CalleVik.Save
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetStatus(ex.Message);
+                    _cloudCloudDialog.Enabled = true;
                 }
             else
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Lang.Logon);
@@ -415,8 +419,10 @@ namespace CalleVik.Save
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetStatus(ex.Message);
+                    _cloudCloudDialog.Enabled = true;
                 }
             else
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Lang.Logon);
@@ -478,8 +484,10 @@ namespace CalleVik.Save
                             else
                                 _cloudCloudDialog.Enabled = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            SetStatus(ex.Message);
+                            _cloudCloudDialog.Enabled = true;
                         }
                     }
                     else
@@ -516,7 +524,7 @@ namespace CalleVik.Save
         }
         private void AutoUpdateSelectConnector()
         {
-            Instances.ActiveCanvas.Document.ScheduleSolution(1, doc => ExpireSolution(false));
+            OnPingDocument()?.ScheduleSolution(1, doc => ExpireSolution(false));
         }
     }
 }
