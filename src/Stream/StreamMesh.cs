@@ -235,7 +235,12 @@ namespace CalleVik.Stream {
       return string.Format(Text.PackCreate, ((Utils.TypeFlag) Type).ToString(), Create?.Count.ToString() ?? Text.Unknown);
     }
 
-    public IGH_Goo Duplicate() { return Clone(); }
+    public IGH_Goo Duplicate() {
+      var copy = Clone();
+      copy.Create = Create == null ? null : new List<IStream>(Create);
+      copy.Expire = (int[]) Expire?.Clone();
+      return copy;
+    }
 
     /// <summary>
     /// Copies header fields only: Create starts empty and Expire is not carried over, so the copy

@@ -70,6 +70,7 @@ namespace CalleVik.Stream
             for (int i = 0; i < this.Forward.Length; i++) this.Name = this.Name * Utils.Prime + this.Forward[i].GetHashCode();
             for (int i = 0; i < this.Upward.Length; i++) this.Name = this.Name * Utils.Prime + this.Upward[i].GetHashCode();
             this.Name = this.Name * Utils.Prime + this.FOV.GetHashCode();
+            this.Name = this.Name * Utils.Prime + this.Scale.GetHashCode();
 
             this.Name = this.Name * Utils.Prime + this.Action;
             this.Name = this.Name * Utils.Prime + this.Duration.GetHashCode();

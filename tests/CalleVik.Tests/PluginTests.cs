@@ -37,7 +37,11 @@ namespace CalleVik.Tests
                     new StreamCommand { Name = 3, Command = "hi" },
                     new StreamSequence { Name = 4 },
                 },
+                Expire = new[] { 9 },
             };
+            var duplicate = (StreamPack)pack.Duplicate();
+            Assert.Equal(pack.Create, duplicate.Create);
+            Assert.Equal(new[] { 9 }, duplicate.Expire);
 
             var copy = MessagePackSerializer.Deserialize<StreamPack>(MessagePackSerializer.Serialize(pack));
 
