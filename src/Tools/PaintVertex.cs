@@ -76,12 +76,12 @@ namespace CalleVik.Tools
 
                         // GetMaterial(true) asks for the front material; its table index is then
                         // used to look the material up again.
-                        matIndex = rObject.GetMaterial(true).Index;
+                        matIndex = rObject?.GetMaterial(true).Index ?? -1;
                         
                         // get material and search for diffuse texture
                         Material rMat = matTable.FindIndex(matIndex);
 
-                        if (rMat is not null && rMat.IsValid && rMat.GetBitmapTexture() is Texture tex)
+                        if (rObject is not null && rMat is not null && rMat.IsValid && rMat.GetBitmapTexture() is Texture tex)
                         {
                             if(tex is not null && tex.IsValid)
                             {
@@ -96,8 +96,7 @@ namespace CalleVik.Tools
 
                                 if (path is not null)
                                 {
-                                    var bitmap = System.Drawing.Image.FromFile(path);
-
+                                    using (var bitmap = System.Drawing.Image.FromFile(path))
                                     if (bitmap is not null)
                                     {
                                         // The UVW transform of the chosen mapping is passed on so
@@ -158,7 +157,7 @@ namespace CalleVik.Tools
         /// </summary>
         private void UpdateSolution()
         {
-            Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
+            OnPingDocument()?.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
         }
 
         private void ScheduleCallback(GH_Document doc)

@@ -31,8 +31,8 @@ namespace CalleVik.Tools
         }
 
         /// <summary>
-        /// Keeps each point with probability equal to the threshold, so a threshold of 0.5 keeps
-        /// roughly half of the points.
+        /// Drops each point with probability equal to the threshold, so a threshold of 0 keeps every
+        /// point and 0.5 keeps roughly half of them.
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -62,7 +62,7 @@ namespace CalleVik.Tools
             {
                 // Each point gets one draw in index order, so kept points keep their original
                 // order and their colours.
-                if (rand.NextDouble() < threshold)
+                if (rand.NextDouble() >= threshold)
                 {
                     var currentP = pointCloud[i];
 

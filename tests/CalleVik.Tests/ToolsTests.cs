@@ -71,8 +71,8 @@ namespace CalleVik.Tests
         public void ReducePointCloudKeepsPointsByTheSeededThreshold()
         {
             var cloud = RandomCloud(1000);
-            Assert.Equal(1000, Cloud(Solve<ReducePointCloud>(cloud, 1.0)).Count);
-            Assert.Equal(0, Cloud(Solve<ReducePointCloud>(cloud, 0.0)).Count);
+            Assert.Equal(1000, Cloud(Solve<ReducePointCloud>(cloud, 0.0)).Count);
+            Assert.Equal(0, Cloud(Solve<ReducePointCloud>(cloud, 1.0)).Count);
             var half = Cloud(Solve<ReducePointCloud>(cloud, 0.5)).Count;
             Assert.InRange(half, 400, 600);
             Assert.Equal(half, Cloud(Solve<ReducePointCloud>(cloud, 0.5)).Count);
