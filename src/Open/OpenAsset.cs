@@ -50,6 +50,7 @@ namespace CalleVik.Open
 		{
 			List<StreamPack> packs;
 			List<string> paths = new List<string> { };
+			if (connector != null) { connector.OnSync -= HandleSync; }
 			if (!DA.GetData(0, ref connector)) { return; }
 			if (!DA.GetDataList(1, paths)) { return; }
 			if (connector != null && connector.HaveLogin())
@@ -119,28 +120,31 @@ namespace CalleVik.Open
 		}
 		/// <summary>
 		/// Storing pushFlag on removal keeps the setting when the component is added back later,
-		/// for example through undo.
+		/// for example through undo; the sync handler leaves the connector until a solution adds it back.
 		/// </summary>
-		public override void RemovedFromDocument(GH_Document document) { base.SetValue(g.dc.brs(), pushFlag); }
+		public override void RemovedFromDocument(GH_Document document) { base.SetValue(g.dc.brs(), pushFlag); if (connector != null) { connector.OnSync -= HandleSync; } }
 		public override bool AppendMenuItems(ToolStripDropDown menu)
 		{
 			base.Menu_AppendRuntimeMessages(menu);
 			if (IsReady())
 			{
-				// While publishing is locked the menu shows no actions, so the lock can only be
-				// cleared through a component refresh path.
+				// While publishing is locked the menu shows only the lock item, so the lock can be
+				// cleared again.
 				if (locked == false)
 				{
 					Menu_AppendCustomItem(menu, Utils.CreateHeader(g.dc.bmn()));
 					Menu_AppendItem(menu, g.dc.bry(), OnUpdateClicked, true).Image = j.bu.bah();
 					Menu_AppendItem(menu, g.dc.brz(), OnPushClicked, true).Image = j.bu.bac();
 					Menu_AppendSeparator(menu);
-					ToolStripMenuItem lockItem = Menu_AppendItem(menu, g.dc.bvu());
-					lockItem.ToolTipText = g.dc.cfl();
-					lockItem.Image = j.bu.ayz();
-					lockItem.CheckOnClick = true;
-					lockItem.Checked = locked;
-					lockItem.CheckedChanged += (object sender, EventArgs e) => { locked = lockItem.Checked; ScheduleRefresh(); };
+				}
+				ToolStripMenuItem lockItem = Menu_AppendItem(menu, g.dc.bvu());
+				lockItem.ToolTipText = g.dc.cfl();
+				lockItem.Image = j.bu.ayz();
+				lockItem.CheckOnClick = true;
+				lockItem.Checked = locked;
+				lockItem.CheckedChanged += (object sender, EventArgs e) => { locked = lockItem.Checked; ScheduleRefresh(); };
+				if (locked == false)
+				{
 					ToolStripMenuItem pushItem = Menu_AppendItem(menu, g.dc.bsa());
 					pushItem.ToolTipText = g.dc.bsb();
 					pushItem.Image = j.bu.bak();
@@ -160,7 +164,7 @@ namespace CalleVik.Open
 		/// Expiring from a scheduled callback instead of inside the event handler avoids starting a
 		/// new solution while one may still be running.
 		/// </summary>
-		private void ScheduleRefresh() { Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate((GH_Document doc) => { ExpireSolution(false); })); }
+		private void ScheduleRefresh() { OnPingDocument()?.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate((GH_Document doc) => { ExpireSolution(false); })); }
 		private void OnUpdateClicked(object sender, EventArgs e) { actionFlag = Utils.ActionFlag.UPDATE; ScheduleRefresh(); }
 		private void OnPushClicked(object sender, EventArgs e) { actionFlag = Utils.ActionFlag.PUSH; ScheduleRefresh(); }
 		private void HandleSync(object sender, Stream.SyncEventArgs e)

@@ -216,6 +216,22 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void AssetLockCanBeTurnedOffAgain()
+		{
+			var (doc, comp, listener, _) = Setup<OpenAsset>();
+			using (listener)
+			{
+				comp.Params.Input[1].SetPersistentData("asset.txt");
+				doc.NewSolution(false);
+				((ToolStripMenuItem)TestHost.MenuItem(comp, g.dc.bvu())).PerformClick();
+				var lockItem = (ToolStripMenuItem)TestHost.MenuItem(comp, g.dc.bvu());
+				Assert.True(lockItem.Checked);
+				lockItem.PerformClick();
+				Assert.False(((ToolStripMenuItem)TestHost.MenuItem(comp, g.dc.bvu())).Checked);
+			}
+		}
+
+		[Fact]
 		public void RecordTwoSolvesGivesSequenceThatSurvivesWriteRead()
 		{
 			var (doc, comp, listener, _) = Setup<PublishMesh>();
