@@ -418,14 +418,6 @@ namespace CalleVik.Tests
 			}
 		}
 
-		/// <summary>A surface that is not planar.</summary>
-		class CurvedSurface : Surface
-		{
-			public override bool Transform(Transform xform) => true;
-			public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Point3d.Origin, new Point3d(1, 1, 1));
-			public override GeometryBase Duplicate() => new CurvedSurface();
-		}
-
 		[Fact]
 		public void AnimationSkipsACurvedSurfaceFrame()
 		{
@@ -433,7 +425,7 @@ namespace CalleVik.Tests
 			using (listener)
 			{
 				var comp = Place<PublishAnimation>(doc, connect);
-				comp.Params.Input[1].SetPersistentData(XY(0), new Grasshopper.Kernel.Types.GH_Surface(new CurvedSurface()), XY(1), XY(2));
+				comp.Params.Input[1].SetPersistentData(XY(0), new Grasshopper.Kernel.Types.GH_Surface(new Curved()), XY(1), XY(2));
 
 				doc.NewSolution(false);
 
