@@ -14,6 +14,8 @@ using CalleVik.Connection.UI;
 using System.Drawing;
 using Utils = CalleVik.Utils;
 using System.Security;
+using System.Security.Cryptography;
+using System.Text;
 using System.Diagnostics;
 
 namespace CalleVik.Connection
@@ -87,7 +89,7 @@ namespace CalleVik.Connection
             Utils.Doc = Rhino.RhinoDoc.ActiveDoc;
 
             connector.UserName = GetValue(Lang.Txt.UserName, connector.DefaultUserName);
-            connector.Password = GetValue(Lang.Txt.Password, connector.DefaultPassword);
+            connector.Password = UnprotectPassword(GetValue(Lang.Txt.Password, connector.DefaultPassword));
             connector.DomainIndex = GetValue(Lang.Txt.DomainIndex, 0);
             connector.SubTopic = GetValue(Lang.Txt.OtherParams[17], null);
 
@@ -363,7 +365,7 @@ namespace CalleVik.Connection
                             if (!string.IsNullOrEmpty(input) && input != Lang.Txt.Password && input != Lang.Txt.PasswordSaved)
                             {
                                 connector.Password = input;
-                                SetValue(Lang.Txt.Password, input);
+                                SetValue(Lang.Txt.Password, ProtectPassword(input));
                             }
                         }, false);
                         passInterface.ToolTipText = Lang.Txt.PassInput;
@@ -440,6 +442,23 @@ namespace CalleVik.Connection
         private void UpdateDisplay()
         {
             Instances.ActiveCanvas.Document?.ScheduleSolution(1, (_) => ExpireSolution(false));
+        }
+        // The saved document keeps the password encrypted for the current user (DPAPI), never in plain text.
+        private static string ProtectPassword(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+        private static string UnprotectPassword(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                // the default password, or one kept in plain text
+                return stored;
+            }
         }
     }
 }

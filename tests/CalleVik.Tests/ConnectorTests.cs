@@ -72,6 +72,25 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void ConnectGlobalSavesATypedPasswordEncryptedAndLogsInAfterReopening()
+		{
+			TestHost.StartService();
+			var connect = TestHost.Place<ConnectGlobal>(TestHost.NewDocument());
+			TestHost.MenuItem(connect, Lang.Txt.UserName).Text = "anna";
+			TestHost.MenuItem(connect, Lang.Txt.Password).Text = "anna-pass";
+			var saved = new GH_IO.Serialization.GH_LooseChunk("connect");
+			connect.Write(saved);
+			Assert.DoesNotContain("anna-pass", Encoding.UTF8.GetString(saved.GetByteArray("ValueTable")));
+
+			var reopened = new ConnectGlobal();
+			reopened.Read(saved);
+			var doc = TestHost.NewDocument();
+			doc.AddObject(reopened, false);
+			doc.NewSolution(false);
+			Assert.Equal("anna", TestHost.ConnectorOf(reopened).CurrentUser);
+		}
+
+		[Fact]
 		public void ConnectGlobalWithWrongPasswordStaysLoggedOutWithWarning()
 		{
 			var doc = TestHost.NewDocument();
