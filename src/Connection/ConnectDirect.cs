@@ -27,7 +27,7 @@ namespace CalleVik.Connection
 
 		private readonly string mOwner = Utils.CreateOwner();
 
-		private readonly System.Timers.Timer mChangeTimer = new System.Timers.Timer();
+		private System.Timers.Timer mChangeTimer;
 		private readonly StreamUser mStreamUser = new StreamUser();
 		private ActionFlag mAction;
 
@@ -73,6 +73,7 @@ namespace CalleVik.Connection
 
 			mConnector.OnConnect += OnConnect;
 
+			mChangeTimer = new System.Timers.Timer();
 			mChangeTimer.Elapsed += OnChangeTimer;
 			mChangeTimer.Interval = 250;
 

@@ -31,7 +31,7 @@ namespace CalleVik.Connection
         private Vector3d lastCameraUp;
         private readonly Connector connector = new Connector(false);
         private readonly string owner = Utils.CreateOwner();
-        private readonly System.Timers.Timer timer = new System.Timers.Timer();
+        private System.Timers.Timer timer;
         private readonly StreamUser user = new StreamUser();
 
         public ConnectGlobal()
@@ -100,6 +100,7 @@ namespace CalleVik.Connection
 
             connector.OnLogin += OnLogin;
             connector.OnConnect += OnConnect;
+            timer = new System.Timers.Timer();
             timer.Elapsed += OnTimeUp;
             timer.Interval = 250;
 

@@ -68,6 +68,15 @@ namespace CalleVik.Tests
 				var bye = NextWhere(listener, Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.DISCONNECT);
 				Assert.Null(bye.Create);
 				Assert.False(connector.HaveConnection());
+
+				// Deleted and restored by undo, it connects and the timer sends the camera again.
+				doc.RemoveObject(connect, false);
+				doc.AddObject(connect, false);
+				TestHost.Toggle(connect, 0, true);
+				doc.NewSolution(false);
+				Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetCameraLocation(new Point3d(4, 5, 6), false);
+				Assert.NotNull(NextWhere(listener, Lang.Txt.CallevikStreamTopic, p => p.Create != null && ((StreamUser)p.Create.Single()).Position[0] == 4));
+				doc.RemoveObject(connect, false);
 			}
 		}
 
@@ -140,6 +149,11 @@ namespace CalleVik.Tests
 					doc.RemoveObject(direct, false);
 					Assert.Null(viewer.Next(Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.DISCONNECT).Create);
 				}
+
+				// Restored by undo (the only one now), it starts the broker and its timer again.
+				doc.RemoveObject(second, false);
+				doc.AddObject(direct, false);
+				Assert.Empty(direct.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 			}
 			finally
 			{
