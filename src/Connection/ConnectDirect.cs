@@ -30,6 +30,7 @@ namespace CalleVik.Connection
 		private System.Timers.Timer mChangeTimer;
 		private readonly StreamUser mStreamUser = new StreamUser();
 		private ActionFlag mAction;
+		private readonly object mSendLock = new object();
 
 		private bool mPoint = false;
 		private bool mFollow = false;
@@ -59,7 +60,8 @@ namespace CalleVik.Connection
 			DA.GetData(0, ref mPoint);
 			DA.GetData(1, ref mFollow);
 
-			SendView(true);
+			lock (mSendLock)
+				SendView(true);
 
 			DA.SetData(0, mConnector);
 		}
@@ -133,7 +135,8 @@ namespace CalleVik.Connection
 
 		private void OnConnect(object sender, EventArgs e)
 		{
-			Connect();
+			lock (mSendLock)
+				Connect();
 			mChangeTimer.Start();
 
 			OnPingDocument();
@@ -141,7 +144,8 @@ namespace CalleVik.Connection
 
 		private void OnChangeTimer(object sender, ElapsedEventArgs e)
 		{
-			SendView();
+			lock (mSendLock)
+				SendView();
 		}
 
 		private void Connect()
@@ -158,7 +162,8 @@ namespace CalleVik.Connection
 		private void Disconnect()
 		{
 			mChangeTimer.Stop();
-			Goodbye();
+			lock (mSendLock)
+				Goodbye();
 			mConnector.DisconnectMQTTNet();
 		}
 

@@ -33,6 +33,7 @@ namespace CalleVik.Connection
         private readonly string owner = Utils.CreateOwner();
         private System.Timers.Timer timer;
         private readonly StreamUser user = new StreamUser();
+        private readonly object userLock = new object();
 
         public ConnectGlobal()
             : base(Lang.Txt.Connector,
@@ -80,7 +81,10 @@ namespace CalleVik.Connection
                 DisconnectMQ();
             }
 
-            PublishCameraPosition(true);
+            lock (userLock)
+            {
+                PublishCameraPosition(true);
+            }
 
             DA.SetData(0, connector);
         }
@@ -140,7 +144,10 @@ namespace CalleVik.Connection
         }
         private void OnConnect(object sender, EventArgs e)
         {
-            CreateUserConnectStream();
+            lock (userLock)
+            {
+                CreateUserConnectStream();
+            }
             timer.Start();
             UpdateDisplay();
         }
@@ -160,7 +167,10 @@ namespace CalleVik.Connection
         }
         private void OnTimeUp(object sender, ElapsedEventArgs e)
         {
-            PublishCameraPosition();
+            lock (userLock)
+            {
+                PublishCameraPosition();
+            }
         }
         private void CreateUserConnectStream()
         {
@@ -175,7 +185,10 @@ namespace CalleVik.Connection
         private void DisconnectMQ()
         {
             timer.Stop();
-            CreateUserDisconnectSteam();
+            lock (userLock)
+            {
+                CreateUserDisconnectSteam();
+            }
 
             connector.DisconnectRabbitMQ();
         }
