@@ -328,11 +328,19 @@ namespace CalleVik.Connection
                     }
 
                     Menu_AppendCustomItem(menu, Utils.CreateHeader(Lang.Txt.TopicHeader));
-                    connector.GetRegex(Utils.RegexFlag.TOPIC);
+                    var topicRegex = connector.GetRegex(Utils.RegexFlag.TOPIC);
                     var topicInterface = Menu_AppendTextItem(menu, connector.SubTopic, null, (sender, input) =>
                     {
-                        connector.SubTopic = input.Trim().ToLower();
-                        SetValue(Lang.Txt.OtherParams[17], input.Trim().ToLower());
+                        if (input.Trim().Length == 0 || topicRegex.Matches(input.Trim().ToLower()).Count == 1)
+                        {
+                            connector.SubTopic = input.Trim().ToLower();
+                            SetValue(Lang.Txt.OtherParams[17], input.Trim().ToLower());
+                            sender.TextBoxItem.ForeColor = System.Drawing.Color.Black;
+                        }
+                        else
+                        {
+                            sender.TextBoxItem.ForeColor = System.Drawing.Color.Orange;
+                        }
                     }, false);
                     topicInterface.ToolTipText = Lang.Txt.TopicMenuInput;
                     topicInterface.LostFocus += (sender, e) =>
