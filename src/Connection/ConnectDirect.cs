@@ -265,8 +265,7 @@ namespace CalleVik.Connection
 
 		private void OnPingDocument()
 		{
-			if (Instances.ActiveCanvas.Document != null)
-				Instances.ActiveCanvas.Document.ScheduleSolution(1, Solution);
+			base.OnPingDocument()?.ScheduleSolution(1, Solution);
 		}
 
 		private void Solution(GH_Document doc)

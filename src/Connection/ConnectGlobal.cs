@@ -463,7 +463,7 @@ namespace CalleVik.Connection
 
         private void UpdateDisplay()
         {
-            Instances.ActiveCanvas.Document?.ScheduleSolution(1, (_) => ExpireSolution(false));
+            OnPingDocument()?.ScheduleSolution(1, (_) => ExpireSolution(false));
         }
         // The saved document keeps the password encrypted for the current user (DPAPI), never in plain text.
         private static string ProtectPassword(string password)
