@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
 using MQTTnet.Internal;
@@ -28,6 +29,7 @@ namespace CalleVik.MQ
 			{
 				var _optionsBuilder = new MqttServerOptionsBuilder()
 										.WithDefaultEndpoint()
+										.WithDefaultEndpointPort(port)
 										.WithMaxPendingMessagesPerClient(1000);
 				var _options = _optionsBuilder.Build();
 
@@ -47,7 +49,7 @@ namespace CalleVik.MQ
 			}
 			catch (Exception _e)
 			{
-
+				OnServerMessage?.Invoke(_e.Message, 0);
 			}
 
 			return false;
@@ -95,7 +97,7 @@ namespace CalleVik.MQ
 
 		private Task ClientConnected(ClientConnectedEventArgs args)
 		{
-			mClientNum++;
+			Interlocked.Increment(ref mClientNum);
 
 			OnServerMessage?.Invoke(GIVE.cfp() + mClientNum.ToString(), 1);
 
@@ -104,7 +106,7 @@ namespace CalleVik.MQ
 
 		private Task ClientDisconnected(ClientDisconnectedEventArgs args)
 		{
-			mClientNum--;
+			Interlocked.Decrement(ref mClientNum);
 
 			OnServerMessage?.Invoke(GIVE.cfp() + mClientNum.ToString(), 1);
 

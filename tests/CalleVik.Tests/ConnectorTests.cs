@@ -163,6 +163,22 @@ namespace CalleVik.Tests
 		}
 
 		[Fact]
+		public void MqttServerListensOnTheGivenPort()
+		{
+			var port = TestHost.FreePort();
+			var server = new CalleVik.MQ.MQTTNetServer();
+			Assert.True(server.Connect(port).Result);
+			try
+			{
+				using (new TcpClient("127.0.0.1", port)) { }
+			}
+			finally
+			{
+				server.Disconnect().Wait();
+			}
+		}
+
+		[Fact]
 		public void PublishOverTheLimitFlagsItAndStopsSending()
 		{
 			var doc = TestHost.NewDocument();
