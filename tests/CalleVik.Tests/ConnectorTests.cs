@@ -298,6 +298,8 @@ namespace CalleVik.Tests
 			while (true)
 			{
 				int header = stream.ReadByte(), length = 0, shift = 0, b;
+				if (header < 0)
+					throw new System.IO.EndOfStreamException("the broker closed the connection");
 				do
 				{
 					b = stream.ReadByte();
