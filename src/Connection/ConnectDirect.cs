@@ -27,9 +27,10 @@ namespace CalleVik.Connection
 
 		private readonly string mOwner = Utils.CreateOwner();
 
-		private readonly System.Timers.Timer mChangeTimer = new System.Timers.Timer();
+		private System.Timers.Timer mChangeTimer;
 		private readonly StreamUser mStreamUser = new StreamUser();
 		private ActionFlag mAction;
+		private readonly object mSendLock = new object();
 
 		private bool mPoint = false;
 		private bool mFollow = false;
@@ -59,7 +60,8 @@ namespace CalleVik.Connection
 			DA.GetData(0, ref mPoint);
 			DA.GetData(1, ref mFollow);
 
-			SendView(true);
+			lock (mSendLock)
+				SendView(true);
 
 			DA.SetData(0, mConnector);
 		}
@@ -73,6 +75,7 @@ namespace CalleVik.Connection
 
 			mConnector.OnConnect += OnConnect;
 
+			mChangeTimer = new System.Timers.Timer();
 			mChangeTimer.Elapsed += OnChangeTimer;
 			mChangeTimer.Interval = 250;
 
@@ -132,7 +135,8 @@ namespace CalleVik.Connection
 
 		private void OnConnect(object sender, EventArgs e)
 		{
-			Connect();
+			lock (mSendLock)
+				Connect();
 			mChangeTimer.Start();
 
 			OnPingDocument();
@@ -140,7 +144,8 @@ namespace CalleVik.Connection
 
 		private void OnChangeTimer(object sender, ElapsedEventArgs e)
 		{
-			SendView();
+			lock (mSendLock)
+				SendView();
 		}
 
 		private void Connect()
@@ -157,7 +162,8 @@ namespace CalleVik.Connection
 		private void Disconnect()
 		{
 			mChangeTimer.Stop();
-			Goodbye();
+			lock (mSendLock)
+				Goodbye();
 			mConnector.DisconnectMQTTNet();
 		}
 
@@ -259,8 +265,7 @@ namespace CalleVik.Connection
 
 		private void OnPingDocument()
 		{
-			if (Instances.ActiveCanvas.Document != null)
-				Instances.ActiveCanvas.Document.ScheduleSolution(1, Solution);
+			base.OnPingDocument()?.ScheduleSolution(1, Solution);
 		}
 
 		private void Solution(GH_Document doc)

@@ -14,6 +14,8 @@ using CalleVik.Connection.UI;
 using System.Drawing;
 using Utils = CalleVik.Utils;
 using System.Security;
+using System.Security.Cryptography;
+using System.Text;
 using System.Diagnostics;
 
 namespace CalleVik.Connection
@@ -29,8 +31,9 @@ namespace CalleVik.Connection
         private Vector3d lastCameraUp;
         private readonly Connector connector = new Connector(false);
         private readonly string owner = Utils.CreateOwner();
-        private readonly System.Timers.Timer timer = new System.Timers.Timer();
+        private System.Timers.Timer timer;
         private readonly StreamUser user = new StreamUser();
+        private readonly object userLock = new object();
 
         public ConnectGlobal()
             : base(Lang.Txt.Connector,
@@ -78,7 +81,10 @@ namespace CalleVik.Connection
                 DisconnectMQ();
             }
 
-            PublishCameraPosition(true);
+            lock (userLock)
+            {
+                PublishCameraPosition(true);
+            }
 
             DA.SetData(0, connector);
         }
@@ -87,7 +93,7 @@ namespace CalleVik.Connection
             Utils.Doc = Rhino.RhinoDoc.ActiveDoc;
 
             connector.UserName = GetValue(Lang.Txt.UserName, connector.DefaultUserName);
-            connector.Password = GetValue(Lang.Txt.Password, connector.DefaultPassword);
+            connector.Password = UnprotectPassword(GetValue(Lang.Txt.Password, connector.DefaultPassword));
             connector.DomainIndex = GetValue(Lang.Txt.DomainIndex, 0);
             connector.SubTopic = GetValue(Lang.Txt.OtherParams[17], null);
 
@@ -98,6 +104,7 @@ namespace CalleVik.Connection
 
             connector.OnLogin += OnLogin;
             connector.OnConnect += OnConnect;
+            timer = new System.Timers.Timer();
             timer.Elapsed += OnTimeUp;
             timer.Interval = 250;
 
@@ -137,7 +144,10 @@ namespace CalleVik.Connection
         }
         private void OnConnect(object sender, EventArgs e)
         {
-            CreateUserConnectStream();
+            lock (userLock)
+            {
+                CreateUserConnectStream();
+            }
             timer.Start();
             UpdateDisplay();
         }
@@ -157,7 +167,10 @@ namespace CalleVik.Connection
         }
         private void OnTimeUp(object sender, ElapsedEventArgs e)
         {
-            PublishCameraPosition();
+            lock (userLock)
+            {
+                PublishCameraPosition();
+            }
         }
         private void CreateUserConnectStream()
         {
@@ -172,7 +185,10 @@ namespace CalleVik.Connection
         private void DisconnectMQ()
         {
             timer.Stop();
-            CreateUserDisconnectSteam();
+            lock (userLock)
+            {
+                CreateUserDisconnectSteam();
+            }
 
             connector.DisconnectRabbitMQ();
         }
@@ -312,11 +328,19 @@ namespace CalleVik.Connection
                     }
 
                     Menu_AppendCustomItem(menu, Utils.CreateHeader(Lang.Txt.TopicHeader));
-                    connector.GetRegex(Utils.RegexFlag.TOPIC);
+                    var topicRegex = connector.GetRegex(Utils.RegexFlag.TOPIC);
                     var topicInterface = Menu_AppendTextItem(menu, connector.SubTopic, null, (sender, input) =>
                     {
-                        connector.SubTopic = input.Trim().ToLower();
-                        SetValue(Lang.Txt.OtherParams[17], input.Trim().ToLower());
+                        if (input.Trim().Length == 0 || topicRegex.Matches(input.Trim().ToLower()).Count == 1)
+                        {
+                            connector.SubTopic = input.Trim().ToLower();
+                            SetValue(Lang.Txt.OtherParams[17], input.Trim().ToLower());
+                            sender.TextBoxItem.ForeColor = System.Drawing.Color.Black;
+                        }
+                        else
+                        {
+                            sender.TextBoxItem.ForeColor = System.Drawing.Color.Orange;
+                        }
                     }, false);
                     topicInterface.ToolTipText = Lang.Txt.TopicMenuInput;
                     topicInterface.LostFocus += (sender, e) =>
@@ -363,7 +387,7 @@ namespace CalleVik.Connection
                             if (!string.IsNullOrEmpty(input) && input != Lang.Txt.Password && input != Lang.Txt.PasswordSaved)
                             {
                                 connector.Password = input;
-                                SetValue(Lang.Txt.Password, input);
+                                SetValue(Lang.Txt.Password, ProtectPassword(input));
                             }
                         }, false);
                         passInterface.ToolTipText = Lang.Txt.PassInput;
@@ -439,7 +463,24 @@ namespace CalleVik.Connection
 
         private void UpdateDisplay()
         {
-            Instances.ActiveCanvas.Document?.ScheduleSolution(1, (_) => ExpireSolution(false));
+            OnPingDocument()?.ScheduleSolution(1, (_) => ExpireSolution(false));
+        }
+        // The saved document keeps the password encrypted for the current user (DPAPI), never in plain text.
+        private static string ProtectPassword(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+        private static string UnprotectPassword(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                // the default password, or one kept in plain text
+                return stored;
+            }
         }
     }
 }

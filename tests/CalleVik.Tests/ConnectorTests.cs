@@ -68,7 +68,35 @@ namespace CalleVik.Tests
 				var bye = NextWhere(listener, Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.DISCONNECT);
 				Assert.Null(bye.Create);
 				Assert.False(connector.HaveConnection());
+
+				// Deleted and restored by undo, it connects and the timer sends the camera again.
+				doc.RemoveObject(connect, false);
+				doc.AddObject(connect, false);
+				TestHost.Toggle(connect, 0, true);
+				doc.NewSolution(false);
+				Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.SetCameraLocation(new Point3d(4, 5, 6), false);
+				Assert.NotNull(NextWhere(listener, Lang.Txt.CallevikStreamTopic, p => p.Create != null && ((StreamUser)p.Create.Single()).Position[0] == 4));
+				doc.RemoveObject(connect, false);
 			}
+		}
+
+		[Fact]
+		public void ConnectGlobalSavesATypedPasswordEncryptedAndLogsInAfterReopening()
+		{
+			TestHost.StartService();
+			var connect = TestHost.Place<ConnectGlobal>(TestHost.NewDocument());
+			TestHost.MenuItem(connect, Lang.Txt.UserName).Text = "anna";
+			TestHost.MenuItem(connect, Lang.Txt.Password).Text = "anna-pass";
+			var saved = new GH_IO.Serialization.GH_LooseChunk("connect");
+			connect.Write(saved);
+			Assert.DoesNotContain("anna-pass", Encoding.UTF8.GetString(saved.GetByteArray("ValueTable")));
+
+			var reopened = new ConnectGlobal();
+			reopened.Read(saved);
+			var doc = TestHost.NewDocument();
+			doc.AddObject(reopened, false);
+			doc.NewSolution(false);
+			Assert.Equal("anna", TestHost.ConnectorOf(reopened).CurrentUser);
 		}
 
 		[Fact]
@@ -121,11 +149,32 @@ namespace CalleVik.Tests
 					doc.RemoveObject(direct, false);
 					Assert.Null(viewer.Next(Lang.Txt.CallevikStreamTopic, p => p.Action == (byte)ActionFlag.DISCONNECT).Create);
 				}
+
+				// Restored by undo (the only one now), it starts the broker and its timer again.
+				doc.RemoveObject(second, false);
+				doc.AddObject(direct, false);
+				Assert.Empty(direct.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 			}
 			finally
 			{
 				doc.RemoveObject(direct, false);
 				doc.RemoveObject(second, false);
+			}
+		}
+
+		[Fact]
+		public void MqttServerListensOnTheGivenPort()
+		{
+			var port = TestHost.FreePort();
+			var server = new CalleVik.MQ.MQTTNetServer();
+			Assert.True(server.Connect(port).Result);
+			try
+			{
+				using (new TcpClient("127.0.0.1", port)) { }
+			}
+			finally
+			{
+				server.Disconnect().Wait();
 			}
 		}
 
@@ -249,6 +298,8 @@ namespace CalleVik.Tests
 			while (true)
 			{
 				int header = stream.ReadByte(), length = 0, shift = 0, b;
+				if (header < 0)
+					throw new System.IO.EndOfStreamException("the broker closed the connection");
 				do
 				{
 					b = stream.ReadByte();
