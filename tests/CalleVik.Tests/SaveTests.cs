@@ -328,6 +328,7 @@ namespace CalleVik.Tests
                 var window = Window(g.TopicLoadGoCloudMessage);
                 var grids = window.Children.OfType<GridView>().ToArray();
                 var box = window.Children.OfType<TextBox>().Single();
+                Until(() => window.Enabled); // the search on opening ends before the user types
                 box.Text = owner.Topic;
                 EtoEvents.KeyDown(box, Keys.Enter);
                 Until(() => grids[0].DataStore.Cast<Publish.CloudItem>().Any(c => c.File == "hall"));
@@ -370,6 +371,7 @@ namespace CalleVik.Tests
             var window = Window(g.TopicLoadGoCloudMessage);
             var grids = window.Children.OfType<GridView>().ToArray();
             var box = window.Children.OfType<TextBox>().Single();
+            Until(() => window.Enabled);
             box.Text = owner.Topic;
             EtoEvents.KeyDown(box, Keys.Enter);
             Until(() => grids[0].DataStore.Cast<Publish.CloudItem>().Any(c => c.File == "hall"));

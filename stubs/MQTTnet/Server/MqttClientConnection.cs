@@ -22,6 +22,8 @@ namespace MQTTnet.Server
 		private readonly SemaphoreSlim mSignal = new SemaphoreSlim(0);
 		private ushort mPacketId;
 		private bool mClosed;
+		private bool mWriting;
+		private bool mDraining;
 
 		public MqttClientConnection(MqttServer server, TcpClient tcp)
 		{
@@ -42,6 +44,7 @@ namespace MQTTnet.Server
 				if (_connect == null || _connect.Item1 >> 4 != 1 || !Connect(_connect.Item2))
 					return;
 				_connected = true;
+				mWriting = true;
 				var _writer = WriteLoop();
 				await mServer.OnConnected(this);
 				while (true)
@@ -62,13 +65,20 @@ namespace MQTTnet.Server
 			}
 		}
 
-		public void Close()
+		// With drain, the packets already queued are written first, then the connection is closed.
+		public void Close(bool drain = false)
 		{
 			lock (mPending)
 			{
 				if (mClosed)
 					return;
-				mClosed = true;
+				mDraining = drain && mWriting;
+				mClosed = !mDraining;
+			}
+			if (!mClosed)
+			{
+				mSignal.Release();
+				return;
 			}
 			mTcp.Close();
 			mSignal.Release();
@@ -226,9 +236,14 @@ namespace MQTTnet.Server
 					{
 						if (mClosed)
 							return;
-						if (mPending.Count == 0)
+						if (mPending.Count == 0 && !mDraining)
 							continue;
-						_packet = mPending.Dequeue();
+						_packet = mPending.Count == 0 ? null : mPending.Dequeue();
+					}
+					if (_packet == null)
+					{
+						Close();
+						return;
 					}
 					await mStream.WriteAsync(_packet, 0, _packet.Length);
 				}

@@ -67,7 +67,8 @@ namespace MQTTnet.Server
 			return Task.CompletedTask;
 		}
 
-		// Closes every client and returns once their disconnected events have run.
+		// Closes every client once its queued packets are written, and returns once their
+		// disconnected events have run.
 		public async Task StopAsync()
 		{
 			if (!IsStarted)
@@ -77,7 +78,7 @@ namespace MQTTnet.Server
 			mListener = null;
 			var _clients = Clients();
 			foreach (var _c in _clients)
-				_c.Close();
+				_c.Close(true);
 			await Task.WhenAll(_clients.Select(c => c.Run)).ConfigureAwait(false);
 		}
 
