@@ -152,7 +152,7 @@ namespace CalleVik.Open
 					pushItem.Checked = pushFlag;
 					// Changing the push toggle also queues a PUSH, so the new setting takes effect
 					// on the next solution.
-					pushItem.CheckedChanged += (object sender, EventArgs e) => { pushFlag = pushItem.Checked; actionFlag = Utils.ActionFlag.PUSH; ScheduleRefresh(); };
+					pushItem.CheckedChanged += (object sender, EventArgs e) => { pushFlag = pushItem.Checked; base.SetValue(g.dc.brs(), pushFlag); actionFlag = Utils.ActionFlag.PUSH; ScheduleRefresh(); };
 				}
 			}
 			else { Menu_AppendItem(menu, g.dc.cfm()).Enabled = false; }
