@@ -64,6 +64,20 @@ namespace CalleVik.Tests
             return Application.Instance.Windows.Last(w => w.Title == title && w.Visible);
         }
 
+        /// <summary>Opens the reference map and searches the topic as a user does, until its file "hall" is listed.</summary>
+        static (Window, GridView[]) SearchMap(PublishReference reference, string topic)
+        {
+            TestHost.MenuItem(reference, g.MapGridBtn).PerformClick();
+            var window = Window(g.TopicLoadGoCloudMessage);
+            var grids = window.Children.OfType<GridView>().ToArray();
+            var box = window.Children.OfType<TextBox>().Single();
+            Until(() => window.Enabled); // the search on opening ends before the user types
+            box.Text = topic;
+            EtoEvents.KeyDown(box, Keys.Enter);
+            Until(() => grids[0].DataStore.Cast<Publish.CloudItem>().Any(c => c.File == "hall"));
+            return (window, grids);
+        }
+
         static Button Button(Window window, string text)
         {
             return window.Children.OfType<Button>().First(b => b.Text == text);
@@ -324,14 +338,7 @@ namespace CalleVik.Tests
             doc.NewSolution(false);
             using (var listener = new Listener($"public.{topic}.#"))
             {
-                TestHost.MenuItem(reference, g.MapGridBtn).PerformClick();
-                var window = Window(g.TopicLoadGoCloudMessage);
-                var grids = window.Children.OfType<GridView>().ToArray();
-                var box = window.Children.OfType<TextBox>().Single();
-                Until(() => window.Enabled); // the search on opening ends before the user types
-                box.Text = owner.Topic;
-                EtoEvents.KeyDown(box, Keys.Enter);
-                Until(() => grids[0].DataStore.Cast<Publish.CloudItem>().Any(c => c.File == "hall"));
+                var (window, grids) = SearchMap(reference, owner.Topic);
 
                 EtoEvents.CellDoubleClick(grids[0], 0, 1);
                 TestHost.Settle(doc);
@@ -367,14 +374,7 @@ namespace CalleVik.Tests
             TestHost.Wire(TestHost.Connect(doc), 0, reference, 0);
             doc.NewSolution(false);
 
-            TestHost.MenuItem(reference, g.MapGridBtn).PerformClick();
-            var window = Window(g.TopicLoadGoCloudMessage);
-            var grids = window.Children.OfType<GridView>().ToArray();
-            var box = window.Children.OfType<TextBox>().Single();
-            Until(() => window.Enabled);
-            box.Text = owner.Topic;
-            EtoEvents.KeyDown(box, Keys.Enter);
-            Until(() => grids[0].DataStore.Cast<Publish.CloudItem>().Any(c => c.File == "hall"));
+            var (window, grids) = SearchMap(reference, owner.Topic);
             EtoEvents.CellDoubleClick(grids[0], 0, 1);
 
             Assert.Equal(3, grids[1].DataStore.Count());
