@@ -44,14 +44,14 @@ namespace CalleVik.Tools
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             GH_Structure<IGH_Goo> data;
-            bool res = false;
+            bool release = false;
 
             if (!DA.GetDataTree<IGH_Goo>(0, out data)) return;
 
-            // If Release is not read, res stays false and the data is held back.
-            DA.GetData(1, ref res);
+            // If Release is not read, release stays false and the data is held back.
+            DA.GetData(1, ref release);
 
-            if (res == true)
+            if (release == true)
             {
                 DA.SetDataTree(0, data);
             }
