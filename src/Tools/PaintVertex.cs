@@ -89,7 +89,7 @@ namespace CalleVik.Tools
                                // Uses the mapping of the object's first texture channel when it
                                // has one, otherwise a surface parameter mapping, so a texture can
                                // still be sampled without an explicit mapping.
-                               TextureMapping textureMappding= rObject.HasTextureMapping()? rObject.GetTextureMapping(channels[0]) : TextureMapping.CreateSurfaceParameterMapping();
+                               TextureMapping textureMapping= rObject.HasTextureMapping()? rObject.GetTextureMapping(channels[0]) : TextureMapping.CreateSurfaceParameterMapping();
 
                                // get texture file from path on hd
                                string path = tex.FileReference.FullPath;
@@ -102,7 +102,7 @@ namespace CalleVik.Tools
                                         // The UVW transform of the chosen mapping is passed on so
                                         // the bitmap is sampled with the same placement the
                                         // mapping defines.
-                                        mesh.CreateVertexColorsFromBitmap(Utils.Doc, textureMappding, textureMappding.UvwTransform, (Bitmap)bitmap);
+                                        mesh.CreateVertexColorsFromBitmap(Utils.Doc, textureMapping, textureMapping.UvwTransform, (Bitmap)bitmap);
                                     }
                                 }
                             }
