@@ -92,7 +92,7 @@ namespace CalleVik.Tools
                     if (!pointInformation.ContainsKey(voIndex))
                     {
                         // Voxel not exist yet, created now
-                        pointInformation[voIndex] = (point, (int)item.Color.R, (int)item.Color.G, (int)item.Color.B, 1);
+                        pointInformation[voIndex] = (point, item.Color.R, item.Color.G, item.Color.B, 1);
                     }
                     else
                     {
