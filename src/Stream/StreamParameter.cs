@@ -17,7 +17,7 @@ namespace CalleVik.Stream {
     [MessagePack.Key(0)]
     public int Name { get => name; set => name = value; }
     [MessagePack.Key(1)]
-    public byte Type { get => value; set => this.value = value; }
+    public byte Type { get => type; set => type = value; }
     [MessagePack.Key(2)]
     public string Nick { get => nick; set => nick = value; }
     [MessagePack.Key(3)]
@@ -30,7 +30,7 @@ namespace CalleVik.Stream {
     public int Size { get => size; set => size = value; }
 
     int name = Utils.PrimeInit; // Prevent name zero
-    byte value;
+    byte type;
     string nick = Text.VariableName;
     bool boolean;
     float flt;
