@@ -39,8 +39,8 @@ namespace CalleVik.Stream
 
     [Key(5)]
     //Field of view
-    public float[] FOV { get => fOV; set => fOV = value; }
-    float[] fOV;
+    public float[] FOV { get => fov; set => fov = value; }
+    float[] fov;
 
     [Key(6)]
     //Content scale values
