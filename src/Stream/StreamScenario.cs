@@ -50,10 +50,10 @@ namespace CalleVik.Stream {
       if (Content != null && Content.Count > 0) {
         foreach (var pack in Content) {
           if (pack.Create != null && pack.Create.Count > 0) {
-            foreach (var file in pack.Create) {
+            foreach (var stream in pack.Create) {
               // Child names are summed, so the order of records within and across packs does not
               // change the hash. Each empty pack adds 1.
-              Name += file.Name;
+              Name += stream.Name;
             }
           }
           else {
