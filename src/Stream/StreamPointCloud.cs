@@ -33,16 +33,16 @@ namespace CalleVik.Stream {
       var points = new PointCloud();
 
       // Alpha is zero both for the default white and for sent colors.
-      var defaultColor = System.Drawing.Color.FromArgb(0, 255, 255, 255);
+      var pointColor = System.Drawing.Color.FromArgb(0, 255, 255, 255);
       for (int i = 0; i < Point.Length; i += 3) {
         var p = new Point3d(Point[i] * deUnit, Point[i + 1] * deUnit, Point[i + 2] * deUnit);
         // Color is read with the same index as Point, so it must hold three ints per point,
         // matching Point's length.
         if (Color != null) {
-          defaultColor = System.Drawing.Color.FromArgb(0, Color[i], Color[i + 1], Color[i + 2]);
+          pointColor = System.Drawing.Color.FromArgb(0, Color[i], Color[i + 1], Color[i + 2]);
         }
 
-        points.Add(p, defaultColor);
+        points.Add(p, pointColor);
       }
       Geometry = points;
     }
