@@ -32,9 +32,7 @@ namespace CalleVik.Stream {
 	      for (int i = 0; i < Point.Length; i += 3) {
 	        vertices.Add(new Point3d(Point[i] * unitScale, Point[i + 1] * unitScale, Point[i + 2] * unitScale));
         }
-	      Polyline curve = new Polyline(vertices);
-          
-          Geometry = curve;
+	      Geometry = new Polyline(vertices);
 
       }
 
