@@ -74,8 +74,7 @@ namespace CalleVik.Stream {
       // Vertice holds x,y,z triples, so its length must be a multiple of three or the last read
       // goes out of range.
       for (var i = 0; i < Vertice.Length; i = i + 3) {
-        var p = new Point3d(Vertice[i], Vertice[i + 1], Vertice[i + 2]) * deUnit;
-        mesh.Vertices.Add(p);
+        mesh.Vertices.Add(new Point3d(Vertice[i], Vertice[i + 1], Vertice[i + 2]) * deUnit);
 
         // A single Color is repeated on every vertex only when no per-vertex colors were sent.
         // Index 0 is skipped, so Color is read as four values with the first ignored.
@@ -94,14 +93,12 @@ namespace CalleVik.Stream {
 
       // Texcoords
       for (var i = 0; i < Uv.Length; i = i + 2) {
-        var uv = new Point2f(Uv[i], Uv[i + 1]);
-        mesh.TextureCoordinates.Add(uv);
+        mesh.TextureCoordinates.Add(new Point2f(Uv[i], Uv[i + 1]));
       }
 
       // Normals
       for (var i = 0; i < Normal.Length; i = i + 3) {
-        var n = new Vector3d(Normal[i], Normal[i + 1], Normal[i + 2]);
-        mesh.Normals.Add(n);
+        mesh.Normals.Add(new Vector3d(Normal[i], Normal[i + 1], Normal[i + 2]));
       }
 
       // Faces are triangles only; indices refer to vertices in the order they were added above.
