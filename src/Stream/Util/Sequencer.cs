@@ -51,7 +51,7 @@ namespace CalleVik.Stream.Util
         /// Builds the output pack only once, from the first pack passed in. Later calls keep the
         /// existing clone, so packs passed afterwards never change its fields.
         /// </summary>
-        private void CreateCash(StreamPack streamPack)
+        private void CreateOutputPack(StreamPack streamPack)
         {
             if (streamPackSequence == null)
             {
@@ -77,7 +77,7 @@ namespace CalleVik.Stream.Util
         {
             if (record)
             {
-                CreateCash(saveStreamPack[0]);
+                CreateOutputPack(saveStreamPack[0]);
                 Recording = true;
 
                 streamSequence = new StreamSequence();
@@ -128,7 +128,7 @@ namespace CalleVik.Stream.Util
         /// </summary>
         public void Tick(List<StreamPack> streamContent, StreamPack saveStreamPack)
         {
-            CreateCash(saveStreamPack);
+            CreateOutputPack(saveStreamPack);
             if (Recording)
             {
                 var restart = (int)sw.ElapsedMilliseconds;
