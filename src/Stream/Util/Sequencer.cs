@@ -131,13 +131,13 @@ namespace CalleVik.Stream.Util
             CreateOutputPack(saveStreamPack);
             if (Recording)
             {
-                var restart = (int)sw.ElapsedMilliseconds;
+                var delay = (int)sw.ElapsedMilliseconds;
                 sw.Restart();
                 foreach (var content in streamContent)
                 {
-                    streamSequence.RealTime.Add(restart);
+                    streamSequence.RealTime.Add(delay);
                     streamSequence.Step.Add(content);
-                    restart = 0;
+                    delay = 0;
                 }
             }
         }
