@@ -306,10 +306,10 @@ namespace CalleVik.Stream.Util
         {
             if (reader.ItemExists(g.dc.bpn()))
             {
-                var sPackSequence = reader.GetByteArray(g.dc.bpn());
-                if (sPackSequence != null && sPackSequence.Length > 0)
+                var data = reader.GetByteArray(g.dc.bpn());
+                if (data != null && data.Length > 0)
                 {
-                    Deserialize(MessagePackSerializer.Deserialize<List<IStream>>(sPackSequence));
+                    Deserialize(MessagePackSerializer.Deserialize<List<IStream>>(data));
                 }
             }
         }
