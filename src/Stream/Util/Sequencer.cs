@@ -195,10 +195,6 @@ namespace CalleVik.Stream.Util
             {
                 label = new Label { Text = g.dc.boy() };
 
-                Eto.Drawing.Color active = new Eto.Drawing.Color(0, 0, 0, 1);
-                Eto.Drawing.Color deactive = new Eto.Drawing.Color(1, 0, 0, 1);
-                Label description_1 = new Label { Text = g.dc.boz() };
-
                 if (gridView == null)
                 {
                     gridView = new GridView() { AllowMultipleSelection = false };
