@@ -88,8 +88,8 @@ namespace CalleVik.Stream
             float convertUnits = receiveUnit / Utils.UnitScale;
             // Maps the world ZX plane onto the viewer pose; forward is negated so the template's
             // facing matches the received forward direction.
-            Transform plane = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.Position[0], this.Position[1], this.Position[2]) * convertUnits, new Vector3d(this.Forward[0], this.Forward[1], this.Forward[2]) * -1, new Vector3d(this.Upward[0], this.Upward[1], this.Upward[2])));
-            this.Preview.Transform(plane);
+            Transform orientMesh = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.Position[0], this.Position[1], this.Position[2]) * convertUnits, new Vector3d(this.Forward[0], this.Forward[1], this.Forward[2]) * -1, new Vector3d(this.Upward[0], this.Upward[1], this.Upward[2])));
+            this.Preview.Transform(orientMesh);
 
             // Only RightPosition is checked; once it is set, all left and right pose arrays are
             // read and must be present.
@@ -103,10 +103,10 @@ namespace CalleVik.Stream
                 this.PreviewRight.Scale(invScale);
                 this.PreviewLeft.Scale(invScale);
 
-                plane = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.RightPosition[0], this.RightPosition[1], this.RightPosition[2]) * convertUnits, new Vector3d(this.RightForward[0], this.RightForward[1], this.RightForward[2]) * -1, new Vector3d(this.RightUpward[0], this.RightUpward[1], this.RightUpward[2])));
-                this.PreviewRight.Transform(plane);
-                plane = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.LeftPosition[0], this.LeftPosition[1], this.LeftPosition[2]) * convertUnits, new Vector3d(this.LeftForward[0], this.LeftForward[1], this.LeftForward[2]) * -1, new Vector3d(this.LeftUpward[0], this.LeftUpward[1], this.LeftUpward[2])));
-                this.PreviewLeft.Transform(plane);
+                orientMesh = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.RightPosition[0], this.RightPosition[1], this.RightPosition[2]) * convertUnits, new Vector3d(this.RightForward[0], this.RightForward[1], this.RightForward[2]) * -1, new Vector3d(this.RightUpward[0], this.RightUpward[1], this.RightUpward[2])));
+                this.PreviewRight.Transform(orientMesh);
+                orientMesh = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.LeftPosition[0], this.LeftPosition[1], this.LeftPosition[2]) * convertUnits, new Vector3d(this.LeftForward[0], this.LeftForward[1], this.LeftForward[2]) * -1, new Vector3d(this.LeftUpward[0], this.LeftUpward[1], this.LeftUpward[2])));
+                this.PreviewLeft.Transform(orientMesh);
             }
         }
     }

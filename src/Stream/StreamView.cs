@@ -55,8 +55,8 @@ namespace CalleVik.Stream
         {
             Mesh preview = Utils.PreviewViewerMesh.DuplicateMesh();
             // Forward is negated so the template faces along the stored view direction.
-            Transform plane = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.Position[0], this.Position[1], this.Position[2]), new Vector3d(this.Forward[0], this.Forward[1], this.Forward[2]) * -1, new Vector3d(this.Upward[0], this.Upward[1], this.Upward[2])));
-            preview.Transform(plane);
+            Transform orientMesh = Transform.PlaneToPlane(Plane.WorldZX, new Plane(new Point3d(this.Position[0], this.Position[1], this.Position[2]), new Vector3d(this.Forward[0], this.Forward[1], this.Forward[2]) * -1, new Vector3d(this.Upward[0], this.Upward[1], this.Upward[2])));
+            preview.Transform(orientMesh);
 
             this.Preview = preview;
         }
