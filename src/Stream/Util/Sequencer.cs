@@ -51,7 +51,7 @@ namespace CalleVik.Stream.Util
         /// Builds the output pack only once, from the first pack passed in. Later calls keep the
         /// existing clone, so packs passed afterwards never change its fields.
         /// </summary>
-        private void CreateCash(StreamPack streamPack)
+        private void CreateOutputPack(StreamPack streamPack)
         {
             if (streamPackSequence == null)
             {
@@ -77,7 +77,7 @@ namespace CalleVik.Stream.Util
         {
             if (record)
             {
-                CreateCash(saveStreamPack[0]);
+                CreateOutputPack(saveStreamPack[0]);
                 Recording = true;
 
                 streamSequence = new StreamSequence();
@@ -128,16 +128,16 @@ namespace CalleVik.Stream.Util
         /// </summary>
         public void Tick(List<StreamPack> streamContent, StreamPack saveStreamPack)
         {
-            CreateCash(saveStreamPack);
+            CreateOutputPack(saveStreamPack);
             if (Recording)
             {
-                var restart = (int)sw.ElapsedMilliseconds;
+                var delay = (int)sw.ElapsedMilliseconds;
                 sw.Restart();
                 foreach (var content in streamContent)
                 {
-                    streamSequence.RealTime.Add(restart);
+                    streamSequence.RealTime.Add(delay);
                     streamSequence.Step.Add(content);
-                    restart = 0;
+                    delay = 0;
                 }
             }
         }
@@ -194,10 +194,6 @@ namespace CalleVik.Stream.Util
             if (sequenceForm == null || sequenceForm.Loaded == false)
             {
                 label = new Label { Text = g.dc.boy() };
-
-                Eto.Drawing.Color active = new Eto.Drawing.Color(0, 0, 0, 1);
-                Eto.Drawing.Color deactive = new Eto.Drawing.Color(1, 0, 0, 1);
-                Label description_1 = new Label { Text = g.dc.boz() };
 
                 if (gridView == null)
                 {
@@ -306,10 +302,10 @@ namespace CalleVik.Stream.Util
         {
             if (reader.ItemExists(g.dc.bpn()))
             {
-                var sPackSequence = reader.GetByteArray(g.dc.bpn());
-                if (sPackSequence != null && sPackSequence.Length > 0)
+                var data = reader.GetByteArray(g.dc.bpn());
+                if (data != null && data.Length > 0)
                 {
-                    Deserialize(MessagePackSerializer.Deserialize<List<IStream>>(sPackSequence));
+                    Deserialize(MessagePackSerializer.Deserialize<List<IStream>>(data));
                 }
             }
         }
