@@ -24,7 +24,7 @@ namespace CalleVik.Subscribe
         private EventingBasicConsumer eve_cons = null;
         private bool par_shar = false;
         private bool par_init = false;
-        private readonly string own_log = Utils.CreateOwner ();
+        private readonly string owner = Utils.CreateOwner ();
         /// <summary>
         /// Activity log shown on the first output; the array keeps a fixed ten slots and every
         /// entry is written through Utils.CreateLogEntry.
