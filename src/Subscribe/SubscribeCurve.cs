@@ -241,12 +241,12 @@ namespace CalleVik.Subscribe
             Menu_AppendPreviewItem(menu);
 
             Menu_AppendCustomItem(menu, Utils.CreateHeader("Connector Settings"));
-            Menu_AppendItem(menu, "Force Sync Connection Settings(IP and Port)", CloseExchanceClick).Image = Resources.TriggerInput_24x24;
+            Menu_AppendItem(menu, "Force Sync Connection Settings(IP and Port)", SyncClick).Image = Resources.TriggerInput_24x24;
             Menu_AppendItem(menu, "Clear Received Data", ClearDataClick).Image = Resources.purgeGeometry;
 
             return true;
         }
-        private void CloseExchanceClick(object sender, EventArgs e)
+        private void SyncClick(object sender, EventArgs e)
         {
             if (connector != null)
             {

@@ -252,12 +252,12 @@ namespace CalleVik.Subscribe
         {
             Menu_AppendRuntimeMessages (menu);
             Menu_AppendCustomItem (menu, Utils.CreateHeader (Lang.Get.name028 ()));
-            Menu_AppendItem (menu, Lang.Get.name029 (), Style_Click).Image = Resources.Icons.OnParamMenu;
+            Menu_AppendItem (menu, Lang.Get.name029 (), Sync_Click).Image = Resources.Icons.OnParamMenu;
             Menu_AppendItem (menu, Lang.Get.name021 (), Refresh_Click).Image = Resources.Icons.Refresh;
             return true;
         }
 
-        private void Style_Click (object sender, EventArgs e)
+        private void Sync_Click (object sender, EventArgs e)
         {
             if (par_conn != null)
                 par_conn.Sync ();
