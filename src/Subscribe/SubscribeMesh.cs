@@ -184,7 +184,7 @@ namespace CalleVik.Subscribe
         {
             // Schedules a solution 1 ms out instead of expiring directly, because this may run off
             // the UI thread; the callback expires the component just before that solution runs.
-            OnPingDocument()?.ScheduleSolution(1, Doc_Document);
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallback);
         }
 
         private DataTree<Mesh> Construct()
@@ -259,7 +259,7 @@ namespace CalleVik.Subscribe
 
         public override Guid ComponentGuid => new Guid ("B24AB19F-BF22-484C-971F-A57367CA879F");
 
-        private void Doc_Document(GH_Document Source)
+        private void ScheduleCallback(GH_Document Source)
         {
             // Passing false avoids a recompute inside the scheduled callback; the pending solution
             // does the work.

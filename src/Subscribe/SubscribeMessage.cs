@@ -129,7 +129,7 @@ namespace CalleVik.Subscribe
 
         private void Solve()
         {
-            OnPingDocument()?.ScheduleSolution(1, Doc_Document);
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallback);
         }
 
         protected override Bitmap Icon => Resources.Icons.OnMess;
@@ -144,7 +144,7 @@ namespace CalleVik.Subscribe
                 var_info = new string[10];
         }
 
-        private void Doc_Document(GH_Document Source)
+        private void ScheduleCallback(GH_Document Source)
         {
             ExpireSolution(false);
         }

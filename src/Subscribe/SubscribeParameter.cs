@@ -245,7 +245,7 @@ namespace CalleVik.Subscribe
 
         private void Solve ()
         {
-            OnPingDocument ()?.ScheduleSolution (1, Doc_Document);
+            OnPingDocument ()?.ScheduleSolution (1, ScheduleCallback);
         }
 
         public override bool AppendMenuItems (ToolStripDropDown menu)
@@ -361,7 +361,7 @@ namespace CalleVik.Subscribe
 
         public override Guid ComponentGuid => new Guid ("43114402-f10c-4230-ab44-35e7400fc3ca");
 
-        private void Doc_Document(GH_Document Source)
+        private void ScheduleCallback(GH_Document Source)
         {
             ExpireSolution(false);
         }
