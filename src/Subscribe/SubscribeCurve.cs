@@ -26,8 +26,8 @@ namespace CalleVik.Subscribe
         #region private fields
         private Connector connector;
         private EventingBasicConsumer consumer;
-        private bool bakeBool;
-        private bool updateBool;
+        private bool cleanBool;
+        private bool startBool;
 
         /// <summary>
         /// The log is a fixed array of ten entries that is filled by Utils.CreateLogEntry and sent
@@ -85,8 +85,8 @@ namespace CalleVik.Subscribe
         {
             // 1. Try to access the input
             if (!DA.GetData(0, ref connector)) return;
-            if (!DA.GetData(1, ref bakeBool)) return;
-            if (!DA.GetData(2, ref updateBool)) return;
+            if (!DA.GetData(1, ref cleanBool)) return;
+            if (!DA.GetData(2, ref startBool)) return;
 
             // Direct connections are refused for subscribing; the component warns and returns
             // without touching its outputs.
@@ -97,7 +97,7 @@ namespace CalleVik.Subscribe
             }
 
             // 2. Subscriber Workflow
-            if (updateBool == true) // true -> get data from a broker
+            if (startBool == true) // true -> get data from a broker
             {
                 if (connector != null && connector.HaveConnection())
                 {
@@ -166,7 +166,7 @@ namespace CalleVik.Subscribe
 
                 // A pack is handled if it comes from another session, or from any session while
                 // Clean is false.
-                if (pack.Session != connector.Session || bakeBool == false)
+                if (pack.Session != connector.Session || cleanBool == false)
                 {
                     if (pack.Create != null)
                     {
