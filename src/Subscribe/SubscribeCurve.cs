@@ -162,7 +162,7 @@ namespace CalleVik.Subscribe
         {
             try
             {
-                StreamPack pack = MessagePackSerializer.Deserialize<StreamPack>(message, null, default);
+                StreamPack pack = MessagePackSerializer.Deserialize<StreamPack>(message);
 
                 // A pack is handled if it comes from another session, or from any session while
                 // Clean is false.
@@ -172,7 +172,7 @@ namespace CalleVik.Subscribe
                     {
                         foreach (var i in pack.Create)
                         {
-                            ((StreamCurve)(object)i).Create(pack.Unit);
+                            ((StreamCurve)i).Create(pack.Unit);
                         }
                         lock (packLock)
                             Utils.CreateLogEntry(ref logs, "Received" + pack.Create.Count.ToString() + " new curve(s) from " + pack.Nick);
@@ -204,7 +204,7 @@ namespace CalleVik.Subscribe
 
         private void UpdateSolution()
         {
-            OnPingDocument()?.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallback);
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace CalleVik.Subscribe
         {
             // Input 2 is the Start boolean, which gets a toggle attached when the component is
             // placed.
-            Utils.AddToggleInput(base.Params, base.Attributes, 2);
+            Utils.AddToggleInput(Params, Attributes, 2);
         }
         /// <summary>
         /// Cancels the consumer when the component is removed, so messages stop arriving at a
