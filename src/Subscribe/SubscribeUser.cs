@@ -57,7 +57,7 @@ namespace CalleVik.Subscribe
     /// Subtracted from the angle between up and camera X in the follow roll; a level camera gives
     /// zero rotation.
     /// </summary>
-    private double camHeight = Math.PI * 0.5;
+    private double levelAngle = Math.PI * 0.5;
 
     /// <summary>
     /// Expire solution with expiration delegate
@@ -236,7 +236,7 @@ namespace CalleVik.Subscribe
             // Rolls around the forward axis so the camera's up follows the remote user's up
             // vector.
             Doc.Views.ActiveView.ActiveViewport.Rotate(Vector3d.VectorAngle(upward,
-              Doc.Views.ActiveView.ActiveViewport.CameraX) - camHeight, forward, position);
+              Doc.Views.ActiveView.ActiveViewport.CameraX) - levelAngle, forward, position);
           }
           else
           {
