@@ -345,9 +345,9 @@ namespace CalleVik.Subscribe
 
         Menu_AppendSeparator(menu);
 
-        ToolStripMenuItem action_SyncClear = Menu_AppendItem(menu, CalleVikRes.Clear, Stream_Clear);
-        action_SyncClear.Image = CalleVikRes.Icon_Remove;
-        action_SyncClear.ToolTipText = CalleVikRes.TooltipClear;
+        ToolStripMenuItem action_Clear = Menu_AppendItem(menu, CalleVikRes.Clear, Stream_Clear);
+        action_Clear.Image = CalleVikRes.Icon_Remove;
+        action_Clear.ToolTipText = CalleVikRes.TooltipClear;
       }
       else
       {
