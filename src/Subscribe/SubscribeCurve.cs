@@ -26,8 +26,8 @@ namespace CalleVik.Subscribe
         #region private fields
         private Connector connector;
         private EventingBasicConsumer consumer;
-        private bool bakeBool;
-        private bool updateBool;
+        private bool cleanBool;
+        private bool startBool;
 
         /// <summary>
         /// The log is a fixed array of ten entries that is filled by Utils.CreateLogEntry and sent
@@ -85,8 +85,8 @@ namespace CalleVik.Subscribe
         {
             // 1. Try to access the input
             if (!DA.GetData(0, ref connector)) return;
-            if (!DA.GetData(1, ref bakeBool)) return;
-            if (!DA.GetData(2, ref updateBool)) return;
+            if (!DA.GetData(1, ref cleanBool)) return;
+            if (!DA.GetData(2, ref startBool)) return;
 
             // Direct connections are refused for subscribing; the component warns and returns
             // without touching its outputs.
@@ -97,7 +97,7 @@ namespace CalleVik.Subscribe
             }
 
             // 2. Subscriber Workflow
-            if (updateBool == true) // true -> get data from a broker
+            if (startBool == true) // true -> get data from a broker
             {
                 if (connector != null && connector.HaveConnection())
                 {
@@ -162,17 +162,17 @@ namespace CalleVik.Subscribe
         {
             try
             {
-                StreamPack pack = MessagePackSerializer.Deserialize<StreamPack>(message, null, default);
+                StreamPack pack = MessagePackSerializer.Deserialize<StreamPack>(message);
 
                 // A pack is handled if it comes from another session, or from any session while
                 // Clean is false.
-                if (pack.Session != connector.Session || bakeBool == false)
+                if (pack.Session != connector.Session || cleanBool == false)
                 {
                     if (pack.Create != null)
                     {
                         foreach (var i in pack.Create)
                         {
-                            ((StreamCurve)(object)i).Create(pack.Unit);
+                            ((StreamCurve)i).Create(pack.Unit);
                         }
                         lock (packLock)
                             Utils.CreateLogEntry(ref logs, "Received" + pack.Create.Count.ToString() + " new curve(s) from " + pack.Nick);
@@ -204,7 +204,7 @@ namespace CalleVik.Subscribe
 
         private void UpdateSolution()
         {
-            OnPingDocument()?.ScheduleSolution(1, new GH_Document.GH_ScheduleDelegate(ScheduleCallback));
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallback);
         }
 
         /// <summary>
@@ -241,12 +241,12 @@ namespace CalleVik.Subscribe
             Menu_AppendPreviewItem(menu);
 
             Menu_AppendCustomItem(menu, Utils.CreateHeader("Connector Settings"));
-            Menu_AppendItem(menu, "Force Sync Connection Settings(IP and Port)", CloseExchanceClick).Image = Resources.TriggerInput_24x24;
+            Menu_AppendItem(menu, "Force Sync Connection Settings(IP and Port)", SyncClick).Image = Resources.TriggerInput_24x24;
             Menu_AppendItem(menu, "Clear Received Data", ClearDataClick).Image = Resources.purgeGeometry;
 
             return true;
         }
-        private void CloseExchanceClick(object sender, EventArgs e)
+        private void SyncClick(object sender, EventArgs e)
         {
             if (connector != null)
             {
@@ -272,7 +272,7 @@ namespace CalleVik.Subscribe
         {
             // Input 2 is the Start boolean, which gets a toggle attached when the component is
             // placed.
-            Utils.AddToggleInput(base.Params, base.Attributes, 2);
+            Utils.AddToggleInput(Params, Attributes, 2);
         }
         /// <summary>
         /// Cancels the consumer when the component is removed, so messages stop arriving at a

@@ -24,7 +24,7 @@ namespace CalleVik.Subscribe
         private EventingBasicConsumer eve_cons = null;
         private bool par_shar = false;
         private bool par_init = false;
-        private readonly string own_log = Utils.CreateOwner ();
+        private readonly string owner = Utils.CreateOwner ();
         /// <summary>
         /// Activity log shown on the first output; the array keeps a fixed ten slots and every
         /// entry is written through Utils.CreateLogEntry.
@@ -184,7 +184,7 @@ namespace CalleVik.Subscribe
         {
             // Schedules a solution 1 ms out instead of expiring directly, because this may run off
             // the UI thread; the callback expires the component just before that solution runs.
-            OnPingDocument()?.ScheduleSolution(1, Doc_Document);
+            OnPingDocument()?.ScheduleSolution(1, ScheduleCallback);
         }
 
         private DataTree<Mesh> Construct()
@@ -213,12 +213,12 @@ namespace CalleVik.Subscribe
             Menu_AppendRuntimeMessages (menu);
             Menu_AppendPreviewItem (menu);
             Menu_AppendCustomItem (menu, Utils.CreateHeader (Lang.Get.name028 ()));
-            Menu_AppendItem (menu, Lang.Get.name029 (), Style_Click).Image = Resources.Icons.OnParamMenu;
+            Menu_AppendItem (menu, Lang.Get.name029 (), Sync_Click).Image = Resources.Icons.OnParamMenu;
             Menu_AppendItem (menu, Lang.Get.name021 (), Refresh_Click).Image = Resources.Icons.Refresh;
             return true;
         }
 
-        private void Style_Click (object sender, EventArgs e)
+        private void Sync_Click (object sender, EventArgs e)
         {
             if (par_conn != null)
                 par_conn.Sync ();
@@ -259,7 +259,7 @@ namespace CalleVik.Subscribe
 
         public override Guid ComponentGuid => new Guid ("B24AB19F-BF22-484C-971F-A57367CA879F");
 
-        private void Doc_Document(GH_Document Source)
+        private void ScheduleCallback(GH_Document Source)
         {
             // Passing false avoids a recompute inside the scheduled callback; the pending solution
             // does the work.

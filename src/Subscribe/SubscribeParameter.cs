@@ -245,19 +245,19 @@ namespace CalleVik.Subscribe
 
         private void Solve ()
         {
-            OnPingDocument ()?.ScheduleSolution (1, Doc_Document);
+            OnPingDocument ()?.ScheduleSolution (1, ScheduleCallback);
         }
 
         public override bool AppendMenuItems (ToolStripDropDown menu)
         {
             Menu_AppendRuntimeMessages (menu);
             Menu_AppendCustomItem (menu, Utils.CreateHeader (Lang.Get.name028 ()));
-            Menu_AppendItem (menu, Lang.Get.name029 (), Style_Click).Image = Resources.Icons.OnParamMenu;
+            Menu_AppendItem (menu, Lang.Get.name029 (), Sync_Click).Image = Resources.Icons.OnParamMenu;
             Menu_AppendItem (menu, Lang.Get.name021 (), Refresh_Click).Image = Resources.Icons.Refresh;
             return true;
         }
 
-        private void Style_Click (object sender, EventArgs e)
+        private void Sync_Click (object sender, EventArgs e)
         {
             if (par_conn != null)
                 par_conn.Sync ();
@@ -361,7 +361,7 @@ namespace CalleVik.Subscribe
 
         public override Guid ComponentGuid => new Guid ("43114402-f10c-4230-ab44-35e7400fc3ca");
 
-        private void Doc_Document(GH_Document Source)
+        private void ScheduleCallback(GH_Document Source)
         {
             ExpireSolution(false);
         }
