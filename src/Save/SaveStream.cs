@@ -157,7 +157,7 @@ namespace CalleVik.Save
                         {
                             #region GUI
 
-                            Label uploadFileNameLabel = new Label { Text = $"IIDXFB File for {_connector.Topic}:" };
+                            Label uploadFileNameLabel = new Label { Text = $"UPFB File for {_connector.Topic}:" };
 
                             _mustLoginLabel = new Label { Text = Lang.Ready };
                             var uploadFileNameBox = new TextBox { MaxLength = 32, ToolTip = Lang.UploadNameTip, Width = 150 };
