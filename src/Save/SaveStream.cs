@@ -20,7 +20,7 @@ namespace CalleVik.Save
         private Parameter.Connector _connector;
         private Stream.StreamFile _streamFile;
         private bool _isPrivate;
-        private Label _mustLoginLabel;
+        private Label _statusLabel;
         private List<string> _privateList = new List<string>();
         private List<string> _renameList = new List<string>();
         private List<string> _uploadList = new List<string>();
@@ -159,7 +159,7 @@ namespace CalleVik.Save
 
                             Label uploadFileNameLabel = new Label { Text = $"UPFB File for {_connector.Topic}:" };
 
-                            _mustLoginLabel = new Label { Text = Lang.Ready };
+                            _statusLabel = new Label { Text = Lang.Ready };
                             var uploadFileNameBox = new TextBox { MaxLength = 32, ToolTip = Lang.UploadNameTip, Width = 150 };
 
                             uploadFileNameBox.KeyDown += (a, b) =>
@@ -284,7 +284,7 @@ namespace CalleVik.Save
                             //Form Layout
                             StackLayout mainLayout = new StackLayout { Orientation = Orientation.Vertical, Spacing = 5, Padding = new Padding(10) };
                             mainLayout.Items.Add(new StackLayoutItem(uploadFileNameLabel, HorizontalAlignment.Left));
-                            mainLayout.Items.Add(new StackLayoutItem(_mustLoginLabel, HorizontalAlignment.Left));
+                            mainLayout.Items.Add(new StackLayoutItem(_statusLabel, HorizontalAlignment.Left));
                             mainLayout.Items.Add(new StackLayoutItem(uploadRow, HorizontalAlignment.Left));
                             mainLayout.Items.Add(new StackLayoutItem(scrollableFile, HorizontalAlignment.Stretch, true));
                             mainLayout.Items.Add(new StackLayoutItem(manageRow, HorizontalAlignment.Left));
@@ -511,7 +511,7 @@ namespace CalleVik.Save
         /// </summary>
         private void SetStatus(string ins)
         {
-            _mustLoginLabel.Text = ins;
+            _statusLabel.Text = ins;
         }
         /// <summary>
         /// The status text is ignored. Refreshing the grid and re-enabling the form is all this
