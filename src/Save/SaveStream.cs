@@ -23,7 +23,7 @@ namespace CalleVik.Save
         private Label _statusLabel;
         private List<string> _privateList = new List<string>();
         private List<string> _renameList = new List<string>();
-        private List<string> _uploadList = new List<string>();
+        private List<string> _shareList = new List<string>();
         private string _cloudFileName = $"saveFile_{DateTime.Now:yyyy.MM.dd}";
         private Form _cloudCloudDialog = new Form();
 
@@ -206,11 +206,11 @@ namespace CalleVik.Save
                             {
                                 if (_selectedRows.Count > 0)
                                 {
-                                    _uploadList = new List<string>();
+                                    _shareList = new List<string>();
                                     foreach (int selectedRow in _selectedRows)
                                     {
                                         var fileByte = _connector.FileList[selectedRow];
-                                        _uploadList.Add(fileByte.Name);
+                                        _shareList.Add(fileByte.Name);
                                     }
 
                                     ShareCloudService(null, EventArgs.Empty);
@@ -351,7 +351,7 @@ namespace CalleVik.Save
             return items;
         }
         /// <summary>
-        /// Shares every file named in _uploadList, then refreshes the list on success.
+        /// Shares every file named in _shareList, then refreshes the list on success.
         /// </summary>
         private async void ShareCloudService(object sender, EventArgs e)
         {
@@ -364,7 +364,7 @@ namespace CalleVik.Save
                     _cloudCloudDialog.Enabled = false;
 
                     if (await _connector.SetService(Program.S.ClientConfig.SharePath, null,
-                            _uploadList.ToArray(), SetStatus))
+                            _shareList.ToArray(), SetStatus))
                         _connector.GetFileList(GetStatus);
                     else
                         _cloudCloudDialog.Enabled = true;
