@@ -169,7 +169,7 @@ namespace CalleVik.Save
                                     // An empty box falls back to "saveFile_" plus today's date in
                                     // yyyy.MM.dd form, the same default the field starts with.
                                     _cloudFileName = string.IsNullOrEmpty(uploadFileNameBox.Text) ? $"saveFile_{DateTime.Now:yyyy.MM.dd}" : uploadFileNameBox.Text;
-                                    CacheUploadFile(null, EventArgs.Empty);
+                                    UploadCloudFile(null, EventArgs.Empty);
                                 }
                             };
                             var randomNameButton = new Button { ToolTip = Lang.NameRandomTip, Image = Bitmap.FromResource(IconImage.Refresh), Text = Lang.RandomName };
@@ -177,7 +177,7 @@ namespace CalleVik.Save
                             randomNameButton.Click += (a, b) =>
                             {
                                 _cloudFileName = string.IsNullOrEmpty(uploadFileNameBox.Text) ? $"saveFile_{DateTime.Now:yyyy.MM.dd}" : uploadFileNameBox.Text;
-                                CacheUploadFile(null, EventArgs.Empty);
+                                UploadCloudFile(null, EventArgs.Empty);
                             };
                             var uploadButton = new Button { ToolTip = Lang.UploadSaveTip, Image = Bitmap.FromResource(IconImage.FileUpload), Size = new Size(75, -1), Text = Lang.Save };
                             // This button only fetches the file list again. GetStatus then
@@ -432,7 +432,7 @@ namespace CalleVik.Save
         /// Serializes the current stream file, checks it against the size limit, captures the
         /// active view and uploads both under _cloudFileName.
         /// </summary>
-        private async void CacheUploadFile(object sender, EventArgs e)
+        private async void UploadCloudFile(object sender, EventArgs e)
         {
             if (_connector != null && _connector.HaveLogin())
             {
