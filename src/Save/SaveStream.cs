@@ -191,8 +191,8 @@ namespace CalleVik.Save
                                 {
                                     _renameList = new List<string>();
 
-                                    var fileByte = _connector.FileList[_selectedRows.First()];
-                                    _renameList.Add(fileByte.Name);
+                                    var fileDescription = _connector.FileList[_selectedRows.First()];
+                                    _renameList.Add(fileDescription.Name);
                                     // Order matters here: the current cloud name comes first and
                                     // the new name second. An empty text box falls back to
                                     // "renameFile_" followed by today's date in yyyy.MM.dd form.
@@ -209,8 +209,8 @@ namespace CalleVik.Save
                                     _shareList = new List<string>();
                                     foreach (int selectedRow in _selectedRows)
                                     {
-                                        var fileByte = _connector.FileList[selectedRow];
-                                        _shareList.Add(fileByte.Name);
+                                        var fileDescription = _connector.FileList[selectedRow];
+                                        _shareList.Add(fileDescription.Name);
                                     }
 
                                     ShareCloudService(null, EventArgs.Empty);
@@ -225,8 +225,8 @@ namespace CalleVik.Save
                                     _privateList = new List<string>();
                                     foreach (int selectedRow in _selectedRows)
                                     {
-                                        var fileByte = _connector.FileList[selectedRow];
-                                        _privateList.Add(fileByte.Name);
+                                        var fileDescription = _connector.FileList[selectedRow];
+                                        _privateList.Add(fileDescription.Name);
                                     }
 
                                     PrivateCloudService(null, EventArgs.Empty);
