@@ -522,7 +522,7 @@ namespace CalleVik.Save
             _gridView.DataStore = CloudItems();
             _cloudCloudDialog.Enabled = true;
         }
-        private void AutoUpdateSelectConnector()
+        private void ScheduleSolution()
         {
             OnPingDocument()?.ScheduleSolution(1, doc => ExpireSolution(false));
         }
