@@ -345,13 +345,13 @@ namespace CalleVik.Save{
                     Size = new Size(-1, -1),
                     Enabled = selections.Count == 1
                 };
-                Button lower = new Button{
+                Button next = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_LOWER,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_LOWER_ICON),
                     Size = new Size(26, -1),
                     Enabled = selections.Count == 1
                 };
-                Button remove = new Button{
+                Button previous = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_REMOVE,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_REMOVE_ICON),
                     Size = new Size(26, -1),
@@ -417,13 +417,13 @@ namespace CalleVik.Save{
                 raise.Click += (o, e) => { ViewScenario(); };
                 // This shifts the grid selection one row down and then previews the newly selected
                 // scenario.
-                lower.Click += (o, e) =>{
+                next.Click += (o, e) =>{
                     grid.SelectedRow = grid.SelectedRow + 1;
                     raise.PerformClick();
                 };
                 // This shifts the grid selection one row up and then previews the newly selected
                 // scenario.
-                remove.Click += (o, e) =>{
+                previous.Click += (o, e) =>{
                     grid.SelectedRow = grid.SelectedRow - 1;
                     raise.PerformClick();
                 };
@@ -519,8 +519,8 @@ namespace CalleVik.Save{
                         raise.Enabled = true;
                         // These enable flags follow the move bounds: moving down needs a row
                         // below, and moving up needs a row above.
-                        lower.Enabled = selections[0] >= 0 && selections[0] < scenarios.Count - 1;
-                        remove.Enabled = selections[0] > 0 && selections[0] < scenarios.Count;
+                        next.Enabled = selections[0] >= 0 && selections[0] < scenarios.Count - 1;
+                        previous.Enabled = selections[0] > 0 && selections[0] < scenarios.Count;
                         generate.Enabled = true;
                         delete.Enabled = true;
                         reload.Enabled = true;
@@ -529,8 +529,8 @@ namespace CalleVik.Save{
                     } else if (selections.Count > 1){
                         name.Text = string.Empty;
                         raise.Enabled = false;
-                        lower.Enabled = false;
-                        remove.Enabled = false;
+                        next.Enabled = false;
+                        previous.Enabled = false;
                         generate.Enabled = false;
                         delete.Enabled = true;
                         reload.Enabled = false;
@@ -539,8 +539,8 @@ namespace CalleVik.Save{
                     } else{
                         name.Text = string.Empty;
                         raise.Enabled = false;
-                        lower.Enabled = false;
-                        remove.Enabled = false;
+                        next.Enabled = false;
+                        previous.Enabled = false;
                         generate.Enabled = false;
                         delete.Enabled = false;
                         reload.Enabled = false;
@@ -561,8 +561,8 @@ namespace CalleVik.Save{
                     Rows = { new TableRow{
                         Cells = {
                             new TableCell(raise, false),
-                            new TableCell(remove, false),
-                            new TableCell(lower, false),
+                            new TableCell(previous, false),
+                            new TableCell(next, false),
                             new TableCell(reload, false),
                             new TableCell(flush, false),
                             new TableCell(delete, false)}}
