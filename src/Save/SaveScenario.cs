@@ -357,13 +357,13 @@ namespace CalleVik.Save{
                     Size = new Size(26, -1),
                     Enabled = selections.Count == 1
                 };
-                Button reload = new Button{
+                Button moveUp = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_RELOAD,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_RELOAD_ICON),
                     Size = new Size(26, -1),
                     Enabled = selections.Count == 1
                 };
-                Button flush = new Button{
+                Button moveDown = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_FLUSH,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_FLUSH_ICON),
                     Size = new Size(26, -1),
@@ -427,7 +427,7 @@ namespace CalleVik.Save{
                     grid.SelectedRow = grid.SelectedRow - 1;
                     raise.PerformClick();
                 };
-                reload.Click += (o, e) =>{
+                moveUp.Click += (o, e) =>{
                     // This moves the selected scenario one place up and keeps it selected. Row 0
                     // cannot move up.
                     if(selections != null && selections.Count == 1 && selections[0] > 0)
@@ -442,7 +442,7 @@ namespace CalleVik.Save{
 						ScheduleSolution();
 					}
                 };
-                flush.Click += (o, e) => { Export(); };
+                moveDown.Click += (o, e) => { MoveDown(); };
                 delete.Click += (o, e) =>{
                     if (selections != null && selections.Count > 0){
 						// Deletion matches scenarios by their list position against the selected
@@ -523,8 +523,8 @@ namespace CalleVik.Save{
                         previous.Enabled = selections[0] > 0 && selections[0] < scenarios.Count;
                         generate.Enabled = true;
                         delete.Enabled = true;
-                        reload.Enabled = true;
-                        flush.Enabled = true;
+                        moveUp.Enabled = true;
+                        moveDown.Enabled = true;
                         import.Enabled = true;
                     } else if (selections.Count > 1){
                         name.Text = string.Empty;
@@ -533,8 +533,8 @@ namespace CalleVik.Save{
                         previous.Enabled = false;
                         generate.Enabled = false;
                         delete.Enabled = true;
-                        reload.Enabled = false;
-                        flush.Enabled = false;
+                        moveUp.Enabled = false;
+                        moveDown.Enabled = false;
                         import.Enabled = false;
                     } else{
                         name.Text = string.Empty;
@@ -543,8 +543,8 @@ namespace CalleVik.Save{
                         previous.Enabled = false;
                         generate.Enabled = false;
                         delete.Enabled = false;
-                        reload.Enabled = false;
-                        flush.Enabled = false;
+                        moveUp.Enabled = false;
+                        moveDown.Enabled = false;
                         import.Enabled = false;
                     }
                 };
@@ -563,8 +563,8 @@ namespace CalleVik.Save{
                             new TableCell(raise, false),
                             new TableCell(previous, false),
                             new TableCell(next, false),
-                            new TableCell(reload, false),
-                            new TableCell(flush, false),
+                            new TableCell(moveUp, false),
+                            new TableCell(moveDown, false),
                             new TableCell(delete, false)}}
                             },
                     Size = new Size(-1, 26),
@@ -705,7 +705,7 @@ namespace CalleVik.Save{
                     ScheduleSolution();
                 }
 
-                void Export (){
+                void MoveDown (){
                     // This moves the selected scenario one place down and keeps it selected. The
                     // last row cannot move down.
                     if (selections != null && selections.Count == 1 && selections[0] < scenarios.Count - 1){
