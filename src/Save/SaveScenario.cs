@@ -306,12 +306,12 @@ namespace CalleVik.Save{
                     PlaceholderText = CalleVik.NameSpace.SaveScenario.INDI_ACTION_PLACEHOLDER,
                     Width = 150
                 };
-                Button move = new Button{
+                Button create = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_VIEW,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_VIEW_ICON),
                     Text = CalleVik.NameSpace.SaveScenario.SECTION
                 };
-                Button generate = new Button{
+                Button rename = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_LOAD,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_LOAD_ICON),
                     Text = CalleVik.NameSpace.SaveScenario.INDI_ACTION_LOAD,
@@ -380,8 +380,8 @@ namespace CalleVik.Save{
                 name.KeyDown += (o, e) =>{
                     if (e.Key == Keys.Enter) CreateScenario();
                 };
-                move.Click += (o, e) => { CreateScenario(); };
-                generate.Click += (o, e) =>{
+                create.Click += (o, e) => { CreateScenario(); };
+                rename.Click += (o, e) =>{
                     // This renames the single selected scenario to the text in the name box, or to
                     // the default name if the box is empty, then republishes the list.
                     if (selections != null && selections.Count == 1){
@@ -464,8 +464,8 @@ namespace CalleVik.Save{
                     Rows = { new TableRow{
                         Cells = {
                             new TableCell(name, false),
-                            new TableCell(move, false),
-                            new TableCell(generate, false)}}
+                            new TableCell(create, false),
+                            new TableCell(rename, false)}}
                             },
                     Size = new Size(-1, 26),
                     Spacing = new Size(5, 5)
@@ -521,7 +521,7 @@ namespace CalleVik.Save{
                         // below, and moving up needs a row above.
                         next.Enabled = selections[0] >= 0 && selections[0] < scenarios.Count - 1;
                         previous.Enabled = selections[0] > 0 && selections[0] < scenarios.Count;
-                        generate.Enabled = true;
+                        rename.Enabled = true;
                         delete.Enabled = true;
                         moveUp.Enabled = true;
                         moveDown.Enabled = true;
@@ -531,7 +531,7 @@ namespace CalleVik.Save{
                         raise.Enabled = false;
                         next.Enabled = false;
                         previous.Enabled = false;
-                        generate.Enabled = false;
+                        rename.Enabled = false;
                         delete.Enabled = true;
                         moveUp.Enabled = false;
                         moveDown.Enabled = false;
@@ -541,7 +541,7 @@ namespace CalleVik.Save{
                         raise.Enabled = false;
                         next.Enabled = false;
                         previous.Enabled = false;
-                        generate.Enabled = false;
+                        rename.Enabled = false;
                         delete.Enabled = false;
                         moveUp.Enabled = false;
                         moveDown.Enabled = false;
