@@ -397,20 +397,20 @@ namespace CalleVik.Save{
                 };
                 duration.LostFocus += (o, e) =>{
                     Single read;
-                    bool Int = Single.TryParse(duration.Text, out read);
+                    bool parsed = Single.TryParse(duration.Text, out read);
                     // The duration is clamped to 0..3600, so "5000" becomes 3600 and "-2" becomes
                     // 0. Text that does not parse keeps the previous duration, and the box is
                     // rewritten with the value actually stored.
-                    scenario.Duration = Int ? Utils.Clamp(read, 0, 3600) : scenario.Duration;
+                    scenario.Duration = parsed ? Utils.Clamp(read, 0, 3600) : scenario.Duration;
                     duration.Text = scenario.Duration.ToString();
                     duration.TextColor = Eto.Drawing.Colors.Green;
                 };
                 duration.KeyDown += (o, e) =>{
                     Single read;
-                    bool Int = Single.TryParse(duration.Text, out read);
+                    bool parsed = Single.TryParse(duration.Text, out read);
                     // Orange marks text that would not parse as a number while the user is still
                     // typing.
-                    duration.TextColor = Int ? Eto.Drawing.Colors.Black : Eto.Drawing.Colors.Orange;
+                    duration.TextColor = parsed ? Eto.Drawing.Colors.Black : Eto.Drawing.Colors.Orange;
                     if (e.Key == Keys.Enter) name.Focus();
                 };
                 import.Click += (o, e) => { Import(); };
