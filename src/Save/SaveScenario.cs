@@ -41,7 +41,7 @@ namespace CalleVik.Save{
         private Stream.StreamScenario scenario = new Stream.StreamScenario();
         private List<Stream.IStream> scenarios = new List<Stream.IStream>();
         private List<Stream.StreamPack> rstream;
-        private List<int> removals = new List<int>();
+        private List<int> sentNames = new List<int>();
         private List<int> selections = new List<int>();
         private Stream.StreamPack rscenario;
 
@@ -115,7 +115,7 @@ namespace CalleVik.Save{
                 // The stream pack is rebuilt after any change to the scenario list, and also while
                 // the action flag is still INIT, such as after a lost connection.
                 if(flag == ScenarioFlag.CREATE || ractflag == Utils.ActionFlag.INIT){
-                    rconn.CreateStreamPack (ref removals, scenarios, Utils.TypeFlag.SCENARIO, rowner, ractflag, out save, out rscenario);
+                    rconn.CreateStreamPack (ref sentNames, scenarios, Utils.TypeFlag.SCENARIO, rowner, ractflag, out save, out rscenario);
                 }
 
                 if(rconn.HaveConnection()){
