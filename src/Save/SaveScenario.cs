@@ -277,7 +277,7 @@ namespace CalleVik.Save{
             for( int i = 0; reader.ItemExists(CalleVik.NameSpace.SaveScenario.INDI_STORAGE_SCENARIO + i); i++)  {
                 byte[] bytes = reader.GetByteArray(CalleVik.NameSpace.SaveScenario.INDI_STORAGE_SCENARIO + i);
                 if(bytes != null && bytes.Length != 0){
-					scenarios.Add((Stream.IStream)MessagePackSerializer.Deserialize<Stream.IStream>(bytes));
+					scenarios.Add(MessagePackSerializer.Deserialize<Stream.IStream>(bytes));
                 }
             }
 
