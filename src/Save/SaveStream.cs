@@ -180,9 +180,9 @@ namespace CalleVik.Save
                                 UploadCloudFile(null, EventArgs.Empty);
                             };
                             var uploadButton = new Button { ToolTip = Lang.UploadSaveTip, Image = Bitmap.FromResource(IconImage.FileUpload), Size = new Size(75, -1), Text = Lang.Save };
-                            // This button only fetches the file list again. GetStatus then
+                            // This button only fetches the file list again. RefreshGrid then
                             // rebuilds the grid and re-enables the form.
-                            uploadButton.Click += (a, b) => _connector.GetFileList(GetStatus);
+                            uploadButton.Click += (a, b) => _connector.GetFileList(RefreshGrid);
 
                             var renameButton = new Button { ToolTip = Lang.RenameTip, Image = Bitmap.FromResource(IconImage.FileRename), Size = new Size(80, -1), Text = Lang.Rename, Enabled = _selectedRows.Count == 1 };
                             renameButton.Click += (a, b) =>
@@ -359,13 +359,13 @@ namespace CalleVik.Save
                 try
                 {
                     // The form stays disabled while the request runs. A true result triggers a
-                    // list refresh whose GetStatus callback re-enables it, and a false result
+                    // list refresh whose RefreshGrid callback re-enables it, and a false result
                     // re-enables it here.
                     _cloudCloudDialog.Enabled = false;
 
                     if (await _connector.SetService(Program.S.ClientConfig.SharePath, null,
                             _shareList.ToArray(), SetStatus))
-                        _connector.GetFileList(GetStatus);
+                        _connector.GetFileList(RefreshGrid);
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
@@ -390,7 +390,7 @@ namespace CalleVik.Save
 
                     if (await _connector.SetService(Program.S.ClientConfig.PrivatePath, null,
                             _privateList.ToArray(), SetStatus))
-                        _connector.GetFileList(GetStatus);
+                        _connector.GetFileList(RefreshGrid);
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
@@ -415,7 +415,7 @@ namespace CalleVik.Save
 
                     if (await _connector.SetService(Program.S.ClientConfig.RenamePath, null,
                             _renameList.ToArray(), SetStatus))
-                        _connector.GetFileList(GetStatus);
+                        _connector.GetFileList(RefreshGrid);
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
@@ -474,13 +474,13 @@ namespace CalleVik.Save
                             }
 
                             // The form is disabled only after the snapshot has been taken.
-                            // GetStatus re-enables it when the refreshed list arrives, and a false
+                            // RefreshGrid re-enables it when the refreshed list arrives, and a false
                             // result from the upload re-enables it directly.
                             _cloudCloudDialog.Enabled = false;
 
                             if (await _connector.UploadChunkService(Program.S.ClientConfig.UploadPath, _cloudFileName,
                                     _isPrivate, uploadByte, imgByte, SetStatus))
-                                _connector.GetFileList(GetStatus);
+                                _connector.GetFileList(RefreshGrid);
                             else
                                 _cloudCloudDialog.Enabled = true;
                         }
@@ -517,7 +517,7 @@ namespace CalleVik.Save
         /// The status text is ignored. Refreshing the grid and re-enabling the form is all this
         /// callback does.
         /// </summary>
-        private void GetStatus(string ins)
+        private void RefreshGrid(string ins)
         {
             _gridView.DataStore = CloudItems();
             _cloudCloudDialog.Enabled = true;
