@@ -232,19 +232,19 @@ namespace CalleVik.Save{
             ScheduleSolution();
         }
 
-        private void ReturnResult (bool e, bool pl, int s, int c, int ch){
+        private void ReturnResult (bool success, bool overLimit, int sent, int bytes, int total){
 
-            if (e){
-                Message = CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS + s.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END + ch.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END_1;
-                Utils.CreateLogEntry (ref log, CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG + Utils.ConvertToMB(c) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END + s.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_1 + ch.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_2);
+            if (success){
+                Message = CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS + sent.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END + total.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END_1;
+                Utils.CreateLogEntry (ref log, CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG + Utils.ConvertToMB(bytes) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END + sent.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_1 + total.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_2);
             }
             else{
                 Message = CalleVik.NameSpace.Comp.INDI_MESSAGE_FAIL;
                 Utils.CreateLogEntry (ref log, CalleVik.NameSpace.Comp.INDI_MESSAGE_FAIL);
             }
 
-            // pl reports a publish that hit the client's size limit; the limit is shown in MB.
-            if(pl) AddRuntimeMessage (GH_RuntimeMessageLevel.Error, CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT + Utils.ConvertToMB(rconn.CurrentClientConfig().PublishLimit) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT_END);
+            // overLimit reports a publish that hit the client's size limit; the limit is shown in MB.
+            if(overLimit) AddRuntimeMessage (GH_RuntimeMessageLevel.Error, CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT + Utils.ConvertToMB(rconn.CurrentClientConfig().PublishLimit) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT_END);
         }
 
         private void ExpireComponent (GH_Document a){
