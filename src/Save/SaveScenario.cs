@@ -41,7 +41,7 @@ namespace CalleVik.Save{
         private Stream.StreamScenario scenario = new Stream.StreamScenario();
         private List<Stream.IStream> scenarios = new List<Stream.IStream>();
         private List<Stream.StreamPack> rstream;
-        private List<int> removals = new List<int>();
+        private List<int> sentNames = new List<int>();
         private List<int> selections = new List<int>();
         private Stream.StreamPack rscenario;
 
@@ -115,7 +115,7 @@ namespace CalleVik.Save{
                 // The stream pack is rebuilt after any change to the scenario list, and also while
                 // the action flag is still INIT, such as after a lost connection.
                 if(flag == ScenarioFlag.CREATE || ractflag == Utils.ActionFlag.INIT){
-                    rconn.CreateStreamPack (ref removals, scenarios, Utils.TypeFlag.SCENARIO, rowner, ractflag, out save, out rscenario);
+                    rconn.CreateStreamPack (ref sentNames, scenarios, Utils.TypeFlag.SCENARIO, rowner, ractflag, out save, out rscenario);
                 }
 
                 if(rconn.HaveConnection()){
@@ -232,19 +232,19 @@ namespace CalleVik.Save{
             ScheduleSolution();
         }
 
-        private void ReturnResult (bool e, bool pl, int s, int c, int ch){
+        private void ReturnResult (bool success, bool overLimit, int sent, int bytes, int total){
 
-            if (e){
-                Message = CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS + s.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END + ch.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END_1;
-                Utils.CreateLogEntry (ref log, CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG + Utils.ConvertToMB(c) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END + s.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_1 + ch.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_2);
+            if (success){
+                Message = CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS + sent.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END + total.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_SUCCESS_END_1;
+                Utils.CreateLogEntry (ref log, CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG + Utils.ConvertToMB(bytes) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END + sent.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_1 + total.ToString() + CalleVik.NameSpace.Comp.INDI_MESSAGE_LOG_END_2);
             }
             else{
                 Message = CalleVik.NameSpace.Comp.INDI_MESSAGE_FAIL;
                 Utils.CreateLogEntry (ref log, CalleVik.NameSpace.Comp.INDI_MESSAGE_FAIL);
             }
 
-            // pl reports a publish that hit the client's size limit; the limit is shown in MB.
-            if(pl) AddRuntimeMessage (GH_RuntimeMessageLevel.Error, CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT + Utils.ConvertToMB(rconn.CurrentClientConfig().PublishLimit) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT_END);
+            // overLimit reports a publish that hit the client's size limit; the limit is shown in MB.
+            if(overLimit) AddRuntimeMessage (GH_RuntimeMessageLevel.Error, CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT + Utils.ConvertToMB(rconn.CurrentClientConfig().PublishLimit) + CalleVik.NameSpace.Comp.INDI_MESSAGE_LIMIT_END);
         }
 
         private void ExpireComponent (GH_Document a){
@@ -277,7 +277,7 @@ namespace CalleVik.Save{
             for( int i = 0; reader.ItemExists(CalleVik.NameSpace.SaveScenario.INDI_STORAGE_SCENARIO + i); i++)  {
                 byte[] bytes = reader.GetByteArray(CalleVik.NameSpace.SaveScenario.INDI_STORAGE_SCENARIO + i);
                 if(bytes != null && bytes.Length != 0){
-					scenarios.Add((Stream.IStream)MessagePackSerializer.Deserialize<Stream.IStream>(bytes));
+					scenarios.Add(MessagePackSerializer.Deserialize<Stream.IStream>(bytes));
                 }
             }
 
@@ -306,12 +306,12 @@ namespace CalleVik.Save{
                     PlaceholderText = CalleVik.NameSpace.SaveScenario.INDI_ACTION_PLACEHOLDER,
                     Width = 150
                 };
-                Button move = new Button{
+                Button create = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_VIEW,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_VIEW_ICON),
                     Text = CalleVik.NameSpace.SaveScenario.SECTION
                 };
-                Button generate = new Button{
+                Button rename = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_LOAD,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_LOAD_ICON),
                     Text = CalleVik.NameSpace.SaveScenario.INDI_ACTION_LOAD,
@@ -345,25 +345,25 @@ namespace CalleVik.Save{
                     Size = new Size(-1, -1),
                     Enabled = selections.Count == 1
                 };
-                Button lower = new Button{
+                Button next = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_LOWER,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_LOWER_ICON),
                     Size = new Size(26, -1),
                     Enabled = selections.Count == 1
                 };
-                Button remove = new Button{
+                Button previous = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_REMOVE,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_REMOVE_ICON),
                     Size = new Size(26, -1),
                     Enabled = selections.Count == 1
                 };
-                Button reload = new Button{
+                Button moveUp = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_RELOAD,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_RELOAD_ICON),
                     Size = new Size(26, -1),
                     Enabled = selections.Count == 1
                 };
-                Button flush = new Button{
+                Button moveDown = new Button{
                     ToolTip = CalleVik.NameSpace.SaveScenario.INDI_ACTION_TOOLTIP_FLUSH,
                     Image = Bitmap.FromResource(CalleVik.NameSpace.SaveScenario.INDI_ACTION_FLUSH_ICON),
                     Size = new Size(26, -1),
@@ -380,8 +380,8 @@ namespace CalleVik.Save{
                 name.KeyDown += (o, e) =>{
                     if (e.Key == Keys.Enter) CreateScenario();
                 };
-                move.Click += (o, e) => { CreateScenario(); };
-                generate.Click += (o, e) =>{
+                create.Click += (o, e) => { CreateScenario(); };
+                rename.Click += (o, e) =>{
                     // This renames the single selected scenario to the text in the name box, or to
                     // the default name if the box is empty, then republishes the list.
                     if (selections != null && selections.Count == 1){
@@ -397,37 +397,37 @@ namespace CalleVik.Save{
                 };
                 duration.LostFocus += (o, e) =>{
                     Single read;
-                    bool Int = Single.TryParse(duration.Text, out read);
+                    bool parsed = Single.TryParse(duration.Text, out read);
                     // The duration is clamped to 0..3600, so "5000" becomes 3600 and "-2" becomes
                     // 0. Text that does not parse keeps the previous duration, and the box is
                     // rewritten with the value actually stored.
-                    scenario.Duration = Int ? Utils.Clamp(read, 0, 3600) : scenario.Duration;
+                    scenario.Duration = parsed ? Utils.Clamp(read, 0, 3600) : scenario.Duration;
                     duration.Text = scenario.Duration.ToString();
                     duration.TextColor = Eto.Drawing.Colors.Green;
                 };
                 duration.KeyDown += (o, e) =>{
                     Single read;
-                    bool Int = Single.TryParse(duration.Text, out read);
+                    bool parsed = Single.TryParse(duration.Text, out read);
                     // Orange marks text that would not parse as a number while the user is still
                     // typing.
-                    duration.TextColor = Int ? Eto.Drawing.Colors.Black : Eto.Drawing.Colors.Orange;
+                    duration.TextColor = parsed ? Eto.Drawing.Colors.Black : Eto.Drawing.Colors.Orange;
                     if (e.Key == Keys.Enter) name.Focus();
                 };
                 import.Click += (o, e) => { Import(); };
                 raise.Click += (o, e) => { ViewScenario(); };
                 // This shifts the grid selection one row down and then previews the newly selected
                 // scenario.
-                lower.Click += (o, e) =>{
+                next.Click += (o, e) =>{
                     grid.SelectedRow = grid.SelectedRow + 1;
                     raise.PerformClick();
                 };
                 // This shifts the grid selection one row up and then previews the newly selected
                 // scenario.
-                remove.Click += (o, e) =>{
+                previous.Click += (o, e) =>{
                     grid.SelectedRow = grid.SelectedRow - 1;
                     raise.PerformClick();
                 };
-                reload.Click += (o, e) =>{
+                moveUp.Click += (o, e) =>{
                     // This moves the selected scenario one place up and keeps it selected. Row 0
                     // cannot move up.
                     if(selections != null && selections.Count == 1 && selections[0] > 0)
@@ -442,7 +442,7 @@ namespace CalleVik.Save{
 						ScheduleSolution();
 					}
                 };
-                flush.Click += (o, e) => { Export(); };
+                moveDown.Click += (o, e) => { MoveDown(); };
                 delete.Click += (o, e) =>{
                     if (selections != null && selections.Count > 0){
 						// Deletion matches scenarios by their list position against the selected
@@ -464,8 +464,8 @@ namespace CalleVik.Save{
                     Rows = { new TableRow{
                         Cells = {
                             new TableCell(name, false),
-                            new TableCell(move, false),
-                            new TableCell(generate, false)}}
+                            new TableCell(create, false),
+                            new TableCell(rename, false)}}
                             },
                     Size = new Size(-1, 26),
                     Spacing = new Size(5, 5)
@@ -519,32 +519,32 @@ namespace CalleVik.Save{
                         raise.Enabled = true;
                         // These enable flags follow the move bounds: moving down needs a row
                         // below, and moving up needs a row above.
-                        lower.Enabled = selections[0] >= 0 && selections[0] < scenarios.Count - 1;
-                        remove.Enabled = selections[0] > 0 && selections[0] < scenarios.Count;
-                        generate.Enabled = true;
+                        next.Enabled = selections[0] >= 0 && selections[0] < scenarios.Count - 1;
+                        previous.Enabled = selections[0] > 0 && selections[0] < scenarios.Count;
+                        rename.Enabled = true;
                         delete.Enabled = true;
-                        reload.Enabled = true;
-                        flush.Enabled = true;
+                        moveUp.Enabled = true;
+                        moveDown.Enabled = true;
                         import.Enabled = true;
                     } else if (selections.Count > 1){
                         name.Text = string.Empty;
                         raise.Enabled = false;
-                        lower.Enabled = false;
-                        remove.Enabled = false;
-                        generate.Enabled = false;
+                        next.Enabled = false;
+                        previous.Enabled = false;
+                        rename.Enabled = false;
                         delete.Enabled = true;
-                        reload.Enabled = false;
-                        flush.Enabled = false;
+                        moveUp.Enabled = false;
+                        moveDown.Enabled = false;
                         import.Enabled = false;
                     } else{
                         name.Text = string.Empty;
                         raise.Enabled = false;
-                        lower.Enabled = false;
-                        remove.Enabled = false;
-                        generate.Enabled = false;
+                        next.Enabled = false;
+                        previous.Enabled = false;
+                        rename.Enabled = false;
                         delete.Enabled = false;
-                        reload.Enabled = false;
-                        flush.Enabled = false;
+                        moveUp.Enabled = false;
+                        moveDown.Enabled = false;
                         import.Enabled = false;
                     }
                 };
@@ -561,10 +561,10 @@ namespace CalleVik.Save{
                     Rows = { new TableRow{
                         Cells = {
                             new TableCell(raise, false),
-                            new TableCell(remove, false),
-                            new TableCell(lower, false),
-                            new TableCell(reload, false),
-                            new TableCell(flush, false),
+                            new TableCell(previous, false),
+                            new TableCell(next, false),
+                            new TableCell(moveUp, false),
+                            new TableCell(moveDown, false),
                             new TableCell(delete, false)}}
                             },
                     Size = new Size(-1, 26),
@@ -705,7 +705,7 @@ namespace CalleVik.Save{
                     ScheduleSolution();
                 }
 
-                void Export (){
+                void MoveDown (){
                     // This moves the selected scenario one place down and keeps it selected. The
                     // last row cannot move down.
                     if (selections != null && selections.Count == 1 && selections[0] < scenarios.Count - 1){

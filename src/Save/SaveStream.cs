@@ -20,10 +20,10 @@ namespace CalleVik.Save
         private Parameter.Connector _connector;
         private Stream.StreamFile _streamFile;
         private bool _isPrivate;
-        private Label _mustLoginLabel;
+        private Label _statusLabel;
         private List<string> _privateList = new List<string>();
         private List<string> _renameList = new List<string>();
-        private List<string> _uploadList = new List<string>();
+        private List<string> _shareList = new List<string>();
         private string _cloudFileName = $"saveFile_{DateTime.Now:yyyy.MM.dd}";
         private Form _cloudCloudDialog = new Form();
 
@@ -157,9 +157,9 @@ namespace CalleVik.Save
                         {
                             #region GUI
 
-                            Label uploadFileNameLabel = new Label { Text = $"IIDXFB File for {_connector.Topic}:" };
+                            Label uploadFileNameLabel = new Label { Text = $"UPFB File for {_connector.Topic}:" };
 
-                            _mustLoginLabel = new Label { Text = Lang.Ready };
+                            _statusLabel = new Label { Text = Lang.Ready };
                             var uploadFileNameBox = new TextBox { MaxLength = 32, ToolTip = Lang.UploadNameTip, Width = 150 };
 
                             uploadFileNameBox.KeyDown += (a, b) =>
@@ -169,7 +169,7 @@ namespace CalleVik.Save
                                     // An empty box falls back to "saveFile_" plus today's date in
                                     // yyyy.MM.dd form, the same default the field starts with.
                                     _cloudFileName = string.IsNullOrEmpty(uploadFileNameBox.Text) ? $"saveFile_{DateTime.Now:yyyy.MM.dd}" : uploadFileNameBox.Text;
-                                    CacheUploadFile(null, EventArgs.Empty);
+                                    UploadCloudFile(null, EventArgs.Empty);
                                 }
                             };
                             var randomNameButton = new Button { ToolTip = Lang.NameRandomTip, Image = Bitmap.FromResource(IconImage.Refresh), Text = Lang.RandomName };
@@ -177,12 +177,12 @@ namespace CalleVik.Save
                             randomNameButton.Click += (a, b) =>
                             {
                                 _cloudFileName = string.IsNullOrEmpty(uploadFileNameBox.Text) ? $"saveFile_{DateTime.Now:yyyy.MM.dd}" : uploadFileNameBox.Text;
-                                CacheUploadFile(null, EventArgs.Empty);
+                                UploadCloudFile(null, EventArgs.Empty);
                             };
                             var uploadButton = new Button { ToolTip = Lang.UploadSaveTip, Image = Bitmap.FromResource(IconImage.FileUpload), Size = new Size(75, -1), Text = Lang.Save };
-                            // This button only fetches the file list again. GetStatus then
+                            // This button only fetches the file list again. RefreshGrid then
                             // rebuilds the grid and re-enables the form.
-                            uploadButton.Click += (a, b) => _connector.GetFileList(GetStatus);
+                            uploadButton.Click += (a, b) => _connector.GetFileList(RefreshGrid);
 
                             var renameButton = new Button { ToolTip = Lang.RenameTip, Image = Bitmap.FromResource(IconImage.FileRename), Size = new Size(80, -1), Text = Lang.Rename, Enabled = _selectedRows.Count == 1 };
                             renameButton.Click += (a, b) =>
@@ -191,8 +191,8 @@ namespace CalleVik.Save
                                 {
                                     _renameList = new List<string>();
 
-                                    var fileByte = _connector.FileList[_selectedRows.First()];
-                                    _renameList.Add(fileByte.Name);
+                                    var fileDescription = _connector.FileList[_selectedRows.First()];
+                                    _renameList.Add(fileDescription.Name);
                                     // Order matters here: the current cloud name comes first and
                                     // the new name second. An empty text box falls back to
                                     // "renameFile_" followed by today's date in yyyy.MM.dd form.
@@ -206,11 +206,11 @@ namespace CalleVik.Save
                             {
                                 if (_selectedRows.Count > 0)
                                 {
-                                    _uploadList = new List<string>();
+                                    _shareList = new List<string>();
                                     foreach (int selectedRow in _selectedRows)
                                     {
-                                        var fileByte = _connector.FileList[selectedRow];
-                                        _uploadList.Add(fileByte.Name);
+                                        var fileDescription = _connector.FileList[selectedRow];
+                                        _shareList.Add(fileDescription.Name);
                                     }
 
                                     ShareCloudService(null, EventArgs.Empty);
@@ -225,8 +225,8 @@ namespace CalleVik.Save
                                     _privateList = new List<string>();
                                     foreach (int selectedRow in _selectedRows)
                                     {
-                                        var fileByte = _connector.FileList[selectedRow];
-                                        _privateList.Add(fileByte.Name);
+                                        var fileDescription = _connector.FileList[selectedRow];
+                                        _privateList.Add(fileDescription.Name);
                                     }
 
                                     PrivateCloudService(null, EventArgs.Empty);
@@ -284,7 +284,7 @@ namespace CalleVik.Save
                             //Form Layout
                             StackLayout mainLayout = new StackLayout { Orientation = Orientation.Vertical, Spacing = 5, Padding = new Padding(10) };
                             mainLayout.Items.Add(new StackLayoutItem(uploadFileNameLabel, HorizontalAlignment.Left));
-                            mainLayout.Items.Add(new StackLayoutItem(_mustLoginLabel, HorizontalAlignment.Left));
+                            mainLayout.Items.Add(new StackLayoutItem(_statusLabel, HorizontalAlignment.Left));
                             mainLayout.Items.Add(new StackLayoutItem(uploadRow, HorizontalAlignment.Left));
                             mainLayout.Items.Add(new StackLayoutItem(scrollableFile, HorizontalAlignment.Stretch, true));
                             mainLayout.Items.Add(new StackLayoutItem(manageRow, HorizontalAlignment.Left));
@@ -351,7 +351,7 @@ namespace CalleVik.Save
             return items;
         }
         /// <summary>
-        /// Shares every file named in _uploadList, then refreshes the list on success.
+        /// Shares every file named in _shareList, then refreshes the list on success.
         /// </summary>
         private async void ShareCloudService(object sender, EventArgs e)
         {
@@ -359,13 +359,13 @@ namespace CalleVik.Save
                 try
                 {
                     // The form stays disabled while the request runs. A true result triggers a
-                    // list refresh whose GetStatus callback re-enables it, and a false result
+                    // list refresh whose RefreshGrid callback re-enables it, and a false result
                     // re-enables it here.
                     _cloudCloudDialog.Enabled = false;
 
                     if (await _connector.SetService(Program.S.ClientConfig.SharePath, null,
-                            _uploadList.ToArray(), SetStatus))
-                        _connector.GetFileList(GetStatus);
+                            _shareList.ToArray(), SetStatus))
+                        _connector.GetFileList(RefreshGrid);
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
@@ -390,7 +390,7 @@ namespace CalleVik.Save
 
                     if (await _connector.SetService(Program.S.ClientConfig.PrivatePath, null,
                             _privateList.ToArray(), SetStatus))
-                        _connector.GetFileList(GetStatus);
+                        _connector.GetFileList(RefreshGrid);
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
@@ -415,7 +415,7 @@ namespace CalleVik.Save
 
                     if (await _connector.SetService(Program.S.ClientConfig.RenamePath, null,
                             _renameList.ToArray(), SetStatus))
-                        _connector.GetFileList(GetStatus);
+                        _connector.GetFileList(RefreshGrid);
                     else
                         _cloudCloudDialog.Enabled = true;
                 }
@@ -432,7 +432,7 @@ namespace CalleVik.Save
         /// Serializes the current stream file, checks it against the size limit, captures the
         /// active view and uploads both under _cloudFileName.
         /// </summary>
-        private async void CacheUploadFile(object sender, EventArgs e)
+        private async void UploadCloudFile(object sender, EventArgs e)
         {
             if (_connector != null && _connector.HaveLogin())
             {
@@ -474,13 +474,13 @@ namespace CalleVik.Save
                             }
 
                             // The form is disabled only after the snapshot has been taken.
-                            // GetStatus re-enables it when the refreshed list arrives, and a false
+                            // RefreshGrid re-enables it when the refreshed list arrives, and a false
                             // result from the upload re-enables it directly.
                             _cloudCloudDialog.Enabled = false;
 
                             if (await _connector.UploadChunkService(Program.S.ClientConfig.UploadPath, _cloudFileName,
                                     _isPrivate, uploadByte, imgByte, SetStatus))
-                                _connector.GetFileList(GetStatus);
+                                _connector.GetFileList(RefreshGrid);
                             else
                                 _cloudCloudDialog.Enabled = true;
                         }
@@ -511,18 +511,18 @@ namespace CalleVik.Save
         /// </summary>
         private void SetStatus(string ins)
         {
-            _mustLoginLabel.Text = ins;
+            _statusLabel.Text = ins;
         }
         /// <summary>
         /// The status text is ignored. Refreshing the grid and re-enabling the form is all this
         /// callback does.
         /// </summary>
-        private void GetStatus(string ins)
+        private void RefreshGrid(string ins)
         {
             _gridView.DataStore = CloudItems();
             _cloudCloudDialog.Enabled = true;
         }
-        private void AutoUpdateSelectConnector()
+        private void ScheduleSolution()
         {
             OnPingDocument()?.ScheduleSolution(1, doc => ExpireSolution(false));
         }
