@@ -44,7 +44,7 @@ namespace CalleVik.Publish
         private StreamPack pack;
 
         //Tools
-        private Sequencer SS = new Sequencer();
+        private Sequencer sequencer = new Sequencer();
         private List<int> Transaction = new List<int>();
         private List<IStream> streams = new List<IStream>();
         GH_Transform identity = new GH_Transform(Rhino.Geometry.Transform.Scale(Rhino.Geometry.Point3d.Origin, 1));
@@ -154,7 +154,7 @@ namespace CalleVik.Publish
 
                 // While recording, every tick is forced to UPDATE so a pending SYNC or PUSH from
                 // the menu or a sync event is not captured into the sequence.
-                if (SS.Recording)
+                if (sequencer.Recording)
                 {
                     lastAction = ActionFlag.UPDATE;
                 }
@@ -164,7 +164,7 @@ namespace CalleVik.Publish
                 connector.CreateStreamPack(ref Transaction, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
                 // The sequencer is ticked after the packs are built so it sees the same inPacks
                 // and pack this solution publishes.
-                SS.Tick(inPacks, pack);
+                sequencer.Tick(inPacks, pack);
 
                 if (connector.HaveConnection())
                 {
@@ -190,7 +190,7 @@ namespace CalleVik.Publish
 
             DA.SetDataList(0, loglist);
             DA.SetData(1, pack);
-            DA.SetData(2, SS.streamPackSequence);
+            DA.SetData(2, sequencer.streamPackSequence);
         }
         #endregion
 
@@ -217,8 +217,8 @@ namespace CalleVik.Publish
             duration = (float)GetValue(durationkeyname, 0d);
             action = (byte)(int)GetValue(piweiname, 0b11100000);
             // Each sequencer update schedules a new solution, so playback drives the component.
-            SS.Update -= Sequencer_Update;
-            SS.Update += Sequencer_Update;
+            sequencer.Update -= Sequencer_Update;
+            sequencer.Update += Sequencer_Update;
             CreateLogEntry(ref loglist, github_change_logname);
         }
 
@@ -261,7 +261,7 @@ namespace CalleVik.Publish
         /// </summary>
         private void OnSync(object sender, SyncEventArgs e)
         {
-            if (SS.Recording) return;
+            if (sequencer.Recording) return;
             if (!ViewportReset)
             {
                 CreateLogEntry(ref loglist, github_logdreaton);
@@ -309,12 +309,12 @@ namespace CalleVik.Publish
                 {
                     lastAction = ActionFlag.UPDATE;
                     UpdateVisual();
-                }, !SS.Recording).Image = Resources.ShortNickname_import;
+                }, !sequencer.Recording).Image = Resources.ShortNickname_import;
                 GH_DocumentObject.Menu_AppendItem(menu, btnpublishname, (s, e) =>
                 {
                     lastAction = ActionFlag.PUSH;
                     UpdateVisual();
-                }, !SS.Recording).Image = Resources.ShortNickname_import;
+                }, !sequencer.Recording).Image = Resources.ShortNickname_import;
 
                 Menu_AppendCustomItem(menu, CreateHeader(publist_basename));
                 ToolStripTextBox tsDurationBox = GH_DocumentObject.Menu_AppendTextItem(menu, duration.ToString(), null, null, false);
@@ -433,21 +433,21 @@ namespace CalleVik.Publish
 
 
                 Menu_AppendSeparator(menu);
-                var tsToggleDiffusionMode = GH_DocumentObject.Menu_AppendItem(menu, SS.Recording ? cn_tsToggleDiffusionMode_on : cn_tsToggleDiffusionMode_off);
+                var tsToggleDiffusionMode = GH_DocumentObject.Menu_AppendItem(menu, sequencer.Recording ? cn_tsToggleDiffusionMode_on : cn_tsToggleDiffusionMode_off);
                 tsToggleDiffusionMode.CheckOnClick = true;
                 tsToggleDiffusionMode.Image = Resources.SequenceAlong;
-                tsToggleDiffusionMode.Checked = SS.Recording;
+                tsToggleDiffusionMode.Checked = sequencer.Recording;
                 tsToggleDiffusionMode.ToolTipText = cn_tsToggleDiffusionMode;
                 tsToggleDiffusionMode.CheckedChanged += (s, e) =>
                 {
                     // Recording starts from the pack built by the last solution, which may be null
                     // if that solution published nothing.
-                    SS.Record(tsToggleDiffusionMode.Checked, new List<StreamPack>() { pack });
+                    sequencer.Record(tsToggleDiffusionMode.Checked, new List<StreamPack>() { pack });
                 };
 
-                GH_DocumentObject.Menu_AppendItem(menu, hello_cn + SS.GetSequenceCount() + only_connector, (s, e) =>
+                GH_DocumentObject.Menu_AppendItem(menu, hello_cn + sequencer.GetSequenceCount() + only_connector, (s, e) =>
                 {
-                    SS.OpenManager();
+                    sequencer.OpenManager();
                 }).Image = Resources.ShortNickname_import;
             }
             else
@@ -474,13 +474,13 @@ namespace CalleVik.Publish
         /// </summary>
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
-            SS.WriteCache(writer);
+            sequencer.WriteCache(writer);
             return base.Write(writer);
         }
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            SS.ReadCache(reader);
+            sequencer.ReadCache(reader);
             return base.Read(reader);
         }
         #endregion
