@@ -168,7 +168,7 @@ namespace CalleVik.Publish
 
                 if (connector.HaveConnection())
                 {
-                    connector.PublishStream(PUBTABstream, inPacks, lastReceiver, HandleReceiverTooMuchData);
+                    connector.PublishStream(PUBTABstream, inPacks, lastReceiver, OnPublished);
 
                     // After a publish, later solutions send UPDATE until something else sets the
                     // action; without a connection the next solution starts again from INIT.
@@ -273,13 +273,13 @@ namespace CalleVik.Publish
         }
 
         /// <summary>
-        /// Callback from PublishStream. tooMuchData means the receiver got only chunkReceived of
-        /// the data, against totalLimit; isPayload adds a warning that shows the client's publish
-        /// limit in MB.
+        /// Callback from PublishStream. On success chunkReceived of totalLimit packs went out,
+        /// totalData bytes in all; overLimit adds a warning that shows the client's publish limit
+        /// in MB.
         /// </summary>
-        private void HandleReceiverTooMuchData(bool tooMuchData, bool isPayload, int chunkReceived, int totalData, int totalLimit)
+        private void OnPublished(bool success, bool overLimit, int chunkReceived, int totalData, int totalLimit)
         {
-            if (tooMuchData)
+            if (success)
             {
                 Message = biaotuo_name + chunkReceived.ToString() + onlyin_connector + totalLimit.ToString() + specs_unit;
                 CreateLogEntry(ref loglist, greenhouse_basename + ConvertToMB(totalData) + biaotuo_logname + chunkReceived.ToString() + biaotuo_nottnickname + totalLimit.ToString() + only_connector);
@@ -290,7 +290,7 @@ namespace CalleVik.Publish
                 CreateLogEntry(ref loglist, biaotuo_packcnname);
             }
 
-            if (isPayload)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, degree_payload + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + protec_unitname);
             }
