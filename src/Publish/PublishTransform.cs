@@ -25,7 +25,7 @@ namespace CalleVik.Publish
         float duration;
         /// <summary>
         /// Bit flags for the stream action. Bits 7, 6 and 5 start set; the menu toggles use the
-        /// Setting values as bit positions, and 0b00000100 for viewport reset.
+        /// Setting values as bit positions.
         /// </summary>
         byte action = 0b11100000;
         /// <summary>
@@ -347,11 +347,11 @@ namespace CalleVik.Publish
                 var tsToggleViewportReset = GH_DocumentObject.Menu_AppendItem(menu, github_actionesname);
                 tsToggleViewportReset.CheckOnClick = true;
                 tsToggleViewportReset.Image = Resources.loaderCache;
-                tsToggleViewportReset.Checked = GetByteSetting(action, 0b00000100);
+                tsToggleViewportReset.Checked = GetByteSetting(action, (int)Setting.VIEWPORTRESET);
                 tsToggleViewportReset.ToolTipText = MakebiaotuoNan_github;
                 tsToggleViewportReset.CheckedChanged += (s, e) =>
                 {
-                    action = SetByteSetting(action, 0b00000100, tsToggleViewportReset.Checked);
+                    action = SetByteSetting(action, (int)Setting.VIEWPORTRESET, tsToggleViewportReset.Checked);
                     SetValue(piweiname, action);
                     UpdateVisual();
                 };
