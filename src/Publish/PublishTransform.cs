@@ -45,7 +45,7 @@ namespace CalleVik.Publish
 
         //Tools
         private Sequencer sequencer = new Sequencer();
-        private List<int> Transaction = new List<int>();
+        private List<int> packIds = new List<int>();
         private List<IStream> streams = new List<IStream>();
         GH_Transform identity = new GH_Transform(Rhino.Geometry.Transform.Scale(Rhino.Geometry.Point3d.Origin, 1));
 
@@ -161,7 +161,7 @@ namespace CalleVik.Publish
 
                 // The animation flag is true only for a duration above zero; a zero duration
                 // publishes the transform as an immediate change.
-                connector.CreateStreamPack(ref Transaction, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
+                connector.CreateStreamPack(ref packIds, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
                 // The sequencer is ticked after the packs are built so it sees the same inPacks
                 // and pack this solution publishes.
                 sequencer.Tick(inPacks, pack);
