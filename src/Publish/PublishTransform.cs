@@ -195,17 +195,17 @@ namespace CalleVik.Publish
         #endregion
 
         #region Class func
-        private IStream CreateStreamTransform(GH_Transform goo, StreamPack owner)
+        private IStream CreateStreamTransform(GH_Transform goo, StreamPack target)
         {
-            StreamTransform stroke = new StreamTransform
+            StreamTransform transform = new StreamTransform
             {
                 Matrix = goo.Value.ToFloatArray(true),
-                Content = owner.Owner,
+                Content = target.Owner,
                 Duration = duration,
                 Action = action
             };
-            stroke.GenerateNameHash();
-            return stroke;
+            transform.GenerateNameHash();
+            return transform;
         }
         #endregion
 
