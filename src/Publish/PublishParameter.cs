@@ -29,7 +29,7 @@ namespace CalleVik.Publish
     private bool _saveInDocument = false;
     private bool _useTextureEmbedding = true;
     private List<int> _streamPackSequence = new List<int>();
-    private Sequencer _snapshotter = new Sequencer();
+    private Sequencer _sequencer = new Sequencer();
     private string[] _log = new string[10];
 
     public PublishParameter()
@@ -68,9 +68,9 @@ namespace CalleVik.Publish
 
         // While a sequence is recording, every solve is sent as an update, whatever action a menu
         // or sync request set.
-        if (_snapshotter.Recording) _action = ActionFlag.UPDATE;
+        if (_sequencer.Recording) _action = ActionFlag.UPDATE;
         _connector.CreateStreamPack(ref _streamPackSequence, stream, TypeFlag.PARAMETER, _owner, _action, out List<StreamPack> pack, out _streamPack, _useTextureEmbedding, _saveInDocument);
-        _snapshotter.Tick(pack, _streamPack);
+        _sequencer.Tick(pack, _streamPack);
 
         if (_connector.HaveConnection())
         {
@@ -91,7 +91,7 @@ namespace CalleVik.Publish
 
       DA.SetDataList(0, _log);
       DA.SetData(1, _streamPack);
-      DA.SetData(2, _snapshotter.streamPackSequence);
+      DA.SetData(2, _sequencer.streamPackSequence);
     }
 
     public override void AddedToDocument(GH_Document document)
@@ -99,8 +99,8 @@ namespace CalleVik.Publish
       // Restores the save-in-document setting, which RemovedFromDocument stores under the same
       // key.
       _saveInDocument = GetValue(V_SIMPLE, false);
-      _snapshotter.Update -= Sequence_Update;
-      _snapshotter.Update += Sequence_Update;
+      _sequencer.Update -= Sequence_Update;
+      _sequencer.Update += Sequence_Update;
       CreateLogEntry(ref _log, D_PU_STARTUP);
     }
 
@@ -117,7 +117,7 @@ namespace CalleVik.Publish
     /// </summary>
     private void A_OnStreamPackReceived(object sender, SyncEventArgs s)
     {
-      if (_snapshotter.Recording) return;
+      if (_sequencer.Recording) return;
 
       CreateLogEntry(ref _log, D_PU_PULL);
       _senderTarget = s.Receiver;
@@ -159,8 +159,8 @@ namespace CalleVik.Publish
         ToolStripMenuItem addToFile;
 
         Menu_AppendCustomItem(menu, CreateHeader(D_AT_HEADER));
-        Menu_AppendItem(menu, D_AT_ADD, new EventHandler(On_AppendData), !_snapshotter.Recording).Image = Properties.Resources.ServerAdd_Enabled;
-        Menu_AppendItem(menu, D_AT_UPDATE, new EventHandler(On_UpdateData), !_snapshotter.Recording).Image = Properties.Resources.DatabaseUpdate_Enabled;
+        Menu_AppendItem(menu, D_AT_ADD, new EventHandler(On_AppendData), !_sequencer.Recording).Image = Properties.Resources.ServerAdd_Enabled;
+        Menu_AppendItem(menu, D_AT_UPDATE, new EventHandler(On_UpdateData), !_sequencer.Recording).Image = Properties.Resources.DatabaseUpdate_Enabled;
         Menu_AppendSeparator(menu);
         addToFile = Menu_AppendItem(menu, D_AP_TOGGLE_DOCC);
         addToFile.ToolTipText = D_AP_TOGGLE_DOCC_D;
@@ -177,17 +177,17 @@ namespace CalleVik.Publish
           ExpireSolutionLater();
         };
         Menu_AppendSeparator(menu);
-        recordText = Menu_AppendItem(menu, _snapshotter.Recording ? D_AT_RECORD_PAUSE : D_AT_RECORD_PLAY);
+        recordText = Menu_AppendItem(menu, _sequencer.Recording ? D_AT_RECORD_PAUSE : D_AT_RECORD_PLAY);
         recordText.CheckOnClick = true;
         recordText.Image = Properties.Resources.Record;
-        recordText.Checked = _snapshotter.Recording;
+        recordText.Checked = _sequencer.Recording;
         recordText.ToolTipText = D_AT_RECORD_D;
         recordText.CheckedChanged += (sender, e) =>
         {
           // The recorder is seeded with the most recent emitted pack.
-          _snapshotter.Record(recordText.Checked, new List<StreamPack>() { _streamPack });
+          _sequencer.Record(recordText.Checked, new List<StreamPack>() { _streamPack });
         };
-        Menu_AppendItem(menu, D_AP_SHOW + _snapshotter.GetSequenceCount() + D_QUEUE_POSTFIX, new EventHandler(On_OpenRecordingManager)).Image = Properties.Resources.SettingsClock;
+        Menu_AppendItem(menu, D_AP_SHOW + _sequencer.GetSequenceCount() + D_QUEUE_POSTFIX, new EventHandler(On_OpenRecordingManager)).Image = Properties.Resources.SettingsClock;
       }
       else
         Menu_AppendItem(menu, D_AP_INACTIVE).Enabled = false;
@@ -268,13 +268,13 @@ namespace CalleVik.Publish
     public override bool Write(GH_IWriter writer)
     {
       // The recorded sequence is written before the base data and read back in the same order.
-      _snapshotter.WriteCache(writer);
+      _sequencer.WriteCache(writer);
       return base.Write(writer);
     }
 
     public override bool Read(GH_IReader reader)
     {
-      _snapshotter.ReadCache(reader);
+      _sequencer.ReadCache(reader);
       return base.Read(reader);
     }
     #endregion
@@ -304,7 +304,7 @@ namespace CalleVik.Publish
 
     private void On_OpenRecordingManager(object sender, EventArgs e)
     {
-      _snapshotter.OpenManager();
+      _sequencer.OpenManager();
     }
 
     /// <summary>
