@@ -24,7 +24,7 @@ namespace CalleVik.Publish
     private ActionFlag _action;
     private StreamPack _streamPack;
     private int _publishCount = 0;
-    private string _senderTarget;
+    private string _receiver;
     private readonly string _owner = CreateOwner();
     private bool _saveInDocument = false;
     private bool _useTextureEmbedding = true;
@@ -74,7 +74,7 @@ namespace CalleVik.Publish
 
         if (_connector.HaveConnection())
         {
-          _connector.PublishStream(D_PU_SUCCESS, pack, _senderTarget, A_OnPublishResponseReceived);
+          _connector.PublishStream(D_PU_SUCCESS, pack, _receiver, A_OnPublishResponseReceived);
           // After a successful send, later solves default to updates. With no connection the
           // action falls back to INIT so the next publish starts over.
           _action = ActionFlag.UPDATE;
@@ -87,7 +87,7 @@ namespace CalleVik.Publish
 
       // The sync receiver is used for one publish only, so a later solve goes to the default
       // target again.
-      _senderTarget = null;
+      _receiver = null;
 
       DA.SetDataList(0, _log);
       DA.SetData(1, _streamPack);
@@ -120,7 +120,7 @@ namespace CalleVik.Publish
       if (_sequencer.Recording) return;
 
       CreateLogEntry(ref _log, D_PU_PULL);
-      _senderTarget = s.Receiver;
+      _receiver = s.Receiver;
       _action = ActionFlag.SYNC;
 
       ExpireSolutionLater();

@@ -23,7 +23,7 @@ namespace CalleVik.Publish
     private Connector _connector;
     private readonly string _owner = CreateOwner();
     private string[] _log = new string[10];
-    private string _senderTarget;
+    private string _receiver;
     private bool _useDocColor = false;
     private bool _saveInDocument = false;
     private long _pointCount = 0;
@@ -81,7 +81,7 @@ namespace CalleVik.Publish
 
         if (_connector.HaveConnection())
         {
-          _connector.PublishStream(D_PU_SUCCESS_PC, pack, _senderTarget, A_OnPublishResponseReceived);
+          _connector.PublishStream(D_PU_SUCCESS_PC, pack, _receiver, A_OnPublishResponseReceived);
           // After a successful send, later solves default to updates. With no connection the
           // action falls back to INIT.
           _action = ActionFlag.UPDATE;
@@ -93,7 +93,7 @@ namespace CalleVik.Publish
         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, D_CL_ERROR);
 
       // The sync receiver is used for one publish only.
-      _senderTarget = null;
+      _receiver = null;
 
       DA.SetDataList(0, _log);
       DA.SetData(1, _streamPack);
@@ -109,7 +109,7 @@ namespace CalleVik.Publish
       if (_sequencer.Recording) return;
 
       CreateLogEntry(ref _log, D_PU_PULL);
-      _senderTarget = s.Receiver;
+      _receiver = s.Receiver;
       _action = ActionFlag.SYNC;
 
       ExpireSolutionLater();
