@@ -53,15 +53,15 @@ namespace CalleVik.Publish
       _streamPack = null;
 
       if (_connector != null)
-        _connector.OnSync -= A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
       // Without a connection input nothing is published and no outputs are set for this solution.
       if (!DA.GetData(0, ref _connector)) return;
       if (_connector != null && _connector.HaveLogin())
       {
         // Detach before attaching, so repeated solves keep exactly one sync handler on the
         // connector.
-        _connector.OnSync -= A_OnStreamPackReceived;
-        _connector.OnSync += A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
+        _connector.OnSync += A_OnSyncReceived;
 
         List<IStream> stream = GetInputAsStreams();
         CreateLogEntry(ref _log, stream.Count + D_QUEUE_PART + _publishCount + D_QUEUE_POSTFIX_P);
@@ -108,14 +108,14 @@ namespace CalleVik.Publish
     {
       SetValue(V_SIMPLE, _saveInDocument);
       if (_connector != null)
-        _connector.OnSync -= A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
     }
 
     /// <summary>
     /// Sync requests are ignored while recording so they can't change the recorded sequence.
     /// Otherwise the requester becomes the target of the next publish.
     /// </summary>
-    private void A_OnStreamPackReceived(object sender, SyncEventArgs s)
+    private void A_OnSyncReceived(object sender, SyncEventArgs s)
     {
       if (_sequencer.Recording) return;
 

@@ -58,7 +58,7 @@ namespace CalleVik.Publish
       _streamPack = null;
 
       if (_connector != null)
-        _connector.OnSync -= A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
       // Without a connection input nothing is published and no outputs are set for this solution.
       if (!DA.GetData(0, ref _connector)) return;
       DA.GetDataList(1, pointCloud);
@@ -67,8 +67,8 @@ namespace CalleVik.Publish
       {
         // Detach before attaching, so repeated solves keep exactly one sync handler on the
         // connector.
-        _connector.OnSync -= A_OnStreamPackReceived;
-        _connector.OnSync += A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
+        _connector.OnSync += A_OnSyncReceived;
 
         List<IStream> rhinoPointCloudAssembly = GetInputAsPointCloud(pointCloud);
         CreateLogEntry(ref _log, rhinoPointCloudAssembly.Count + D_QUEUE_PART + _pointCount + D_QUEUE_POSTFIX_PC);
@@ -104,7 +104,7 @@ namespace CalleVik.Publish
     /// Sync requests are ignored while recording. Otherwise the requester becomes the target of the
     /// next publish.
     /// </summary>
-    private void A_OnStreamPackReceived(object sender, SyncEventArgs s)
+    private void A_OnSyncReceived(object sender, SyncEventArgs s)
     {
       if (_sequencer.Recording) return;
 
@@ -227,7 +227,7 @@ namespace CalleVik.Publish
     {
       SetValue(V_SIMPLE, _saveInDocument);
       if (_connector != null)
-        _connector.OnSync -= A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
     }
 
     public override bool AppendMenuItems(ToolStripDropDown menu)
