@@ -313,10 +313,9 @@ namespace CalleVik.Publish
     /// </summary>
     private void ExpireSolutionLater()
     {
-      GH_Document.GH_ScheduleDelegate writer = OnPingDocument;
-      this.OnPingDocument()?.ScheduleSolution(1, writer);
+      OnPingDocument()?.ScheduleSolution(1, OnScheduled);
 
-      void OnPingDocument(GH_Document doc)
+      void OnScheduled(GH_Document doc)
       {
         ExpireSolution(false);
       }
