@@ -77,7 +77,7 @@ namespace CalleVik.Publish
             // The stream list and the pack cache are rebuilt on every solve, so nothing from an
             // earlier solve is published again.
             stream = new List<IStream>();
-            List<StreamPack> transform, sound;
+            List<StreamPack> audio, sound;
             StreamPack pack = new StreamPack(), packSound = new StreamPack();
             streamPackCache = new List<StreamPack>();
             if (connector != null)
@@ -107,15 +107,15 @@ namespace CalleVik.Publish
                     prevAction = ActionFlag.UPDATE;
                 // The audio files go out as one pack and the sound sources as a second pack; each
                 // pack keeps its own count cache.
-                connector.CreateStreamPack(ref streamCountCache, in stream, TypeFlag.AUDIO, streamOwner, prevAction, out transform, out pack, enableCache, enableAutomaticPublish);
+                connector.CreateStreamPack(ref streamCountCache, in stream, TypeFlag.AUDIO, streamOwner, prevAction, out audio, out pack, enableCache, enableAutomaticPublish);
                 connector.CreateStreamPack(ref streamSoundCountCache, in streamSound, TypeFlag.SOUND, streamOwner, prevAction, out sound, out packSound, enableCache, enableAutomaticPublish);
-                sequencer.Tick(transform, pack);
+                sequencer.Tick(audio, pack);
                 sequencer.Tick(sound, packSound);
                 // After a successful publish the next solve sends an update; without a connection
                 // the state drops back to INIT, so the next publish starts from the beginning.
                 if (connector.HaveConnection())
                 {
-                    connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, transform, receiver, SyncSend);
+                    connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, audio, receiver, SyncSend);
                     connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, sound, receiver, SyncSend);
                     prevAction = ActionFlag.UPDATE;
                 }
