@@ -29,7 +29,7 @@ namespace CalleVik.Publish
         private List<IStream> stream = new List<IStream>(), streamSound = new List<IStream>();
         private List<StreamPack> streamPackCache = new List<StreamPack>();
         private List<int> streamCountCache = new List<int>(), streamSoundCountCache = new List<int>();
-        private ActionFlag prevAction = ActionFlag.INIT;
+        private ActionFlag action = ActionFlag.INIT;
         private StreamSound template = new StreamSound() { Action = 25 };    // set default action
         private GH_Structure<GH_String> paths;
         private GH_Structure<GH_Circle> positions;
@@ -104,11 +104,11 @@ namespace CalleVik.Publish
                 // While the sequencer records, every solve is sent as an update, whatever action
                 // was queued.
                 if (sequencer.Recording)
-                    prevAction = ActionFlag.UPDATE;
+                    action = ActionFlag.UPDATE;
                 // The audio files go out as one pack and the sound sources as a second pack; each
                 // pack keeps its own count cache.
-                connector.CreateStreamPack(ref streamCountCache, in stream, TypeFlag.AUDIO, streamOwner, prevAction, out audio, out pack, enableCache, enableAutomaticPublish);
-                connector.CreateStreamPack(ref streamSoundCountCache, in streamSound, TypeFlag.SOUND, streamOwner, prevAction, out sound, out packSound, enableCache, enableAutomaticPublish);
+                connector.CreateStreamPack(ref streamCountCache, in stream, TypeFlag.AUDIO, streamOwner, action, out audio, out pack, enableCache, enableAutomaticPublish);
+                connector.CreateStreamPack(ref streamSoundCountCache, in streamSound, TypeFlag.SOUND, streamOwner, action, out sound, out packSound, enableCache, enableAutomaticPublish);
                 sequencer.Tick(audio, pack);
                 sequencer.Tick(sound, packSound);
                 // After a successful publish the next solve sends an update; without a connection
@@ -117,11 +117,11 @@ namespace CalleVik.Publish
                 {
                     connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, audio, receiver, SyncSend);
                     connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, sound, receiver, SyncSend);
-                    prevAction = ActionFlag.UPDATE;
+                    action = ActionFlag.UPDATE;
                 }
                 else
                 {
-                    prevAction = ActionFlag.INIT;
+                    action = ActionFlag.INIT;
                 }
             }
             else
@@ -237,7 +237,7 @@ namespace CalleVik.Publish
                 {
                     enableAutomaticPublish = a_p.Checked;
                     base.SetValue(ApplicationSetting.KEY_AUTOMATICPUBLISH, enableAutomaticPublish);
-                    prevAction = ActionFlag.PUSH;
+                    action = ActionFlag.PUSH;
                     PublishStart();
                 };
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(ApplicationSetting.SOUNDCATEGORY));
@@ -388,7 +388,7 @@ namespace CalleVik.Publish
             CreateLogEntry(ref Log, ApplicationSetting.ADVANCEDSYNC);
             // The receiver from the sync event is used by the next solve and then cleared.
             receiver = e.Receiver;
-            prevAction = ActionFlag.SYNC;
+            action = ActionFlag.SYNC;
             PublishStart();
         }
 
@@ -397,7 +397,7 @@ namespace CalleVik.Publish
         /// </summary>
         private void SyncSend(bool result, bool overLimit, int requested, int publishCost, int serverCost)
         {
-            // The response only updates the message and the log; prevAction is not changed here.
+            // The response only updates the message and the log; action is not changed here.
             if (result)
             {
                 Message = ApplicationSetting.BEFOREMESSAGEMASS + requested.ToString() + ApplicationSetting.MASSUNIT + serverCost.ToString() + ApplicationSetting.AFTERMASSUNIT;
@@ -487,12 +487,12 @@ namespace CalleVik.Publish
         #region UI
         private void Menu_AppendPublishClicked(object sender, EventArgs e)
         {
-            prevAction = ActionFlag.UPDATE;
+            action = ActionFlag.UPDATE;
             PublishStart();
         }
         private void Menu_AppendSyncClicked(object sender, EventArgs e)
         {
-            prevAction = ActionFlag.PUSH;
+            action = ActionFlag.PUSH;
             PublishStart();
         }
         /// <summary>
