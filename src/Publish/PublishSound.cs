@@ -115,8 +115,8 @@ namespace CalleVik.Publish
                 // the state drops back to INIT, so the next publish starts from the beginning.
                 if (connector.HaveConnection())
                 {
-                    connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, audio, receiver, SyncSend);
-                    connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, sound, receiver, SyncSend);
+                    connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, audio, receiver, OnPublished);
+                    connector.PublishStream(ApplicationSetting.DEFAULT_RECEIVER, sound, receiver, OnPublished);
                     action = ActionFlag.UPDATE;
                 }
                 else
@@ -393,9 +393,9 @@ namespace CalleVik.Publish
         }
 
         /// <summary>
-        /// Callback function for SyncSend action. Transfer informations Onto log, cost and post action.
+        /// Callback function for the publish result. Transfer informations Onto log, cost and post action.
         /// </summary>
-        private void SyncSend(bool result, bool overLimit, int requested, int publishCost, int serverCost)
+        private void OnPublished(bool result, bool overLimit, int requested, int publishCost, int serverCost)
         {
             // The response only updates the message and the log; action is not changed here.
             if (result)
