@@ -116,7 +116,7 @@ public class PublishReference : GH_Component
 
         if (connector.HaveConnection())
         {
-          _ = connector.PublishStream(Localization.Locale.ReceiveCommonCachedHold, streamRefs, syncReceiver, VisualUpdate);
+          _ = connector.PublishStream(Localization.Locale.ReceiveCommonCachedHold, streamRefs, syncReceiver, OnPublished);
 
           // After a publish the action falls back to UPDATE, so a one-shot PUSH or SYNC request
           // applies to one solve only. Without a connection it becomes INIT instead.
@@ -270,12 +270,12 @@ public class PublishReference : GH_Component
       status.Text = messageText;
     }
 
-    private void VisualUpdate(bool messagePush, bool warming, int pathOut, int pathMax, int countRead)
+    private void OnPublished(bool success, bool overLimit, int current, int sizeInBytes, int max)
     {
-      if (messagePush)
+      if (success)
       {
-        Message = $"{g.CountPath}{pathOut}{g.PathReadSeparator}{countRead}{g.Reads}";
-        Utils.CreateLogEntry(ref log, $"{g.SendPath}{Utils.ConvertToMB(pathMax)}{g.SendCountPath}{pathOut}{g.SendReads}{countRead}{g.CountSuffix}");
+        Message = $"{g.CountPath}{current}{g.PathReadSeparator}{max}{g.Reads}";
+        Utils.CreateLogEntry(ref log, $"{g.SendPath}{Utils.ConvertToMB(sizeInBytes)}{g.SendCountPath}{current}{g.SendReads}{max}{g.CountSuffix}");
       }
       else
       {
@@ -283,7 +283,7 @@ public class PublishReference : GH_Component
         Utils.CreateLogEntry(ref log, g.PublishFinished);
       }
 
-      if (warming)
+      if (overLimit)
       {
         // The warning shows the client's publish limit converted to megabytes.
         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.RemotePublishLimit + Utils.ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.RemoteUpgradeMessage);
