@@ -195,7 +195,7 @@ public class PublishReference : GH_Component
     {
       Menu_AppendRuntimeMessages(menu);
 
-      if (Update())
+      if (ReadyForPublish())
       {
         _ = Menu_AppendCustomItem(menu, Utils.CreateHeader(g.OutputActions));
         _ = Menu_AppendItem(menu, g.Recycle, (s, e) => { action = Utils.ActionFlag.UPDATE; DocUpdate(); }).Image = Properties.Resources.IconUpdate;
@@ -354,7 +354,7 @@ public class PublishReference : GH_Component
     /// Check if ready to publish
     /// </summary>
     /// <returns>valid</returns>
-    private bool Update()
+    private bool ReadyForPublish()
     {
       // Publishing options are offered only when the connector input is wired, a connector was
       // received and it has a login.
