@@ -142,8 +142,8 @@ public class PublishReference : GH_Component
       // The visible flag is restored from stored settings when the component is added, defaulting
       // to false, and saved again when it is removed.
       visible = GetValue(g.PublishReferenceVisible, false);
-      sequencer.Update -= RusolveReferenceState;
-      sequencer.Update += RusolveReferenceState;
+      sequencer.Update -= OnSequencerUpdate;
+      sequencer.Update += OnSequencerUpdate;
       Utils.CreateLogEntry(ref log, g.PublishedReferenceInitialized);
     }
 
@@ -374,7 +374,7 @@ public class PublishReference : GH_Component
     protected override Bitmap Icon => Properties.Resources.IconPublish;
     public override Guid ComponentGuid => new(Localization.ComponentMessage.PublishReferenceGuid);
 
-    private void RusolveReferenceState(object? sender, EventArgs e)
+    private void OnSequencerUpdate(object? sender, EventArgs e)
     {
       DocUpdate();
     }
