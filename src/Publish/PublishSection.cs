@@ -58,9 +58,9 @@ namespace CalleVik.Publish
 		}
 		protected override void RegisterInputParams(GH_InputParamManager pManager)
 		{
-			pManager.AddParameter(new ConnectorParam(), conName(), conNick(), conDesc(), (GH_ParamAccess)GH_ParamAccess.item);
-			pManager.AddGeometryParameter(secPlanesName(), secPlanesNick(), secPlanesDesc(), (GH_ParamAccess)GH_ParamAccess.list);
-			pManager.AddIntegerParameter(indexName(), indexNick(), indexDesc(), (GH_ParamAccess)GH_ParamAccess.item);
+			pManager.AddParameter(new ConnectorParam(), conName(), conNick(), conDesc(), GH_ParamAccess.item);
+			pManager.AddGeometryParameter(secPlanesName(), secPlanesNick(), secPlanesDesc(), GH_ParamAccess.list);
+			pManager.AddIntegerParameter(indexName(), indexNick(), indexDesc(), GH_ParamAccess.item);
 			pManager[1].Optional = true;
 			pManager[2].Optional = true;
 		}
