@@ -85,7 +85,7 @@ namespace CalleVik.Publish
 			GH_Structure<IGH_GeometricGoo> inGeoTree = new GH_Structure<IGH_GeometricGoo>();
 			sectionGeoIndex = -1;
 
-			if (!(connector is null)) connector.OnSync -= ReceivePack;
+			if (!(connector is null)) connector.OnSync -= ReceiveSync;
 			if (!DA.GetData(0, ref connector)) return;
 
 			DA.GetDataTree(1, out inGeoTree);
@@ -198,12 +198,12 @@ namespace CalleVik.Publish
 			CreateLogEntry(ref logEntries, sectionStrms.Count.ToString() + messagePackSize());
 
 			// Handlers are removed before being added so repeated solves keep exactly one
-			// ReceivePack subscription on the connector; a plain += would stack a new handler on
+			// ReceiveSync subscription on the connector; a plain += would stack a new handler on
 			// every solve.
 			if (!(connector is null) && connector.HaveLogin())
 			{
-				connector.OnSync -= ReceivePack;
-				connector.OnSync += ReceivePack;
+				connector.OnSync -= ReceiveSync;
+				connector.OnSync += ReceiveSync;
 
 				connector.CreateStreamPack(ref streamPackIds, sectionStrms, TypeFlag.SECTION, 
 					owner, queryAction, out var packstack, out outPack, receive, publishN);
@@ -252,7 +252,7 @@ namespace CalleVik.Publish
 		/*
 		*	STREAM
 		*/
-		private void ReceivePack(object sender, SyncEventArgs e)
+		private void ReceiveSync(object sender, SyncEventArgs e)
 		{
 			// Sync requests are ignored while recording, so incoming syncs cannot change the state
 			// being captured.
@@ -285,7 +285,7 @@ namespace CalleVik.Publish
 			RhinoDoc.DeleteRhinoObject -= RhinoDelete;
 
 			if (!(connector is null))
-				connector.OnSync -= ReceivePack;
+				connector.OnSync -= ReceiveSync;
 		}
 		private void RhinoTransform(object sender, RhinoTransformObjectsEventArgs e)
 		{
