@@ -211,7 +211,7 @@ namespace CalleVik.Publish
 
 				if (connector.HaveConnection())
 				{
-					connector.PublishStream(packageName(), packstack, receiver, (s, l, pc, sc, stc) => ReceivedPack(s, l, pc, sc, stc));
+					connector.PublishStream(packageName(), packstack, receiver, OnPublished);
 					// After one publish succeeds, later solves send UPDATE. Without a connection
 					// the next solve sends INIT again.
 					queryAction = ActionFlag.UPDATE;
@@ -308,7 +308,7 @@ namespace CalleVik.Publish
 		*	MANAGER
 		*/
 
-		private void ReceivedPack(bool success, bool fail, int position, int bytes, int sequences)
+		private void OnPublished(bool success, bool overLimit, int position, int bytes, int sequences)
 		{
 			if (success)
 			{
@@ -321,7 +321,7 @@ namespace CalleVik.Publish
 				CreateLogEntry(ref logEntries, messageSyncOff());
 			}
 
-			if (fail) this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, messagePublishFail1() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + messagePublishFail2());
+			if (overLimit) this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, messagePublishFail1() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + messagePublishFail2());
 		}
 		/// <summary>
 		/// The solve is scheduled 1 ms later rather than run at once, because these calls arrive
