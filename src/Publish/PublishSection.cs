@@ -164,7 +164,7 @@ namespace CalleVik.Publish
 				// Clipping-plane mode treats the menu choice as active only while the remembered
 				// plane still exists in the document. Once it is deleted, every section falls back
 				// to Action 2.
-				bool command = !(Doc.Objects.FindId(clipPlaneId) is null);
+				bool chosenPlaneExists = !(Doc.Objects.FindId(clipPlaneId) is null);
 
 				for (int i = 0; i < objs.Length; i++)
 				{
@@ -178,7 +178,7 @@ namespace CalleVik.Publish
 					position = ((ClippingPlaneObject)objs[i]).ClippingPlaneGeometry.Plane.PointAt(width / 2, height / 2);
 
 					StreamSection section = ModelSection(position, normal, upward, sectionName() + i.ToString());
-					if (!command)
+					if (!chosenPlaneExists)
 					{
 						section.Action = 2;
 						section.CreateNameHash();
