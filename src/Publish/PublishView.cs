@@ -412,16 +412,16 @@ namespace CalleVik.Publish
 
         public override void DrawViewportWires(IGH_PreviewArgs args)
         {
-            foreach (StreamView i in streams)
+            foreach (StreamView view in streams)
             {
-                if (i.Preview != null)
+                if (view.Preview != null)
                 {
-                    args.Display.DrawMeshShaded(i.Preview, Utils.saveMaterial);
-                    Point3d origin = new Point3d( i.Preview.GetBoundingBox(false).Center );
+                    args.Display.DrawMeshShaded(view.Preview, Utils.saveMaterial);
+                    Point3d origin = new Point3d( view.Preview.GetBoundingBox(false).Center );
                     // The label dot sits 0.3 units below the preview center so it does not cover
                     // the mesh.
                     origin.Z -= 0.3f;
-                    args.Display.DrawDot(origin, i.Title);
+                    args.Display.DrawDot(origin, view.Title);
                 }
             }
         }
@@ -432,11 +432,11 @@ namespace CalleVik.Publish
             {
                 // An empty default box is returned when there are no previews.
                 BoundingBox prev = new BoundingBox();
-                foreach (StreamView i in streams)
+                foreach (StreamView view in streams)
                 {
-                    if (i.Preview != null) 
+                    if (view.Preview != null) 
                     {
-                        prev.Union(i.Preview.GetBoundingBox(false));
+                        prev.Union(view.Preview.GetBoundingBox(false));
                     }
                 }
                 return prev;
