@@ -155,29 +155,29 @@ namespace CalleVik.Publish
             else if (Utils.Doc != null)
             {
                 namedViews = Utils.Doc.NamedViews;
-                foreach (ViewInfo k in namedViews)
+                foreach (ViewInfo namedView in namedViews)
                 {
-                    k.Viewport.GetCameraAngles(out double halfDiagonal, out double halfVertical, out double halfHorizontal);
+                    namedView.Viewport.GetCameraAngles(out double halfDiagonal, out double halfVertical, out double halfHorizontal);
                     // GetCameraAngles returns half angles in radians, so the vertical angle is
                     // doubled after conversion; a half angle of 0.3927 rad becomes 45 degrees.
                     float kfov = (float)(RhinoMath.ToDegrees(halfVertical) * 2f); // Camera angle.
 
                     // Named view cameras pass invf as true so Forward is the negated CameraZ,
                     // while plane and surface views keep the plane normal as given.
-                    StreamView l = CreateView(
-                        k.Viewport.CameraLocation,
-                        k.Viewport.CameraZ,
-                        k.Viewport.CameraY,
+                    StreamView view = CreateView(
+                        namedView.Viewport.CameraLocation,
+                        namedView.Viewport.CameraZ,
+                        namedView.Viewport.CameraY,
                         kfov,
-                        k.Name,
+                        namedView.Name,
                         true
                     );
-                    if (trackedViewName != null && trackedViewName == l.Title) { l.Action = ActionType.Track; l.CreateNameHash(); }
+                    if (trackedViewName != null && trackedViewName == view.Title) { view.Action = ActionType.Track; view.CreateNameHash(); }
                     // Named views hash with their document id, and only they receive a preview
                     // mesh for the canvas.
-                    l.AddHash(k.NamedViewId);
-                    l.CreatePreview();
-                    streams.Add(l);
+                    view.AddHash(namedView.NamedViewId);
+                    view.CreatePreview();
+                    streams.Add(view);
                 }
             }
             Utils.CreateLogEntry( ref log, streams.Count.ToString() + g.dc.cav() );
@@ -281,20 +281,20 @@ namespace CalleVik.Publish
         private StreamView CreateView(
             Point3d p, Vector3d pdir, Vector3d pup, float fov, string n, bool invf = false)
         {
-            StreamView l = new StreamView();
-            l.Title = n;
+            StreamView view = new StreamView();
+            view.Title = n;
             // Positions and directions are narrowed to float for the stream format.
-            l.Position = new float[] { (float)p.X, (float)p.Y, (float)p.Z };
-            l.Forward = invf ? new float[] { (float)-pdir.X, (float)-pdir.Y, (float)-pdir.Z } :
+            view.Position = new float[] { (float)p.X, (float)p.Y, (float)p.Z };
+            view.Forward = invf ? new float[] { (float)-pdir.X, (float)-pdir.Y, (float)-pdir.Z } :
                 new float[] { (float)pdir.X, (float)pdir.Y, (float)pdir.Z };
-            l.Upward = new float[] { (float)pup.X, (float)pup.Y, (float)pup.Z };
-            l.FOV = fov;
-            l.Duration = duration;
-            l.Size = 1;
+            view.Upward = new float[] { (float)pup.X, (float)pup.Y, (float)pup.Z };
+            view.FOV = fov;
+            view.Duration = duration;
+            view.Size = 1;
             // The name hash is computed from the finished view; callers that change the action
             // must recreate it.
-            l.CreateNameHash();
-            return l;
+            view.CreateNameHash();
+            return view;
         }
 
         public override bool AppendMenuItems(ToolStripDropDown menu)
