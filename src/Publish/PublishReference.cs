@@ -32,9 +32,9 @@ public class PublishReference : GH_Component
     /// </summary>
     private readonly string componentId = Utils.CreateOwner();
     /// <summary>
-    /// A list of path that hashmap for the packingtagspath
+    /// The name hashes of the last pack's references, kept by CreateStreamPack
     /// </summary>
-    private List<int> packingTagsPath = [];
+    private List<int> packIds = [];
     private Stream.Util.Sequencer sequencer = new();
     #endregion
 
@@ -111,7 +111,7 @@ public class PublishReference : GH_Component
 
         // The component's active and visible fields are passed as usePacking and fastPacking.
         // These are separate from the per-item flags in referenceFilter.
-        _ = connector.CreateStreamPack(ref packingTagsPath, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, usePacking: active, fastPacking: visible);
+        _ = connector.CreateStreamPack(ref packIds, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, usePacking: active, fastPacking: visible);
         sequencer.Tick(streamRefs, streamPack);
 
         if (connector.HaveConnection())
