@@ -320,7 +320,7 @@ namespace CalleVik.Publish
                 ToolStripTextBox toolStripTextBox = Menu_AppendTextItem(menu, duration.ToString(), null, null, false);
                 toolStripTextBox.ToolTipText      = g.dc.bxy();
                 toolStripTextBox.TextBoxTextAlign = HorizontalAlignment.Center;
-                EventHandler lostFocus = delegate (object o, EventArgs e)
+                toolStripTextBox.LostFocus += delegate (object o, EventArgs e)
                 {
                     bool result = float.TryParse(toolStripTextBox.Text, out float f);
                     // Leaving the box only normalises the text; the duration is committed on
@@ -328,7 +328,7 @@ namespace CalleVik.Publish
                     toolStripTextBox.Text = result ? Utils.Clamp(f, 0f, 10f).ToString() : duration.ToString();
                     toolStripTextBox.ForeColor = Color.Black;
                 };
-                KeyEventHandler keyDown = delegate (object o, KeyEventArgs e)
+                toolStripTextBox.KeyDown += delegate (object o, KeyEventArgs e)
                 {
                     bool isValid = float.TryParse(toolStripTextBox.Text, out float f);
                     toolStripTextBox.ForeColor = isValid ? Color.Black : Color.Orange;
@@ -342,8 +342,6 @@ namespace CalleVik.Publish
                     ScheduleUpdate();
                     menu.Close();
                 };
-                toolStripTextBox.LostFocus += lostFocus;
-                toolStripTextBox.KeyDown += keyDown;
 
                 Menu_AppendCustomItem( menu, Utils.CreateHeader(g.dc.cay()) );
                 if (Utils.Doc != null) { namedViews = Utils.Doc.NamedViews; }
