@@ -23,14 +23,14 @@ namespace CalleVik.Publish
     private Connector _connector;
     private readonly string _owner = CreateOwner();
     private string[] _log = new string[10];
-    private string _senderTarget;
+    private string _receiver;
     private bool _useDocColor = false;
     private bool _saveInDocument = false;
     private long _pointCount = 0;
     private List<int> _streamPackSequence = new List<int>();
     private ActionFlag _action;
     private StreamPack _streamPack;
-    private Sequencer _snapshotter = new Sequencer();
+    private Sequencer _sequencer = new Sequencer();
 
     public PublishPointCloud()
       : base("Point Cloud Publish", "Point Cloud Publish", "Publish myriad points to a connection", CATEGORY_MAIN, SUBCATEGORY_PUBLISH)
@@ -58,7 +58,7 @@ namespace CalleVik.Publish
       _streamPack = null;
 
       if (_connector != null)
-        _connector.OnSync -= A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
       // Without a connection input nothing is published and no outputs are set for this solution.
       if (!DA.GetData(0, ref _connector)) return;
       DA.GetDataList(1, pointCloud);
@@ -67,21 +67,21 @@ namespace CalleVik.Publish
       {
         // Detach before attaching, so repeated solves keep exactly one sync handler on the
         // connector.
-        _connector.OnSync -= A_OnStreamPackReceived;
-        _connector.OnSync += A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
+        _connector.OnSync += A_OnSyncReceived;
 
         List<IStream> rhinoPointCloudAssembly = GetInputAsPointCloud(pointCloud);
         CreateLogEntry(ref _log, rhinoPointCloudAssembly.Count + D_QUEUE_PART + _pointCount + D_QUEUE_POSTFIX_PC);
 
         // While a sequence is recording, every solve is sent as an update, whatever action a menu
         // or sync request set.
-        if (_snapshotter.Recording) _action = ActionFlag.UPDATE;
+        if (_sequencer.Recording) _action = ActionFlag.UPDATE;
         _connector.CreateStreamPack(ref _streamPackSequence, rhinoPointCloudAssembly, TypeFlag.POINTCLOUD, _owner, _action, out List<StreamPack> pack, out _streamPack, _useDocColor, _saveInDocument);
-        _snapshotter.Tick(pack, _streamPack);
+        _sequencer.Tick(pack, _streamPack);
 
         if (_connector.HaveConnection())
         {
-          _connector.PublishStream(D_PU_SUCCESS_PC, pack, _senderTarget, A_OnPublishResponseReceived);
+          _connector.PublishStream(D_PU_SUCCESS_PC, pack, _receiver, A_OnPublishResponseReceived);
           // After a successful send, later solves default to updates. With no connection the
           // action falls back to INIT.
           _action = ActionFlag.UPDATE;
@@ -93,23 +93,23 @@ namespace CalleVik.Publish
         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, D_CL_ERROR);
 
       // The sync receiver is used for one publish only.
-      _senderTarget = null;
+      _receiver = null;
 
       DA.SetDataList(0, _log);
       DA.SetData(1, _streamPack);
-      DA.SetData(2, _snapshotter.streamPackSequence);
+      DA.SetData(2, _sequencer.streamPackSequence);
     }
 
     /// <summary>
     /// Sync requests are ignored while recording. Otherwise the requester becomes the target of the
     /// next publish.
     /// </summary>
-    private void A_OnStreamPackReceived(object sender, SyncEventArgs s)
+    private void A_OnSyncReceived(object sender, SyncEventArgs s)
     {
-      if (_snapshotter.Recording) return;
+      if (_sequencer.Recording) return;
 
       CreateLogEntry(ref _log, D_PU_PULL);
-      _senderTarget = s.Receiver;
+      _receiver = s.Receiver;
       _action = ActionFlag.SYNC;
 
       ExpireSolutionLater();
@@ -218,8 +218,8 @@ namespace CalleVik.Publish
       // Restores the save-in-document setting, which RemovedFromDocument stores under the same
       // key.
       _saveInDocument = GetValue(V_SIMPLE, false);
-      _snapshotter.Update -= Sequence_Update;
-      _snapshotter.Update += Sequence_Update;
+      _sequencer.Update -= Sequence_Update;
+      _sequencer.Update += Sequence_Update;
       CreateLogEntry(ref _log, D_PU_STARTUP);
     }
 
@@ -227,7 +227,7 @@ namespace CalleVik.Publish
     {
       SetValue(V_SIMPLE, _saveInDocument);
       if (_connector != null)
-        _connector.OnSync -= A_OnStreamPackReceived;
+        _connector.OnSync -= A_OnSyncReceived;
     }
 
     public override bool AppendMenuItems(ToolStripDropDown menu)
@@ -242,8 +242,8 @@ namespace CalleVik.Publish
         ToolStripMenuItem addToFile;
 
         Menu_AppendCustomItem(menu, CreateHeader(D_AT_HEADER));
-        Menu_AppendItem(menu, D_AT_ADD, new EventHandler(On_AppendData), !_snapshotter.Recording).Image = Properties.Resources.ServerAdd_Enabled;
-        Menu_AppendItem(menu, D_AT_UPDATE, new EventHandler(On_UpdateData), !_snapshotter.Recording).Image = Properties.Resources.DatabaseUpdate_Enabled;
+        Menu_AppendItem(menu, D_AT_ADD, new EventHandler(On_AppendData), !_sequencer.Recording).Image = Properties.Resources.ServerAdd_Enabled;
+        Menu_AppendItem(menu, D_AT_UPDATE, new EventHandler(On_UpdateData), !_sequencer.Recording).Image = Properties.Resources.DatabaseUpdate_Enabled;
         Menu_AppendSeparator(menu);
         addToFile = Menu_AppendItem(menu, D_AP_TOGGLE_DOCC);
         addToFile.ToolTipText = D_AP_TOGGLE_DOCC_D;
@@ -260,16 +260,16 @@ namespace CalleVik.Publish
           ExpireSolutionLater();
         };
         Menu_AppendSeparator(menu);
-        recordText = Menu_AppendItem(menu, _snapshotter.Recording ? D_AT_RECORD_PAUSE : D_AT_RECORD_PLAY);
+        recordText = Menu_AppendItem(menu, _sequencer.Recording ? D_AT_RECORD_PAUSE : D_AT_RECORD_PLAY);
         recordText.CheckOnClick = true;
         recordText.Image = Properties.Resources.Record;
-        recordText.Checked = _snapshotter.Recording;
+        recordText.Checked = _sequencer.Recording;
         recordText.ToolTipText = D_AT_RECORD_D;
         recordText.CheckedChanged += (sender, e) =>
         {
-          _snapshotter.Record(recordText.Checked, new List<StreamPack>() { _streamPack });
+          _sequencer.Record(recordText.Checked, new List<StreamPack>() { _streamPack });
         };
-        Menu_AppendItem(menu, D_AP_SHOW + _snapshotter.GetSequenceCount() + D_QUEUE_POSTFIX, new EventHandler(On_OpenRecordingManager)).Image = Properties.Resources.SettingsClock;
+        Menu_AppendItem(menu, D_AP_SHOW + _sequencer.GetSequenceCount() + D_QUEUE_POSTFIX, new EventHandler(On_OpenRecordingManager)).Image = Properties.Resources.SettingsClock;
       }
       else
         Menu_AppendItem(menu, D_AP_INACTIVE_POINTS).Enabled = false;
@@ -289,13 +289,13 @@ namespace CalleVik.Publish
     public override bool Write(GH_IWriter writer)
     {
       // The recorded sequence is written before the base data and read back in the same order.
-      _snapshotter.WriteCache(writer);
+      _sequencer.WriteCache(writer);
       return base.Write(writer);
     }
 
     public override bool Read(GH_IReader reader)
     {
-      _snapshotter.ReadCache(reader);
+      _sequencer.ReadCache(reader);
       return base.Read(reader);
     }
     #endregion
@@ -325,7 +325,7 @@ namespace CalleVik.Publish
 
     private void On_OpenRecordingManager(object sender, EventArgs e)
     {
-      _snapshotter.OpenManager();
+      _sequencer.OpenManager();
     }
 
     /// <summary>
@@ -334,10 +334,9 @@ namespace CalleVik.Publish
     /// </summary>
     private void ExpireSolutionLater()
     {
-      GH_Document.GH_ScheduleDelegate writer = OnPingDocument;
-      this.OnPingDocument()?.ScheduleSolution(1, writer);
+      OnPingDocument()?.ScheduleSolution(1, OnScheduled);
 
-      void OnPingDocument(GH_Document doc)
+      void OnScheduled(GH_Document doc)
       {
         ExpireSolution(false);
       }

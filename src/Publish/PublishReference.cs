@@ -32,9 +32,9 @@ public class PublishReference : GH_Component
     /// </summary>
     private readonly string componentId = Utils.CreateOwner();
     /// <summary>
-    /// A list of path that hashmap for the packingtagspath
+    /// The name hashes of the last pack's references, kept by CreateStreamPack
     /// </summary>
-    private List<int> packingTagsPath = [];
+    private List<int> packIds = [];
     private Stream.Util.Sequencer sequencer = new();
     #endregion
 
@@ -111,12 +111,12 @@ public class PublishReference : GH_Component
 
         // The component's active and visible fields are passed as usePacking and fastPacking.
         // These are separate from the per-item flags in referenceFilter.
-        _ = connector.CreateStreamPack(ref packingTagsPath, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, usePacking: active, fastPacking: visible);
+        _ = connector.CreateStreamPack(ref packIds, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, usePacking: active, fastPacking: visible);
         sequencer.Tick(streamRefs, streamPack);
 
         if (connector.HaveConnection())
         {
-          _ = connector.PublishStream(Localization.Locale.ReceiveCommonCachedHold, streamRefs, syncReceiver, VisualUpdate);
+          _ = connector.PublishStream(Localization.Locale.ReceiveCommonCachedHold, streamRefs, syncReceiver, OnPublished);
 
           // After a publish the action falls back to UPDATE, so a one-shot PUSH or SYNC request
           // applies to one solve only. Without a connection it becomes INIT instead.
@@ -142,8 +142,8 @@ public class PublishReference : GH_Component
       // The visible flag is restored from stored settings when the component is added, defaulting
       // to false, and saved again when it is removed.
       visible = GetValue(g.PublishReferenceVisible, false);
-      sequencer.Update -= RusolveReferenceState;
-      sequencer.Update += RusolveReferenceState;
+      sequencer.Update -= OnSequencerUpdate;
+      sequencer.Update += OnSequencerUpdate;
       Utils.CreateLogEntry(ref log, g.PublishedReferenceInitialized);
     }
 
@@ -195,7 +195,7 @@ public class PublishReference : GH_Component
     {
       Menu_AppendRuntimeMessages(menu);
 
-      if (Update())
+      if (ReadyForPublish())
       {
         _ = Menu_AppendCustomItem(menu, Utils.CreateHeader(g.OutputActions));
         _ = Menu_AppendItem(menu, g.Recycle, (s, e) => { action = Utils.ActionFlag.UPDATE; DocUpdate(); }).Image = Properties.Resources.IconUpdate;
@@ -270,12 +270,12 @@ public class PublishReference : GH_Component
       status.Text = messageText;
     }
 
-    private void VisualUpdate(bool messagePush, bool warming, int pathOut, int pathMax, int countRead)
+    private void OnPublished(bool success, bool overLimit, int current, int sizeInBytes, int max)
     {
-      if (messagePush)
+      if (success)
       {
-        Message = $"{g.CountPath}{pathOut}{g.PathReadSeparator}{countRead}{g.Reads}";
-        Utils.CreateLogEntry(ref log, $"{g.SendPath}{Utils.ConvertToMB(pathMax)}{g.SendCountPath}{pathOut}{g.SendReads}{countRead}{g.CountSuffix}");
+        Message = $"{g.CountPath}{current}{g.PathReadSeparator}{max}{g.Reads}";
+        Utils.CreateLogEntry(ref log, $"{g.SendPath}{Utils.ConvertToMB(sizeInBytes)}{g.SendCountPath}{current}{g.SendReads}{max}{g.CountSuffix}");
       }
       else
       {
@@ -283,7 +283,7 @@ public class PublishReference : GH_Component
         Utils.CreateLogEntry(ref log, g.PublishFinished);
       }
 
-      if (warming)
+      if (overLimit)
       {
         // The warning shows the client's publish limit converted to megabytes.
         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.RemotePublishLimit + Utils.ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.RemoteUpgradeMessage);
@@ -354,7 +354,7 @@ public class PublishReference : GH_Component
     /// Check if ready to publish
     /// </summary>
     /// <returns>valid</returns>
-    private bool Update()
+    private bool ReadyForPublish()
     {
       // Publishing options are offered only when the connector input is wired, a connector was
       // received and it has a login.
@@ -374,7 +374,7 @@ public class PublishReference : GH_Component
     protected override Bitmap Icon => Properties.Resources.IconPublish;
     public override Guid ComponentGuid => new(Localization.ComponentMessage.PublishReferenceGuid);
 
-    private void RusolveReferenceState(object? sender, EventArgs e)
+    private void OnSequencerUpdate(object? sender, EventArgs e)
     {
       DocUpdate();
     }

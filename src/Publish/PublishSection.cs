@@ -58,9 +58,9 @@ namespace CalleVik.Publish
 		}
 		protected override void RegisterInputParams(GH_InputParamManager pManager)
 		{
-			pManager.AddParameter(new ConnectorParam(), conName(), conNick(), conDesc(), (GH_ParamAccess)GH_ParamAccess.item);
-			pManager.AddGeometryParameter(secPlanesName(), secPlanesNick(), secPlanesDesc(), (GH_ParamAccess)GH_ParamAccess.list);
-			pManager.AddIntegerParameter(indexName(), indexNick(), indexDesc(), (GH_ParamAccess)GH_ParamAccess.item);
+			pManager.AddParameter(new ConnectorParam(), conName(), conNick(), conDesc(), GH_ParamAccess.item);
+			pManager.AddGeometryParameter(secPlanesName(), secPlanesNick(), secPlanesDesc(), GH_ParamAccess.list);
+			pManager.AddIntegerParameter(indexName(), indexNick(), indexDesc(), GH_ParamAccess.item);
 			pManager[1].Optional = true;
 			pManager[2].Optional = true;
 		}
@@ -85,7 +85,7 @@ namespace CalleVik.Publish
 			GH_Structure<IGH_GeometricGoo> inGeoTree = new GH_Structure<IGH_GeometricGoo>();
 			sectionGeoIndex = -1;
 
-			if (!(connector is null)) connector.OnSync -= ReceivePack;
+			if (!(connector is null)) connector.OnSync -= ReceiveSync;
 			if (!DA.GetData(0, ref connector)) return;
 
 			DA.GetDataTree(1, out inGeoTree);
@@ -164,7 +164,7 @@ namespace CalleVik.Publish
 				// Clipping-plane mode treats the menu choice as active only while the remembered
 				// plane still exists in the document. Once it is deleted, every section falls back
 				// to Action 2.
-				bool command = !(Doc.Objects.FindId(clipPlaneId) is null);
+				bool chosenPlaneExists = !(Doc.Objects.FindId(clipPlaneId) is null);
 
 				for (int i = 0; i < objs.Length; i++)
 				{
@@ -178,7 +178,7 @@ namespace CalleVik.Publish
 					position = ((ClippingPlaneObject)objs[i]).ClippingPlaneGeometry.Plane.PointAt(width / 2, height / 2);
 
 					StreamSection section = ModelSection(position, normal, upward, sectionName() + i.ToString());
-					if (!command)
+					if (!chosenPlaneExists)
 					{
 						section.Action = 2;
 						section.CreateNameHash();
@@ -198,12 +198,12 @@ namespace CalleVik.Publish
 			CreateLogEntry(ref logEntries, sectionStrms.Count.ToString() + messagePackSize());
 
 			// Handlers are removed before being added so repeated solves keep exactly one
-			// ReceivePack subscription on the connector; a plain += would stack a new handler on
+			// ReceiveSync subscription on the connector; a plain += would stack a new handler on
 			// every solve.
 			if (!(connector is null) && connector.HaveLogin())
 			{
-				connector.OnSync -= ReceivePack;
-				connector.OnSync += ReceivePack;
+				connector.OnSync -= ReceiveSync;
+				connector.OnSync += ReceiveSync;
 
 				connector.CreateStreamPack(ref streamPackIds, sectionStrms, TypeFlag.SECTION, 
 					owner, queryAction, out var packstack, out outPack, receive, publishN);
@@ -211,7 +211,7 @@ namespace CalleVik.Publish
 
 				if (connector.HaveConnection())
 				{
-					connector.PublishStream(packageName(), packstack, receiver, (s, l, pc, sc, stc) => ReceivedPack(s, l, pc, sc, stc));
+					connector.PublishStream(packageName(), packstack, receiver, OnPublished);
 					// After one publish succeeds, later solves send UPDATE. Without a connection
 					// the next solve sends INIT again.
 					queryAction = ActionFlag.UPDATE;
@@ -252,7 +252,7 @@ namespace CalleVik.Publish
 		/*
 		*	STREAM
 		*/
-		private void ReceivePack(object sender, SyncEventArgs e)
+		private void ReceiveSync(object sender, SyncEventArgs e)
 		{
 			// Sync requests are ignored while recording, so incoming syncs cannot change the state
 			// being captured.
@@ -285,7 +285,7 @@ namespace CalleVik.Publish
 			RhinoDoc.DeleteRhinoObject -= RhinoDelete;
 
 			if (!(connector is null))
-				connector.OnSync -= ReceivePack;
+				connector.OnSync -= ReceiveSync;
 		}
 		private void RhinoTransform(object sender, RhinoTransformObjectsEventArgs e)
 		{
@@ -308,7 +308,7 @@ namespace CalleVik.Publish
 		*	MANAGER
 		*/
 
-		private void ReceivedPack(bool success, bool fail, int position, int bytes, int sequences)
+		private void OnPublished(bool success, bool overLimit, int position, int bytes, int sequences)
 		{
 			if (success)
 			{
@@ -321,7 +321,7 @@ namespace CalleVik.Publish
 				CreateLogEntry(ref logEntries, messageSyncOff());
 			}
 
-			if (fail) this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, messagePublishFail1() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + messagePublishFail2());
+			if (overLimit) this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, messagePublishFail1() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + messagePublishFail2());
 		}
 		/// <summary>
 		/// The solve is scheduled 1 ms later rather than run at once, because these calls arrive

@@ -25,7 +25,7 @@ namespace CalleVik.Publish
         float duration;
         /// <summary>
         /// Bit flags for the stream action. Bits 7, 6 and 5 start set; the menu toggles use the
-        /// Setting values as bit positions, and 0b00000100 for viewport reset.
+        /// Setting values as bit positions.
         /// </summary>
         byte action = 0b11100000;
         /// <summary>
@@ -44,8 +44,8 @@ namespace CalleVik.Publish
         private StreamPack pack;
 
         //Tools
-        private Sequencer SS = new Sequencer();
-        private List<int> Transaction = new List<int>();
+        private Sequencer sequencer = new Sequencer();
+        private List<int> packIds = new List<int>();
         private List<IStream> streams = new List<IStream>();
         GH_Transform identity = new GH_Transform(Rhino.Geometry.Transform.Scale(Rhino.Geometry.Point3d.Origin, 1));
 
@@ -154,21 +154,21 @@ namespace CalleVik.Publish
 
                 // While recording, every tick is forced to UPDATE so a pending SYNC or PUSH from
                 // the menu or a sync event is not captured into the sequence.
-                if (SS.Recording)
+                if (sequencer.Recording)
                 {
                     lastAction = ActionFlag.UPDATE;
                 }
 
                 // The animation flag is true only for a duration above zero; a zero duration
                 // publishes the transform as an immediate change.
-                connector.CreateStreamPack(ref Transaction, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
+                connector.CreateStreamPack(ref packIds, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
                 // The sequencer is ticked after the packs are built so it sees the same inPacks
                 // and pack this solution publishes.
-                SS.Tick(inPacks, pack);
+                sequencer.Tick(inPacks, pack);
 
                 if (connector.HaveConnection())
                 {
-                    connector.PublishStream(PUBTABstream, inPacks, lastReceiver, HandleReceiverTooMuchData);
+                    connector.PublishStream(PUBTABstream, inPacks, lastReceiver, OnPublished);
 
                     // After a publish, later solutions send UPDATE until something else sets the
                     // action; without a connection the next solution starts again from INIT.
@@ -190,22 +190,22 @@ namespace CalleVik.Publish
 
             DA.SetDataList(0, loglist);
             DA.SetData(1, pack);
-            DA.SetData(2, SS.streamPackSequence);
+            DA.SetData(2, sequencer.streamPackSequence);
         }
         #endregion
 
         #region Class func
-        private IStream CreateStreamTransform(GH_Transform goo, StreamPack owner)
+        private IStream CreateStreamTransform(GH_Transform goo, StreamPack target)
         {
-            StreamTransform stroke = new StreamTransform
+            StreamTransform transform = new StreamTransform
             {
                 Matrix = goo.Value.ToFloatArray(true),
-                Content = owner.Owner,
+                Content = target.Owner,
                 Duration = duration,
                 Action = action
             };
-            stroke.GenerateNameHash();
-            return stroke;
+            transform.GenerateNameHash();
+            return transform;
         }
         #endregion
 
@@ -217,8 +217,8 @@ namespace CalleVik.Publish
             duration = (float)GetValue(durationkeyname, 0d);
             action = (byte)(int)GetValue(piweiname, 0b11100000);
             // Each sequencer update schedules a new solution, so playback drives the component.
-            SS.Update -= Sequencer_Update;
-            SS.Update += Sequencer_Update;
+            sequencer.Update -= Sequencer_Update;
+            sequencer.Update += Sequencer_Update;
             CreateLogEntry(ref loglist, github_change_logname);
         }
 
@@ -261,7 +261,7 @@ namespace CalleVik.Publish
         /// </summary>
         private void OnSync(object sender, SyncEventArgs e)
         {
-            if (SS.Recording) return;
+            if (sequencer.Recording) return;
             if (!ViewportReset)
             {
                 CreateLogEntry(ref loglist, github_logdreaton);
@@ -273,13 +273,13 @@ namespace CalleVik.Publish
         }
 
         /// <summary>
-        /// Callback from PublishStream. tooMuchData means the receiver got only chunkReceived of
-        /// the data, against totalLimit; isPayload adds a warning that shows the client's publish
-        /// limit in MB.
+        /// Callback from PublishStream. On success chunkReceived of totalLimit packs went out,
+        /// totalData bytes in all; overLimit adds a warning that shows the client's publish limit
+        /// in MB.
         /// </summary>
-        private void HandleReceiverTooMuchData(bool tooMuchData, bool isPayload, int chunkReceived, int totalData, int totalLimit)
+        private void OnPublished(bool success, bool overLimit, int chunkReceived, int totalData, int totalLimit)
         {
-            if (tooMuchData)
+            if (success)
             {
                 Message = biaotuo_name + chunkReceived.ToString() + onlyin_connector + totalLimit.ToString() + specs_unit;
                 CreateLogEntry(ref loglist, greenhouse_basename + ConvertToMB(totalData) + biaotuo_logname + chunkReceived.ToString() + biaotuo_nottnickname + totalLimit.ToString() + only_connector);
@@ -290,7 +290,7 @@ namespace CalleVik.Publish
                 CreateLogEntry(ref loglist, biaotuo_packcnname);
             }
 
-            if (isPayload)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, degree_payload + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + protec_unitname);
             }
@@ -309,12 +309,12 @@ namespace CalleVik.Publish
                 {
                     lastAction = ActionFlag.UPDATE;
                     UpdateVisual();
-                }, !SS.Recording).Image = Resources.ShortNickname_import;
+                }, !sequencer.Recording).Image = Resources.ShortNickname_import;
                 GH_DocumentObject.Menu_AppendItem(menu, btnpublishname, (s, e) =>
                 {
                     lastAction = ActionFlag.PUSH;
                     UpdateVisual();
-                }, !SS.Recording).Image = Resources.ShortNickname_import;
+                }, !sequencer.Recording).Image = Resources.ShortNickname_import;
 
                 Menu_AppendCustomItem(menu, CreateHeader(publist_basename));
                 ToolStripTextBox tsDurationBox = GH_DocumentObject.Menu_AppendTextItem(menu, duration.ToString(), null, null, false);
@@ -347,11 +347,11 @@ namespace CalleVik.Publish
                 var tsToggleViewportReset = GH_DocumentObject.Menu_AppendItem(menu, github_actionesname);
                 tsToggleViewportReset.CheckOnClick = true;
                 tsToggleViewportReset.Image = Resources.loaderCache;
-                tsToggleViewportReset.Checked = GetByteSetting(action, 0b00000100);
+                tsToggleViewportReset.Checked = GetByteSetting(action, (int)Setting.VIEWPORTRESET);
                 tsToggleViewportReset.ToolTipText = MakebiaotuoNan_github;
                 tsToggleViewportReset.CheckedChanged += (s, e) =>
                 {
-                    action = SetByteSetting(action, 0b00000100, tsToggleViewportReset.Checked);
+                    action = SetByteSetting(action, (int)Setting.VIEWPORTRESET, tsToggleViewportReset.Checked);
                     SetValue(piweiname, action);
                     UpdateVisual();
                 };
@@ -433,21 +433,21 @@ namespace CalleVik.Publish
 
 
                 Menu_AppendSeparator(menu);
-                var tsToggleDiffusionMode = GH_DocumentObject.Menu_AppendItem(menu, SS.Recording ? cn_tsToggleDiffusionMode_on : cn_tsToggleDiffusionMode_off);
+                var tsToggleDiffusionMode = GH_DocumentObject.Menu_AppendItem(menu, sequencer.Recording ? cn_tsToggleDiffusionMode_on : cn_tsToggleDiffusionMode_off);
                 tsToggleDiffusionMode.CheckOnClick = true;
                 tsToggleDiffusionMode.Image = Resources.SequenceAlong;
-                tsToggleDiffusionMode.Checked = SS.Recording;
+                tsToggleDiffusionMode.Checked = sequencer.Recording;
                 tsToggleDiffusionMode.ToolTipText = cn_tsToggleDiffusionMode;
                 tsToggleDiffusionMode.CheckedChanged += (s, e) =>
                 {
                     // Recording starts from the pack built by the last solution, which may be null
                     // if that solution published nothing.
-                    SS.Record(tsToggleDiffusionMode.Checked, new List<StreamPack>() { pack });
+                    sequencer.Record(tsToggleDiffusionMode.Checked, new List<StreamPack>() { pack });
                 };
 
-                GH_DocumentObject.Menu_AppendItem(menu, hello_cn + SS.GetSequenceCount() + only_connector, (s, e) =>
+                GH_DocumentObject.Menu_AppendItem(menu, hello_cn + sequencer.GetSequenceCount() + only_connector, (s, e) =>
                 {
-                    SS.OpenManager();
+                    sequencer.OpenManager();
                 }).Image = Resources.ShortNickname_import;
             }
             else
@@ -474,13 +474,13 @@ namespace CalleVik.Publish
         /// </summary>
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
-            SS.WriteCache(writer);
+            sequencer.WriteCache(writer);
             return base.Write(writer);
         }
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            SS.ReadCache(reader);
+            sequencer.ReadCache(reader);
             return base.Read(reader);
         }
         #endregion

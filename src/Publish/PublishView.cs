@@ -155,29 +155,29 @@ namespace CalleVik.Publish
             else if (Utils.Doc != null)
             {
                 namedViews = Utils.Doc.NamedViews;
-                foreach (ViewInfo k in namedViews)
+                foreach (ViewInfo namedView in namedViews)
                 {
-                    k.Viewport.GetCameraAngles(out double halfDiagonal, out double halfVertical, out double halfHorizontal);
+                    namedView.Viewport.GetCameraAngles(out double halfDiagonal, out double halfVertical, out double halfHorizontal);
                     // GetCameraAngles returns half angles in radians, so the vertical angle is
                     // doubled after conversion; a half angle of 0.3927 rad becomes 45 degrees.
                     float kfov = (float)(RhinoMath.ToDegrees(halfVertical) * 2f); // Camera angle.
 
                     // Named view cameras pass invf as true so Forward is the negated CameraZ,
                     // while plane and surface views keep the plane normal as given.
-                    StreamView l = CreateView(
-                        k.Viewport.CameraLocation,
-                        k.Viewport.CameraZ,
-                        k.Viewport.CameraY,
+                    StreamView view = CreateView(
+                        namedView.Viewport.CameraLocation,
+                        namedView.Viewport.CameraZ,
+                        namedView.Viewport.CameraY,
                         kfov,
-                        k.Name,
+                        namedView.Name,
                         true
                     );
-                    if (trackedViewName != null && trackedViewName == l.Title) { l.Action = ActionType.Track; l.CreateNameHash(); }
+                    if (trackedViewName != null && trackedViewName == view.Title) { view.Action = ActionType.Track; view.CreateNameHash(); }
                     // Named views hash with their document id, and only they receive a preview
                     // mesh for the canvas.
-                    l.AddHash(k.NamedViewId);
-                    l.CreatePreview();
-                    streams.Add(l);
+                    view.AddHash(namedView.NamedViewId);
+                    view.CreatePreview();
+                    streams.Add(view);
                 }
             }
             Utils.CreateLogEntry( ref log, streams.Count.ToString() + g.dc.cav() );
@@ -281,20 +281,20 @@ namespace CalleVik.Publish
         private StreamView CreateView(
             Point3d p, Vector3d pdir, Vector3d pup, float fov, string n, bool invf = false)
         {
-            StreamView l = new StreamView();
-            l.Title = n;
+            StreamView view = new StreamView();
+            view.Title = n;
             // Positions and directions are narrowed to float for the stream format.
-            l.Position = new float[] { (float)p.X, (float)p.Y, (float)p.Z };
-            l.Forward = invf ? new float[] { (float)-pdir.X, (float)-pdir.Y, (float)-pdir.Z } :
+            view.Position = new float[] { (float)p.X, (float)p.Y, (float)p.Z };
+            view.Forward = invf ? new float[] { (float)-pdir.X, (float)-pdir.Y, (float)-pdir.Z } :
                 new float[] { (float)pdir.X, (float)pdir.Y, (float)pdir.Z };
-            l.Upward = new float[] { (float)pup.X, (float)pup.Y, (float)pup.Z };
-            l.FOV = fov;
-            l.Duration = duration;
-            l.Size = 1;
+            view.Upward = new float[] { (float)pup.X, (float)pup.Y, (float)pup.Z };
+            view.FOV = fov;
+            view.Duration = duration;
+            view.Size = 1;
             // The name hash is computed from the finished view; callers that change the action
             // must recreate it.
-            l.CreateNameHash();
-            return l;
+            view.CreateNameHash();
+            return view;
         }
 
         public override bool AppendMenuItems(ToolStripDropDown menu)
@@ -320,7 +320,7 @@ namespace CalleVik.Publish
                 ToolStripTextBox toolStripTextBox = Menu_AppendTextItem(menu, duration.ToString(), null, null, false);
                 toolStripTextBox.ToolTipText      = g.dc.bxy();
                 toolStripTextBox.TextBoxTextAlign = HorizontalAlignment.Center;
-                EventHandler lostFocus = delegate (object o, EventArgs e)
+                toolStripTextBox.LostFocus += delegate (object o, EventArgs e)
                 {
                     bool result = float.TryParse(toolStripTextBox.Text, out float f);
                     // Leaving the box only normalises the text; the duration is committed on
@@ -328,7 +328,7 @@ namespace CalleVik.Publish
                     toolStripTextBox.Text = result ? Utils.Clamp(f, 0f, 10f).ToString() : duration.ToString();
                     toolStripTextBox.ForeColor = Color.Black;
                 };
-                KeyEventHandler keyDown = delegate (object o, KeyEventArgs e)
+                toolStripTextBox.KeyDown += delegate (object o, KeyEventArgs e)
                 {
                     bool isValid = float.TryParse(toolStripTextBox.Text, out float f);
                     toolStripTextBox.ForeColor = isValid ? Color.Black : Color.Orange;
@@ -342,8 +342,6 @@ namespace CalleVik.Publish
                     ScheduleUpdate();
                     menu.Close();
                 };
-                toolStripTextBox.LostFocus += lostFocus;
-                toolStripTextBox.KeyDown += keyDown;
 
                 Menu_AppendCustomItem( menu, Utils.CreateHeader(g.dc.cay()) );
                 if (Utils.Doc != null) { namedViews = Utils.Doc.NamedViews; }
@@ -412,16 +410,16 @@ namespace CalleVik.Publish
 
         public override void DrawViewportWires(IGH_PreviewArgs args)
         {
-            foreach (StreamView i in streams)
+            foreach (StreamView view in streams)
             {
-                if (i.Preview != null)
+                if (view.Preview != null)
                 {
-                    args.Display.DrawMeshShaded(i.Preview, Utils.saveMaterial);
-                    Point3d origin = new Point3d( i.Preview.GetBoundingBox(false).Center );
+                    args.Display.DrawMeshShaded(view.Preview, Utils.saveMaterial);
+                    Point3d origin = new Point3d( view.Preview.GetBoundingBox(false).Center );
                     // The label dot sits 0.3 units below the preview center so it does not cover
                     // the mesh.
                     origin.Z -= 0.3f;
-                    args.Display.DrawDot(origin, i.Title);
+                    args.Display.DrawDot(origin, view.Title);
                 }
             }
         }
@@ -432,11 +430,11 @@ namespace CalleVik.Publish
             {
                 // An empty default box is returned when there are no previews.
                 BoundingBox prev = new BoundingBox();
-                foreach (StreamView i in streams)
+                foreach (StreamView view in streams)
                 {
-                    if (i.Preview != null) 
+                    if (view.Preview != null) 
                     {
-                        prev.Union(i.Preview.GetBoundingBox(false));
+                        prev.Union(view.Preview.GetBoundingBox(false));
                     }
                 }
                 return prev;
