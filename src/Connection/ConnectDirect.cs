@@ -95,7 +95,7 @@ namespace CalleVik.Connection
 					}
 
 					if (_count <= 1)
-						mConnector.ConnectMQTTNet(ConnectMQTTNet);
+						mConnector.ConnectMQTTNet(PrintLog);
 					else
 						AddRuntimeMessage(GH_RuntimeMessageLevel.Error, GIVE.cfw());
 				}
@@ -153,7 +153,7 @@ namespace CalleVik.Connection
 			if (mConnector.HaveConnection())
 			{
 				mConnector.CreateSingleStreamPack(null, TypeFlag.USER, mOwner, ActionFlag.CONNECT, out List<StreamPack> _streams, out StreamPack _pack, false, false);
-				mConnector.PublishStream(GIVE.boi(), _streams, null, ConnectMQTTNet);
+				mConnector.PublishStream(GIVE.boi(), _streams, null, OnPublishResult);
 			}
 
 			mAction = ActionFlag.INIT;
@@ -170,12 +170,12 @@ namespace CalleVik.Connection
 		private void Goodbye()
 		{
 			mConnector.CreateSingleStreamPack(null, TypeFlag.USER, mOwner, ActionFlag.DISCONNECT, out List<StreamPack> _streams, out StreamPack _pack, false, false);
-			mConnector.PublishStream(GIVE.boi(), _streams, null, ConnectMQTTNet);
+			mConnector.PublishStream(GIVE.boi(), _streams, null, OnPublishResult);
 
 			mAction = ActionFlag.INIT;
 		}
 
-		private void ConnectMQTTNet(string message, int level = 0)
+		private void PrintLog(string message, int level = 0)
 		{
 			if (level == 0)
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, message);
@@ -211,7 +211,7 @@ namespace CalleVik.Connection
 				if (mConnector.HaveConnection())
 				{
 					mConnector.CreateSingleStreamPack(mStreamUser, TypeFlag.USER, mOwner, mAction, out List<StreamPack> _streams, out StreamPack _pack, false, false);
-					mConnector.PublishStream(GIVE.boi(), _streams, null, ConnectMQTTNet);
+					mConnector.PublishStream(GIVE.boi(), _streams, null, OnPublishResult);
 				}
 
 				mAction = ActionFlag.UPDATE;
@@ -222,7 +222,7 @@ namespace CalleVik.Connection
 			}
 		}
 
-		private void ConnectMQTTNet(bool first, bool second, int value1, int value2, int value3) {}
+		private void OnPublishResult(bool success, bool overLimit, int sent, int bytes, int total) {}
 
 		public override bool AppendMenuItems(ToolStripDropDown menu)
 		{
@@ -247,7 +247,7 @@ namespace CalleVik.Connection
 
 		private void OpenSetting(object sender, EventArgs e)
 		{
-			mConnector.GetClientConfig(ConnectMQTTNet);
+			mConnector.GetClientConfig(PrintLog);
 		}
 
 		protected override Bitmap Icon
