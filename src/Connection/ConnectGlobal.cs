@@ -236,7 +236,7 @@ namespace CalleVik.Connection
                 lastCameraUp = up;
             }
         }
-        private void OnPublishResult(bool state, bool isSave = false, int pTo = 0, int pFrom = 0, int fFrom = 0)
+        private void OnPublishResult(bool success, bool overLimit = false, int sent = 0, int bytes = 0, int total = 0)
         {
         }
 
