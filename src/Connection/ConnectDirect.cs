@@ -124,13 +124,13 @@ namespace CalleVik.Connection
 		private void Rhino_EndOpenDocument(object sender, Rhino.DocumentOpenEventArgs e)
 		{
 			Doc = RhinoDoc.ActiveDoc;
-			OnPingDocument();
+			UpdateDisplay();
 		}
 
 		private void Rhino_DocumentPropertiesChanged(object sender, DocumentEventArgs e)
 		{
 			Doc = RhinoDoc.ActiveDoc;
-			OnPingDocument();
+			UpdateDisplay();
 		}
 
 		private void OnConnect(object sender, EventArgs e)
@@ -139,7 +139,7 @@ namespace CalleVik.Connection
 				Connect();
 			mChangeTimer.Start();
 
-			OnPingDocument();
+			UpdateDisplay();
 		}
 
 		private void OnChangeTimer(object sender, ElapsedEventArgs e)
@@ -263,7 +263,7 @@ namespace CalleVik.Connection
 			get { return new Guid(GIVE.cgc()); }
 		}
 
-		private void OnPingDocument()
+		private void UpdateDisplay()
 		{
 			base.OnPingDocument()?.ScheduleSolution(1, Solution);
 		}
