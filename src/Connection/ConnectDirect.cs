@@ -136,7 +136,7 @@ namespace CalleVik.Connection
 		private void OnConnect(object sender, EventArgs e)
 		{
 			lock (mSendLock)
-				Connect();
+				Hello();
 			mChangeTimer.Start();
 
 			UpdateDisplay();
@@ -148,7 +148,7 @@ namespace CalleVik.Connection
 				SendView();
 		}
 
-		private void Connect()
+		private void Hello()
 		{
 			if (mConnector.HaveConnection())
 			{
