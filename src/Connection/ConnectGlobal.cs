@@ -187,12 +187,12 @@ namespace CalleVik.Connection
             timer.Stop();
             lock (userLock)
             {
-                CreateUserDisconnectSteam();
+                CreateUserDisconnectStream();
             }
 
             connector.DisconnectRabbitMQ();
         }
-        private void CreateUserDisconnectSteam()
+        private void CreateUserDisconnectStream()
         {
             if (connector.HaveConnection())
             {
