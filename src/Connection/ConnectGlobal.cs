@@ -22,7 +22,7 @@ namespace CalleVik.Connection
 {
     public class ConnectGlobal : GH_Component
     {
-        private bool hasConnector;
+        private bool connect;
         private Utils.ActionFlag lastFlag;
         private bool followUser;
         private bool followPoint;
@@ -57,7 +57,7 @@ namespace CalleVik.Connection
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!DA.GetData(0, ref hasConnector))
+            if (!DA.GetData(0, ref connect))
             {
                 return;
             }
@@ -65,7 +65,7 @@ namespace CalleVik.Connection
             DA.GetData(1, ref followUser);
             DA.GetData(2, ref followPoint);
 
-            if (!connector.HaveConnection() && hasConnector)
+            if (!connector.HaveConnection() && connect)
             {
                 try
                 {
@@ -76,7 +76,7 @@ namespace CalleVik.Connection
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ex.ToString());
                 }
             }
-            else if (connector.HaveConnection() && !hasConnector)
+            else if (connector.HaveConnection() && !connect)
             {
                 DisconnectMQ();
             }
