@@ -24,8 +24,8 @@ namespace CalleVik.Connection
     {
         private bool connect;
         private Utils.ActionFlag lastFlag;
-        private bool followUser;
-        private bool followPoint;
+        private bool point;
+        private bool follow;
         private Point3d lastCameraPoint;
         private Vector3d lastCameraForward;
         private Vector3d lastCameraUp;
@@ -47,8 +47,8 @@ namespace CalleVik.Connection
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddBooleanParameter(Lang.Txt.Connect, Lang.Txt.Connector, Lang.Txt.ConnectDescription, GH_ParamAccess.item, false);
-            pManager.AddBooleanParameter(Lang.Txt.OtherParams[6], Lang.Txt.OtherParams[7], Lang.Txt.OtherParams[8], GH_ParamAccess.item, followUser);
-            pManager.AddBooleanParameter(Lang.Txt.OtherParams[9], Lang.Txt.OtherParams[10], Lang.Txt.OtherParams[11], GH_ParamAccess.item, followPoint);
+            pManager.AddBooleanParameter(Lang.Txt.OtherParams[6], Lang.Txt.OtherParams[7], Lang.Txt.OtherParams[8], GH_ParamAccess.item, point);
+            pManager.AddBooleanParameter(Lang.Txt.OtherParams[9], Lang.Txt.OtherParams[10], Lang.Txt.OtherParams[11], GH_ParamAccess.item, follow);
             pManager[0].Optional = true;
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -62,8 +62,8 @@ namespace CalleVik.Connection
                 return;
             }
 
-            DA.GetData(1, ref followUser);
-            DA.GetData(2, ref followPoint);
+            DA.GetData(1, ref point);
+            DA.GetData(2, ref follow);
 
             if (!connector.HaveConnection() && connect)
             {
@@ -220,8 +220,8 @@ namespace CalleVik.Connection
                 user.Forward = new float[3] { (float)forward.X, (float)forward.Y, (float)forward.Z };
                 user.Upward = new float[3] { (float)up.X, (float)up.Y, (float)up.Z };
                 user.FOV = Utils.LensLengthToFOV(Utils.Doc.Views.ActiveView.ActiveViewport);
-                user.Point = followUser;
-                user.Follow = followPoint; //follow is point
+                user.Point = point;
+                user.Follow = follow;
                 user.Scale = 1;
 
                 if (connector.HaveConnection())
