@@ -303,23 +303,23 @@ namespace CalleVik.Connection
                     ToolStripMenuItem checkedDomain = null;
                     for (int i = 0; i < connector.ClientConfig.Length; i++)
                     {
-                        var connectorInterface = Menu_AppendItem(menu, connector.ClientConfig[i].Domain + Lang.Txt.Dot + connector.ClientConfig[i].DomainName);
+                        var domainInterface = Menu_AppendItem(menu, connector.ClientConfig[i].Domain + Lang.Txt.Dot + connector.ClientConfig[i].DomainName);
 
                         if (connector.CurrentClientConfig().Domain == connector.ClientConfig[i].Domain)
                         {
-                            checkedDomain = connectorInterface;
+                            checkedDomain = domainInterface;
                             checkedDomain.Checked = true;
                         }
 
-                        connectorInterface.Name = i.ToString();
-                        connectorInterface.ToolTipText = Lang.Txt.ConnectToDomain + connector.ClientConfig[i].Domain.ToUpper() + Lang.Txt.Server;
-                        connectorInterface.Click += (sender, e) =>
+                        domainInterface.Name = i.ToString();
+                        domainInterface.ToolTipText = Lang.Txt.ConnectToDomain + connector.ClientConfig[i].Domain.ToUpper() + Lang.Txt.Server;
+                        domainInterface.Click += (sender, e) =>
                         {
-                            if (!connectorInterface.Checked)
+                            if (!domainInterface.Checked)
                             {
                                 checkedDomain.Checked = false;
-                                connectorInterface.Checked = true;
-                                checkedDomain = connectorInterface;
+                                domainInterface.Checked = true;
+                                checkedDomain = domainInterface;
                                 connector.DomainIndex = short.Parse(((ToolStripMenuItem)sender).Name);
                                 SetValue(Lang.Txt.DomainIndex, connector.DomainIndex);
                                 connector.GetFileList();
