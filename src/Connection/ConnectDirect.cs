@@ -231,10 +231,8 @@ namespace CalleVik.Connection
 			if (!mConnector.HaveLogin())
 			{
 				Menu_AppendCustomItem(menu, CreateHeader(GIVE.cfz()));
-				var _item = Menu_AppendItem(menu, GIVE.cga());
-				_item.Enabled = false;
-				var _btn = Menu_AppendItem(menu, GIVE.cgb(), OpenSetting);
-				_btn.Image = GETRES.bah();
+				Menu_AppendItem(menu, GIVE.cga()).Enabled = false;
+				Menu_AppendItem(menu, GIVE.cgb(), OpenSetting).Image = GETRES.bah();
 			}
 			else
 			{
