@@ -42,7 +42,7 @@ namespace CalleVik.MQ
 
 				if (mMqttServer.IsStarted)
 				{
-					mMqttServer.InterceptingPublishAsync += BroadcastMessage;
+					mMqttServer.InterceptingPublishAsync += InterceptingPublish;
 					return true;
 				}
 
@@ -55,7 +55,7 @@ namespace CalleVik.MQ
 			return false;
 		}
 
-		private Task BroadcastMessage(InterceptingPublishEventArgs args)
+		private Task InterceptingPublish(InterceptingPublishEventArgs args)
 		{
 			if (args.ApplicationMessage.Topic == GIVE.cfo())
 				OnSync?.Invoke(this, new StreamEventArgs() { Payload = args.ApplicationMessage.PayloadSegment });
