@@ -72,7 +72,7 @@ namespace CalleVik.MQ
 				mClientNum = 0;
 				return true;
 			}
-			catch (Exception _e)
+			catch (Exception)
 			{
 
 			}
