@@ -95,7 +95,7 @@ namespace CalleVik.Connection
 					}
 
 					if (_count <= 1)
-						mConnector.ConnectMQTTNet(ConnectMQTTNet);
+						mConnector.ConnectMQTTNet(PrintLog);
 					else
 						AddRuntimeMessage(GH_RuntimeMessageLevel.Error, GIVE.cfw());
 				}
@@ -124,22 +124,22 @@ namespace CalleVik.Connection
 		private void Rhino_EndOpenDocument(object sender, Rhino.DocumentOpenEventArgs e)
 		{
 			Doc = RhinoDoc.ActiveDoc;
-			OnPingDocument();
+			UpdateDisplay();
 		}
 
 		private void Rhino_DocumentPropertiesChanged(object sender, DocumentEventArgs e)
 		{
 			Doc = RhinoDoc.ActiveDoc;
-			OnPingDocument();
+			UpdateDisplay();
 		}
 
 		private void OnConnect(object sender, EventArgs e)
 		{
 			lock (mSendLock)
-				Connect();
+				Hello();
 			mChangeTimer.Start();
 
-			OnPingDocument();
+			UpdateDisplay();
 		}
 
 		private void OnChangeTimer(object sender, ElapsedEventArgs e)
@@ -148,12 +148,12 @@ namespace CalleVik.Connection
 				SendView();
 		}
 
-		private void Connect()
+		private void Hello()
 		{
 			if (mConnector.HaveConnection())
 			{
 				mConnector.CreateSingleStreamPack(null, TypeFlag.USER, mOwner, ActionFlag.CONNECT, out List<StreamPack> _streams, out StreamPack _pack, false, false);
-				mConnector.PublishStream(GIVE.boi(), _streams, null, ConnectMQTTNet);
+				mConnector.PublishStream(GIVE.boi(), _streams, null, OnPublishResult);
 			}
 
 			mAction = ActionFlag.INIT;
@@ -170,12 +170,12 @@ namespace CalleVik.Connection
 		private void Goodbye()
 		{
 			mConnector.CreateSingleStreamPack(null, TypeFlag.USER, mOwner, ActionFlag.DISCONNECT, out List<StreamPack> _streams, out StreamPack _pack, false, false);
-			mConnector.PublishStream(GIVE.boi(), _streams, null, ConnectMQTTNet);
+			mConnector.PublishStream(GIVE.boi(), _streams, null, OnPublishResult);
 
 			mAction = ActionFlag.INIT;
 		}
 
-		private void ConnectMQTTNet(string message, int level = 0)
+		private void PrintLog(string message, int level = 0)
 		{
 			if (level == 0)
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, message);
@@ -211,7 +211,7 @@ namespace CalleVik.Connection
 				if (mConnector.HaveConnection())
 				{
 					mConnector.CreateSingleStreamPack(mStreamUser, TypeFlag.USER, mOwner, mAction, out List<StreamPack> _streams, out StreamPack _pack, false, false);
-					mConnector.PublishStream(GIVE.boi(), _streams, null, ConnectMQTTNet);
+					mConnector.PublishStream(GIVE.boi(), _streams, null, OnPublishResult);
 				}
 
 				mAction = ActionFlag.UPDATE;
@@ -222,7 +222,7 @@ namespace CalleVik.Connection
 			}
 		}
 
-		private void ConnectMQTTNet(bool first, bool second, int value1, int value2, int value3) {}
+		private void OnPublishResult(bool success, bool overLimit, int sent, int bytes, int total) {}
 
 		public override bool AppendMenuItems(ToolStripDropDown menu)
 		{
@@ -231,10 +231,8 @@ namespace CalleVik.Connection
 			if (!mConnector.HaveLogin())
 			{
 				Menu_AppendCustomItem(menu, CreateHeader(GIVE.cfz()));
-				var _item = Menu_AppendItem(menu, GIVE.cga());
-				_item.Enabled = false;
-				var _btn = Menu_AppendItem(menu, GIVE.cgb(), OpenSetting);
-				_btn.Image = GETRES.bah();
+				Menu_AppendItem(menu, GIVE.cga()).Enabled = false;
+				Menu_AppendItem(menu, GIVE.cgb(), OpenSetting).Image = GETRES.bah();
 			}
 			else
 			{
@@ -247,7 +245,7 @@ namespace CalleVik.Connection
 
 		private void OpenSetting(object sender, EventArgs e)
 		{
-			mConnector.GetClientConfig(ConnectMQTTNet);
+			mConnector.GetClientConfig(PrintLog);
 		}
 
 		protected override Bitmap Icon
@@ -263,7 +261,7 @@ namespace CalleVik.Connection
 			get { return new Guid(GIVE.cgc()); }
 		}
 
-		private void OnPingDocument()
+		private void UpdateDisplay()
 		{
 			base.OnPingDocument()?.ScheduleSolution(1, Solution);
 		}

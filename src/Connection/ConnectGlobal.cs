@@ -22,10 +22,10 @@ namespace CalleVik.Connection
 {
     public class ConnectGlobal : GH_Component
     {
-        private bool hasConnector;
+        private bool connect;
         private Utils.ActionFlag lastFlag;
-        private bool followUser;
-        private bool followPoint;
+        private bool point;
+        private bool follow;
         private Point3d lastCameraPoint;
         private Vector3d lastCameraForward;
         private Vector3d lastCameraUp;
@@ -47,8 +47,8 @@ namespace CalleVik.Connection
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             pManager.AddBooleanParameter(Lang.Txt.Connect, Lang.Txt.Connector, Lang.Txt.ConnectDescription, GH_ParamAccess.item, false);
-            pManager.AddBooleanParameter(Lang.Txt.OtherParams[6], Lang.Txt.OtherParams[7], Lang.Txt.OtherParams[8], GH_ParamAccess.item, followUser);
-            pManager.AddBooleanParameter(Lang.Txt.OtherParams[9], Lang.Txt.OtherParams[10], Lang.Txt.OtherParams[11], GH_ParamAccess.item, followPoint);
+            pManager.AddBooleanParameter(Lang.Txt.OtherParams[6], Lang.Txt.OtherParams[7], Lang.Txt.OtherParams[8], GH_ParamAccess.item, point);
+            pManager.AddBooleanParameter(Lang.Txt.OtherParams[9], Lang.Txt.OtherParams[10], Lang.Txt.OtherParams[11], GH_ParamAccess.item, follow);
             pManager[0].Optional = true;
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -57,15 +57,15 @@ namespace CalleVik.Connection
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!DA.GetData(0, ref hasConnector))
+            if (!DA.GetData(0, ref connect))
             {
                 return;
             }
 
-            DA.GetData(1, ref followUser);
-            DA.GetData(2, ref followPoint);
+            DA.GetData(1, ref point);
+            DA.GetData(2, ref follow);
 
-            if (!connector.HaveConnection() && hasConnector)
+            if (!connector.HaveConnection() && connect)
             {
                 try
                 {
@@ -76,7 +76,7 @@ namespace CalleVik.Connection
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ex.ToString());
                 }
             }
-            else if (connector.HaveConnection() && !hasConnector)
+            else if (connector.HaveConnection() && !connect)
             {
                 DisconnectMQ();
             }
@@ -187,12 +187,12 @@ namespace CalleVik.Connection
             timer.Stop();
             lock (userLock)
             {
-                CreateUserDisconnectSteam();
+                CreateUserDisconnectStream();
             }
 
             connector.DisconnectRabbitMQ();
         }
-        private void CreateUserDisconnectSteam()
+        private void CreateUserDisconnectStream()
         {
             if (connector.HaveConnection())
             {
@@ -220,8 +220,8 @@ namespace CalleVik.Connection
                 user.Forward = new float[3] { (float)forward.X, (float)forward.Y, (float)forward.Z };
                 user.Upward = new float[3] { (float)up.X, (float)up.Y, (float)up.Z };
                 user.FOV = Utils.LensLengthToFOV(Utils.Doc.Views.ActiveView.ActiveViewport);
-                user.Point = followUser;
-                user.Follow = followPoint; //follow is point
+                user.Point = point;
+                user.Follow = follow;
                 user.Scale = 1;
 
                 if (connector.HaveConnection())
@@ -236,7 +236,7 @@ namespace CalleVik.Connection
                 lastCameraUp = up;
             }
         }
-        private void OnPublishResult(bool state, bool isSave = false, int pTo = 0, int pFrom = 0, int fFrom = 0)
+        private void OnPublishResult(bool success, bool overLimit = false, int sent = 0, int bytes = 0, int total = 0)
         {
         }
 
@@ -303,23 +303,23 @@ namespace CalleVik.Connection
                     ToolStripMenuItem checkedDomain = null;
                     for (int i = 0; i < connector.ClientConfig.Length; i++)
                     {
-                        var connectorInterface = Menu_AppendItem(menu, connector.ClientConfig[i].Domain + Lang.Txt.Dot + connector.ClientConfig[i].DomainName);
+                        var domainInterface = Menu_AppendItem(menu, connector.ClientConfig[i].Domain + Lang.Txt.Dot + connector.ClientConfig[i].DomainName);
 
                         if (connector.CurrentClientConfig().Domain == connector.ClientConfig[i].Domain)
                         {
-                            checkedDomain = connectorInterface;
+                            checkedDomain = domainInterface;
                             checkedDomain.Checked = true;
                         }
 
-                        connectorInterface.Name = i.ToString();
-                        connectorInterface.ToolTipText = Lang.Txt.ConnectToDomain + connector.ClientConfig[i].Domain.ToUpper() + Lang.Txt.Server;
-                        connectorInterface.Click += (sender, e) =>
+                        domainInterface.Name = i.ToString();
+                        domainInterface.ToolTipText = Lang.Txt.ConnectToDomain + connector.ClientConfig[i].Domain.ToUpper() + Lang.Txt.Server;
+                        domainInterface.Click += (sender, e) =>
                         {
-                            if (!connectorInterface.Checked)
+                            if (!domainInterface.Checked)
                             {
                                 checkedDomain.Checked = false;
-                                connectorInterface.Checked = true;
-                                checkedDomain = connectorInterface;
+                                domainInterface.Checked = true;
+                                checkedDomain = domainInterface;
                                 connector.DomainIndex = short.Parse(((ToolStripMenuItem)sender).Name);
                                 SetValue(Lang.Txt.DomainIndex, connector.DomainIndex);
                                 connector.GetFileList();
