@@ -223,10 +223,10 @@ namespace CalleVik.Parameter
         /// packs splits what is sent by Size against PackSize; pack holds every stream.
         /// </summary>
         public bool CreateStreamPack(ref List<int> names, in List<IStream> streams, Utils.TypeFlag type, string owner, Utils.ActionFlag action,
-            out List<StreamPack> packs, out StreamPack pack, bool usePacking = false, bool fastPacking = false)
+            out List<StreamPack> packs, out StreamPack pack, bool share = false, bool save = false)
         {
             names ??= new List<int>();
-            pack = CreateHeader(type, owner, action, usePacking, fastPacking);
+            pack = CreateHeader(type, owner, action, share, save);
             pack.Create.AddRange(streams);
 
             var current = streams.Select(s => s.Name).ToList();
@@ -246,9 +246,9 @@ namespace CalleVik.Parameter
         }
 
         public bool CreateSingleStreamPack(IStream stream, Utils.TypeFlag type, string owner, Utils.ActionFlag action,
-            out List<StreamPack> packs, out StreamPack pack, bool usePacking, bool fastPacking)
+            out List<StreamPack> packs, out StreamPack pack, bool share, bool save)
         {
-            pack = CreateHeader(type, owner, action, usePacking, fastPacking);
+            pack = CreateHeader(type, owner, action, share, save);
             pack.Create = stream == null ? null : new List<IStream> { stream };
             packs = new List<StreamPack> { pack };
             return true;

@@ -109,9 +109,9 @@ public class PublishReference : GH_Component
           action = Utils.ActionFlag.UPDATE;
         }
 
-        // The component's active and visible fields are passed as usePacking and fastPacking.
+        // The component's active and visible fields are passed as share and save.
         // These are separate from the per-item flags in referenceFilter.
-        _ = connector.CreateStreamPack(ref packingTagsPath, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, usePacking: active, fastPacking: visible);
+        _ = connector.CreateStreamPack(ref packingTagsPath, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, share: active, save: visible);
         sequencer.Tick(streamRefs, streamPack);
 
         if (connector.HaveConnection())
