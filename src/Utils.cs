@@ -42,9 +42,14 @@ namespace CalleVik
         public static float UnitScale = 1f;
         public static RhinoDoc Doc = RhinoDoc.ActiveDoc;
         /// <summary>
-        /// Packs of a scenario are collected type by type in this order.
+        /// Packs of a scenario are collected type by type in this order; 5 and 18 are the command
+        /// and sequence packs, which have no TypeFlag.
         /// </summary>
-        public static byte[] SortOrder = { 0, 16, 12, 4, 1, 2, 3, 6, 7, 8, 9, 10, 11, 13, 14, 15, 5, 18 };
+        public static byte[] SortOrder =
+        {
+            (byte)TypeFlag.USER, (byte)TypeFlag.SCENARIO, (byte)TypeFlag.CONTROL, (byte)TypeFlag.MATERIAL, (byte)TypeFlag.MESH, (byte)TypeFlag.CURVE, (byte)TypeFlag.POINTCLOUD, (byte)TypeFlag.VIEW,
+            (byte)TypeFlag.SECTION, (byte)TypeFlag.TRANSFORM, (byte)TypeFlag.ANIMATION, (byte)TypeFlag.AUDIO, (byte)TypeFlag.SOUND, (byte)TypeFlag.PARAMETER, (byte)TypeFlag.REFERENCE, (byte)TypeFlag.ASSET, 5, 18
+        };
         public static float[] scaleOption = { 1f, 0.5f, 0.1f, 0.01f, 0.005f, 0.001f };
         public static Color ButtonWarning = Color.FromArgb(255, 200, 80);
         public static DisplayMaterial saveMaterial = new DisplayMaterial(Color.FromArgb(120, 200, 120), 0.5);
