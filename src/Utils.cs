@@ -107,8 +107,7 @@ namespace CalleVik
         /// </summary>
         public static void AddToggleInput(GH_ComponentParamServer parameters, IGH_Attributes attributes, int index)
         {
-            var toggle = new GH_BooleanToggle();
-            AddSource(parameters, attributes, index, toggle);
+            AddSource(parameters, attributes, index, new GH_BooleanToggle());
         }
 
         public static void AddSliderInput(GH_ComponentParamServer parameters, IGH_Attributes attributes, int index, double max, double min, int decimals, double value)
