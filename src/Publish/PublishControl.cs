@@ -23,7 +23,7 @@ namespace CalleVik.Publish
         private readonly string owner = CreateOwner();
         private Parameter.Connector connector;
         private string[] log = new string[10];
-        private string domain;
+        private string receiver;
         private bool setLocation;
         private bool setSynConfig;
         private ActionFlag action;
@@ -141,7 +141,7 @@ namespace CalleVik.Publish
                 // the custom view is dropped rather than attached.
                 if (controlStream is not null) controlStream.Create = new List<IStream>{tmp};      // Create Hard Update for control stream
             }
-            domain = null;
+            receiver = null;
             DA.SetDataList(0, log);
             DA.SetData(1, controlStream);
             DA.SetData(2, sequencer.streamPackSequence);
@@ -349,7 +349,7 @@ namespace CalleVik.Publish
             // the recording.
             if (sequencer.Recording) { return; }
             CreateLogEntry(ref log, g.dc.bqe());
-            domain = e.Receiver;
+            receiver = e.Receiver;
             action = ActionFlag.SYNC;
             RhinoExpireSolution();
         }

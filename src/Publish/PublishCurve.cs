@@ -34,7 +34,7 @@ namespace CalleVik.Publish
 
         private Connector _connector;
 
-        private string newSessionID;
+        private string receiver;
         private bool _autoSync;
         private bool _autoMatch;
         private int totalNum;
@@ -129,7 +129,7 @@ namespace CalleVik.Publish
 
                 if (_connector.HaveConnection())
                 {
-                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, sequence, newSessionID, PublishCallBack);
+                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, sequence, receiver, PublishCallBack);
                     // After a publish the next solve defaults to an update; with no connection the
                     // next one starts again as an initial send.
                     _action = ActionFlag.UPDATE;
@@ -145,9 +145,9 @@ namespace CalleVik.Publish
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Blank, g.PUBLISH__LOGIN_WARNING);
             }
 
-            // The session id from a sync is used for one publish only, then dropped, so later
+            // The receiver from a sync is used for one publish only, then dropped, so later
             // solves go out without a receiver.
-            newSessionID = null;
+            receiver = null;
 
             DA.SetDataList(0, _log);
             DA.SetData(1, pack);
@@ -181,7 +181,7 @@ namespace CalleVik.Publish
             // action or trigger a solve mid-sequence.
             if (_sequencer.Recording) return;
             Utils.CreateLogEntry(ref _log, g.PUBLISH__MESSAGE_SYNC);
-            newSessionID = e.Receiver;
+            receiver = e.Receiver;
             _action = ActionFlag.SYNC;
             ExpireSolutionLayerChanged();
         }

@@ -38,7 +38,7 @@ namespace CalleVik.Publish
         /// Receiver taken from the last sync event. It is used for a single publish and then
         /// cleared at the end of SolveInstance.
         /// </summary>
-        private string publisher = null;
+        private string receiver = null;
         private bool collision = true;
         private bool render = true;
         private bool rigidBody = false;
@@ -163,7 +163,7 @@ namespace CalleVik.Publish
                 {
                     // After a publish, later solves default to UPDATE. If there is no connection,
                     // the next solve that reaches a connection starts with INIT.
-                    connector.PublishStream(g.log.publish, StreamPackArray, publisher, OnPublished);
+                    connector.PublishStream(g.log.publish, StreamPackArray, receiver, OnPublished);
                     action = Utils.ActionFlag.UPDATE;
                 }
                 else
@@ -173,7 +173,7 @@ namespace CalleVik.Publish
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.Alert.requiredConnector);
 
             // A sync receiver only applies to the solve that followed the sync event.
-            publisher = null;
+            receiver = null;
 
             DA.SetDataList(0, log);
             DA.SetData(1, currentStreamPack);
@@ -214,7 +214,7 @@ namespace CalleVik.Publish
             if (!thinking)
             {
                 Utils.CreateLogEntry(ref log, g.log.sync);
-                publisher = e.Receiver;
+                receiver = e.Receiver;
                 action = Utils.ActionFlag.SYNC;
                 SetSequenceTimer();
             }
