@@ -236,16 +236,16 @@ namespace CalleVik.Publish
                 SetSequenceTimer();
         }
         /// <summary>
-        /// Callback from PublishStream. The pushSize and totalFaces values go into the component
+        /// Callback from PublishStream. The sent and total values go into the component
         /// message and the log. A partial push warns the user with the client's publish limit.
         /// </summary>
-        private void OnPublished(bool success, bool partialSuccessDueToLimit, int pushSize, int pushLimit, int totalFaces)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
             // Success
             if (success)
             {
-                Message = g.printMesh.sent + pushSize.ToString() + g.printMesh.face1 + totalFaces.ToString() + g.printMesh.face2;
-                Utils.CreateLogEntry(ref log, g.log.publishSize + Utils.ConvertToMB(pushLimit) + g.log.publishSize2 + pushSize.ToString() + g.log.publishSize3 + totalFaces.ToString() + g.log.publishSize4);
+                Message = g.printMesh.sent + sent.ToString() + g.printMesh.face1 + total.ToString() + g.printMesh.face2;
+                Utils.CreateLogEntry(ref log, g.log.publishSize + Utils.ConvertToMB(bytes) + g.log.publishSize2 + sent.ToString() + g.log.publishSize3 + total.ToString() + g.log.publishSize4);
             }
             else
             {
@@ -255,7 +255,7 @@ namespace CalleVik.Publish
             }
 
             // Alert user...
-            if (partialSuccessDueToLimit)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.PublishMesh.partialPushAlert1 + Utils.ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.PublishMesh.partialPushAlert2);
             }
