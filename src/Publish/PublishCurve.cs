@@ -129,7 +129,7 @@ namespace CalleVik.Publish
 
                 if (_connector.HaveConnection())
                 {
-                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, sequence, receiver, PublishCallBack);
+                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, sequence, receiver, OnPublished);
                     // After a publish the next solve defaults to an update; with no connection the
                     // next one starts again as an initial send.
                     _action = ActionFlag.UPDATE;
@@ -186,12 +186,12 @@ namespace CalleVik.Publish
             ExpireSolutionLayerChanged();
         }
 
-        private void PublishCallBack(bool success, bool over_limit, int num, int size, int limit)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
             if (success)
             {
-                Message = g.PUBLISH__PROGRESS_Header + num + g.DEFAULT__ITEMS_DIVIDER + limit + g.DEFAULT__ITEMS;
-                Utils.CreateLogEntry(ref _log, g.PUBLISH__SUCCESS_Header + Utils.ConvertToMB(size) + g.PUBLISH__SUCCESS_MID + limit + g.DEFAULT__SIZE_ENDING);
+                Message = g.PUBLISH__PROGRESS_Header + sent + g.DEFAULT__ITEMS_DIVIDER + total + g.DEFAULT__ITEMS;
+                Utils.CreateLogEntry(ref _log, g.PUBLISH__SUCCESS_Header + Utils.ConvertToMB(bytes) + g.PUBLISH__SUCCESS_MID + total + g.DEFAULT__SIZE_ENDING);
             }
             else
             {
@@ -200,7 +200,7 @@ namespace CalleVik.Publish
             }
             // Checked separately from success, so a send can both succeed and report that it is
             // over the limit.
-            if (over_limit)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.PUBLISH__EXCEED_SIZE_Message0 + Utils.ConvertToMB(_connector.CurrentClientConfig().PublishLimit) + g.PUBLISH__EXCEED_SIZE_Message1);
             }
