@@ -68,7 +68,7 @@ namespace CalleVik.Publish
 
                 if (conn.HaveConnection())
                 {
-                    conn.PublishStream(g.dc.bvb(), streamPacks, receiver, OnPublish);
+                    conn.PublishStream(g.dc.bvb(), streamPacks, receiver, OnPublished);
                     // Once something has been published, later solutions default to updates unless
                     // an event sets another flag.
                     _actionFlag = Utils.ActionFlag.UPDATE;
@@ -149,16 +149,16 @@ namespace CalleVik.Publish
             ExpireComponent();
         }
         /// <summary>
-        /// a reports success and b reports that the size limit was exceeded. d is a byte count,
-        /// shown in MB.
+        /// overLimit reports that the size limit was exceeded. bytes is a byte count, shown in
+        /// MB.
         /// </summary>
-        private void OnPublish(bool a, bool b, int c, int d, int e)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
-            if (a) // success
+            if (success)
             {
-                Message = g.dc.bqf() + c.ToString() + g.dc.boj() + 
-                    e.ToString() + g.dc.bvc();
-                Utils.CreateLogEntry(ref logEntries, g.dc.bqh() + Utils.ConvertToMB(d) + g.dc.bqi() + e.ToString() + g.dc.bok());
+                Message = g.dc.bqf() + sent.ToString() + g.dc.boj() + 
+                    total.ToString() + g.dc.bvc();
+                Utils.CreateLogEntry(ref logEntries, g.dc.bqh() + Utils.ConvertToMB(bytes) + g.dc.bqi() + total.ToString() + g.dc.bok());
             }
             else
             {
@@ -166,7 +166,7 @@ namespace CalleVik.Publish
                 Utils.CreateLogEntry(ref logEntries, g.dc.bql());
             }
 
-            if (b) // limit size exceeded
+            if (overLimit)
                 AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error,
                     g.dc.bqm() + Utils.ConvertToMB(conn.CurrentClientConfig().PublishLimit) + g.dc.bqn());
         }
