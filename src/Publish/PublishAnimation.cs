@@ -104,7 +104,7 @@ namespace CalleVik.Publish
             GH_Structure<StreamPack> contentTree = new GH_Structure<StreamPack>();
 
             // A rewired input must leave no sync handler on the connector wired before.
-            if (connector != null) connector.OnSync -= Streaming;
+            if (connector != null) connector.OnSync -= OnSync;
             // Get input connector
             if (!DA.GetData(0, ref connector)) return;
             DA.GetDataTree(1, out streamPoint);
@@ -130,11 +130,11 @@ namespace CalleVik.Publish
             // Stream animation logic
             if (connector != null && connector.HaveLogin())
             {
-                // Removing before adding keeps exactly one Streaming subscription on the
+                // Removing before adding keeps exactly one OnSync subscription on the
                 // connector, however many times the solution runs. Without the removal, every
                 // solve would attach another handler and each sync would fire once per past solve.
-                connector.OnSync -= Streaming;
-                connector.OnSync += Streaming;
+                connector.OnSync -= OnSync;
+                connector.OnSync += OnSync;
 
                 // Choose if we need to override item
                 if (sequencer.Recording)
@@ -152,7 +152,7 @@ namespace CalleVik.Publish
                 if (connector.HaveConnection())
                 {
                     // If we have any receiver, publish it.
-                    connector.PublishStream(g.dc.brr(), streamPack, receiver, Streaming);
+                    connector.PublishStream(g.dc.brr(), streamPack, receiver, OnPublished);
 
                     // UPDATE flag will keep previous stream data.
                     action = Utils.ActionFlag.UPDATE;
@@ -200,7 +200,7 @@ namespace CalleVik.Publish
             RhinoDoc.DocumentPropertiesChanged -= DocumentPropertiesChanged;
             // Detaching from the connector stops syncs from expiring a component that is no longer
             // in the document.
-            if (connector != null) connector.OnSync -= Streaming;
+            if (connector != null) connector.OnSync -= OnSync;
             sequencer.Update -= OnSequencerUpdate;
         }
 
@@ -209,7 +209,7 @@ namespace CalleVik.Publish
             ExpireSolutionThreadSafe();
         }
 
-        private void Streaming(object sender, SyncEventArgs e)
+        private void OnSync(object sender, SyncEventArgs e)
         {
             // Syncs are ignored while the sequencer records, so a sync cannot switch the action
             // away from the UPDATE that recording relies on.
@@ -224,12 +224,12 @@ namespace CalleVik.Publish
             ExpireSolutionThreadSafe();
         }
 
-        private void Streaming(bool publish, bool limitation, int currentValue, int publishLimit, int sizeLimit)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
-            if (publish)
+            if (success)
             {
-                Message = $"{g.dc.bqf()}{currentValue}{g.dc.boj()}{sizeLimit}{g.dc.brt()}";
-                Utils.CreateLogEntry(ref log, $"{g.dc.bqh()}{Utils.ConvertToMB(publishLimit)}{g.dc.bqi()}{currentValue}{g.dc.bqj()}{sizeLimit}{g.dc.bok()}");
+                Message = $"{g.dc.bqf()}{sent}{g.dc.boj()}{total}{g.dc.brt()}";
+                Utils.CreateLogEntry(ref log, $"{g.dc.bqh()}{Utils.ConvertToMB(bytes)}{g.dc.bqi()}{sent}{g.dc.bqj()}{total}{g.dc.bok()}");
             }
             else
             {
@@ -237,7 +237,7 @@ namespace CalleVik.Publish
                 Utils.CreateLogEntry(ref log, g.dc.bru());
             }
 
-            if (limitation)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, 
                     $"{g.dc.bqm()}{Utils.ConvertToMB(connector.CurrentClientConfig().PublishLimit)}{g.dc.bqn()}");
