@@ -31,7 +31,7 @@ namespace CalleVik.Publish
     public class PublishAnimation : GH_Component
     {
         // Internal
-        private readonly string id = Utils.CreateOwner();
+        private readonly string owner = Utils.CreateOwner();
         /// <summary>
         /// The log keeps ten entries and is output whole every solve.
         /// </summary>
@@ -142,7 +142,7 @@ namespace CalleVik.Publish
 
                 // Overwrite packing to fit Stream Manager
                 connector.CreateStreamPack(ref itemIndex, in stream, Utils.TypeFlag.ANIMATION,
-                    id, action, out List<StreamPack> streamPack, out pack,
+                    owner, action, out List<StreamPack> streamPack, out pack,
                         animationPreview, autoPublish);
 
                 // Write to sequencer
