@@ -63,7 +63,7 @@ namespace CalleVik.Publish
             // Reset first, so any early return or missing login outputs a null stream instead of
             // the previous solve's pack.
             controlStream = null;
-            if (connector is not null) connector.OnSync -= OnSynchronization;                  // leave the connector wired before
+            if (connector is not null) connector.OnSync -= OnSync;                  // leave the connector wired before
             if (!DA.GetData(0, ref connector)) { return; }          // Collect connecter data
             int year = DateTime.Now.Year;
             bool sunDaylightSaving = false;
@@ -102,8 +102,8 @@ namespace CalleVik.Publish
             {
                 // Removing before adding keeps exactly one handler, however many times the solve
                 // runs.
-                connector.OnSync -= OnSynchronization;                                                                                                          // deregister sync event
-                connector.OnSync += OnSynchronization;                                                                                                          // register sync event
+                connector.OnSync -= OnSync;                                                                                                          // deregister sync event
+                connector.OnSync += OnSync;                                                                                                          // register sync event
                 // While recording, the action becomes UPDATE even without a connection. The else
                 // branch below can still turn it to INIT.
                 if (sequencer.Recording) { action = ActionFlag.UPDATE; }                                                                                        // call UPDATE action
@@ -114,7 +114,7 @@ namespace CalleVik.Publish
                 sequencer.Tick(control, controlStream);                                                                                                   // tick the sequencer
                 if (connector.HaveConnection())        // If connector have connection
                 {
-                    connector.PublishStream(g.dc.bpw(), control, null, OnSynchronization);        // publish control
+                    connector.PublishStream(g.dc.bpw(), control, null, OnPublished);        // publish control
                     action = ActionFlag.UPDATE;                                                     // mark next action to UPDATE
                 }
                 else { action = ActionFlag.INIT; }   // If not have connection action = INIT
@@ -343,7 +343,7 @@ namespace CalleVik.Publish
             sequencer.Update -= OnSequencerChange;
         }
         private void OnRhinoSunChange(object sender, RenderPropertyChangedEvent e) { RhinoExpireSolution(); }
-        private void OnSynchronization(object s, Stream.SyncEventArgs e)
+        private void OnSync(object s, Stream.SyncEventArgs e)
         {
             // A sync request while recording is ignored, so it cannot overwrite the action set by
             // the recording.
@@ -353,12 +353,12 @@ namespace CalleVik.Publish
             action = ActionFlag.SYNC;
             RhinoExpireSolution();
         }
-        private void OnSynchronization(bool stream, bool upperLim, int byteCount, int storagePub, int storageSub)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
-            if (stream)
+            if (success)
             {
-                Message = g.dc.bqf() + byteCount + g.dc.boj() + storageSub + g.dc.bqg();
-                CreateLogEntry(ref log, g.dc.bqh() + ConvertToMB(storagePub) + g.dc.bqi() + byteCount + g.dc.bqj() + storageSub + g.dc.bok());
+                Message = g.dc.bqf() + sent + g.dc.boj() + total + g.dc.bqg();
+                CreateLogEntry(ref log, g.dc.bqh() + ConvertToMB(bytes) + g.dc.bqi() + sent + g.dc.bqj() + total + g.dc.bok());
             }
             else
             {
@@ -367,7 +367,7 @@ namespace CalleVik.Publish
             }
             // Shows the publish limit from the connector's current client config, so it assumes a
             // connector is set.
-            if (upperLim) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.dc.bqm() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.dc.bqn());
+            if (overLimit) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.dc.bqm() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.dc.bqn());
         }
         public override bool IsPreviewCapable => true;
         public override void DrawViewportWires(IGH_PreviewArgs args)
