@@ -42,7 +42,7 @@ namespace CalleVik.Publish
         private Sequencer sequencer = new Sequencer();
         private string receiver = null;
         private List<IStream> stream = new List<IStream>();
-        private List<int> itemIndex = new List<int>();
+        private List<int> sentNames = new List<int>();
 
         // Flag
         private Utils.ActionFlag action;
@@ -141,7 +141,7 @@ namespace CalleVik.Publish
                     action = Utils.ActionFlag.UPDATE;
 
                 // Overwrite packing to fit Stream Manager
-                connector.CreateStreamPack(ref itemIndex, in stream, Utils.TypeFlag.ANIMATION,
+                connector.CreateStreamPack(ref sentNames, in stream, Utils.TypeFlag.ANIMATION,
                     owner, action, out List<StreamPack> streamPack, out pack,
                         animationPreview, autoPublish);
 

@@ -38,7 +38,7 @@ namespace CalleVik.Publish
         private bool _autoSync;
         private bool _autoMatch;
         private int totalNum;
-        private List<int> _sequence = new List<int>();
+        private List<int> _sentNames = new List<int>();
         private ActionFlag _action;
         private StreamPack pack;
 
@@ -123,13 +123,13 @@ namespace CalleVik.Publish
                 // While recording, each solve is sent as an update, whatever action a menu item or
                 // a sync set before.
                 if (_sequencer.Recording) _action = ActionFlag.UPDATE;
-                _connector.CreateStreamPack(ref _sequence, in list, TypeFlag.CURVE, _owner, _action, out List<StreamPack> sequence, out pack, _autoSync, _autoMatch);
+                _connector.CreateStreamPack(ref _sentNames, in list, TypeFlag.CURVE, _owner, _action, out List<StreamPack> packs, out pack, _autoSync, _autoMatch);
 
-                _sequencer.Tick(sequence, pack);
+                _sequencer.Tick(packs, pack);
 
                 if (_connector.HaveConnection())
                 {
-                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, sequence, receiver, OnPublished);
+                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, packs, receiver, OnPublished);
                     // After a publish the next solve defaults to an update; with no connection the
                     // next one starts again as an initial send.
                     _action = ActionFlag.UPDATE;

@@ -17,7 +17,7 @@ namespace CalleVik.Publish
         private bool _isPublic;
         private long _size;
         private Utils.ActionFlag _actionFlag;
-        private List<int> _receivedMeterialNames = new List<int>();
+        private List<int> _sentNames = new List<int>();
         private List<int> _preReceivedMeterialNames = new List<int>();
         private List<int> _currentMeterialNames = new List<int>();
 
@@ -63,7 +63,7 @@ namespace CalleVik.Publish
                 // While a sequence is being recorded, every solution is sent as an update,
                 // whatever a menu action or sync requested.
                 if (sequencer.Recording) _actionFlag = Utils.ActionFlag.UPDATE;
-                conn.CreateStreamPack(ref _receivedMeterialNames, streams, Utils.TypeFlag.MATERIAL, owner, _actionFlag, out streamPacks, out streamPack, _reuseSource, _isPublic);
+                conn.CreateStreamPack(ref _sentNames, streams, Utils.TypeFlag.MATERIAL, owner, _actionFlag, out streamPacks, out streamPack, _reuseSource, _isPublic);
                 sequencer.Tick(streamPacks, streamPack);
 
                 if (conn.HaveConnection())

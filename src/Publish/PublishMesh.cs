@@ -62,10 +62,10 @@ namespace CalleVik.Publish
         private Stream.Util.Sequencer sequencer = new Stream.Util.Sequencer();
         private GH_MeshingParameters meshParam = new GH_MeshingParameters();
         /// <summary>
-        /// Passed by reference to CreateStreamPack, which keeps its indices here from one solve to
+        /// Passed by reference to CreateStreamPack, which keeps sent names here from one solve to
         /// the next.
         /// </summary>
-        private List<int> streamPackIndex = new List<int>();
+        private List<int> sentNames = new List<int>();
         private Stream.StreamPack currentStreamPack = null;
 
         // Flags
@@ -154,7 +154,7 @@ namespace CalleVik.Publish
                     action = Utils.ActionFlag.UPDATE;
 
 
-                connector.CreateStreamPack(ref streamPackIndex, in streams, Utils.TypeFlag.MESH, owner, action, out StreamPackArray, out currentStreamPack, thinking, baking);
+                connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.MESH, owner, action, out StreamPackArray, out currentStreamPack, thinking, baking);
                 // Every solve that gets this far passes its result to the sequencer, whether or
                 // not a connection is up.
                 sequencer.Tick(StreamPackArray, currentStreamPack);
