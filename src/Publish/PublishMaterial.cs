@@ -18,8 +18,8 @@ namespace CalleVik.Publish
         private long _size;
         private Utils.ActionFlag _actionFlag;
         private List<int> _sentNames = new List<int>();
-        private List<int> _preReceivedMeterialNames = new List<int>();
-        private List<int> _currentMeterialNames = new List<int>();
+        private List<int> _previousTextureNames = new List<int>();
+        private List<int> _currentTextureNames = new List<int>();
 
         private Dictionary<string, StreamTexture> dictionary = new Dictionary<string, StreamTexture>();
 
@@ -175,8 +175,8 @@ namespace CalleVik.Publish
         {
             // The fingerprints from the previous run are kept, so a texture whose fingerprint is
             // unchanged is not read and encoded again.
-            _preReceivedMeterialNames = new List<int>(_currentMeterialNames);
-            _currentMeterialNames.Clear();
+            _previousTextureNames = new List<int>(_currentTextureNames);
+            _currentTextureNames.Clear();
 
             List<IStream> streams = new List<IStream>();
 
@@ -186,7 +186,7 @@ namespace CalleVik.Publish
             // Sync, push and init must resend every texture, so forgetting the previous
             // fingerprints forces all of them to be rebuilt.
             if (_actionFlag == Utils.ActionFlag.SYNC || _actionFlag == Utils.ActionFlag.PUSH || _actionFlag == Utils.ActionFlag.INIT)
-                _preReceivedMeterialNames.Clear();
+                _previousTextureNames.Clear();
 
             foreach (Rhino.Render.RenderMaterial material in materials)
             {
@@ -314,8 +314,8 @@ namespace CalleVik.Publish
 
                 // Recorded every run, even when skipped below, so that next run it counts as
                 // already sent.
-                _currentMeterialNames.Add(textureName);
-                if (!_preReceivedMeterialNames.Contains(textureName))
+                _currentTextureNames.Add(textureName);
+                if (!_previousTextureNames.Contains(textureName))
                 {
                     if (diffuseTexture != null)
                         SLTexture.Diffuse = GetTexture(diffuseTexture);
