@@ -21,7 +21,7 @@ namespace CalleVik.Publish
         private List<int> _previousTextureNames = new List<int>();
         private List<int> _currentTextureNames = new List<int>();
 
-        private Dictionary<string, StreamTexture> dictionary = new Dictionary<string, StreamTexture>();
+        private Dictionary<string, StreamTexture> textureCache = new Dictionary<string, StreamTexture>();
 
         private StreamPack streamPack;
         Stream.Util.Sequencer sequencer = new Stream.Util.Sequencer();
@@ -95,8 +95,8 @@ namespace CalleVik.Publish
                     {
                         string key = ((StreamMaterial)stream).Id;
                         streams.Add(stream);
-                        if (dictionary.ContainsKey(key))
-                            streams.Add(dictionary[key]);
+                        if (textureCache.ContainsKey(key))
+                            streams.Add(textureCache[key]);
                     }
                 }
                 streamPack.Create = streams;
@@ -332,11 +332,11 @@ namespace CalleVik.Publish
                     SLTexture.Name = textureName;
                     // Cached by material id so the Create list can be rebuilt with the texture
                     // when this run did not resend it.
-                    dictionary[SLMaterial.Id] = SLTexture;
+                    textureCache[SLMaterial.Id] = SLTexture;
                     streams.Add(SLTexture);
                 }
                 // The cached texture stays in the list, so the connector's update does not expire it.
-                else if (dictionary.ContainsKey(SLMaterial.Id)) streams.Add(dictionary[SLMaterial.Id]);
+                else if (textureCache.ContainsKey(SLMaterial.Id)) streams.Add(textureCache[SLMaterial.Id]);
             }
 
             return streams;
