@@ -248,7 +248,7 @@ namespace CalleVik.Publish
                 Rhino.DocObjects.Texture alphaTexture = null;
                 Rhino.DocObjects.Texture bumpTexture = null;
 
-                SLTexture.Id = SLMaterial.Id.ToString();
+                SLTexture.Id = SLMaterial.Id;
                 textureName = textureName*Utils.Prime + SLTexture.Id.GetHashCode();
 
                 Rhino.DocObjects.Texture[] textures = tempMaterial.GetTextures();
