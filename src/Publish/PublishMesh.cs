@@ -48,7 +48,7 @@ namespace CalleVik.Publish
         /// React mode. While set, sync requests are ignored and the Init/Push/React/Bake menu
         /// entries are hidden.
         /// </summary>
-        private bool thinking = false;
+        private bool reactMode = false;
         /// <summary>
         /// Kept in the component's values under renderKey when toggled or removed from a
         /// document, and read back when it is added.
@@ -154,7 +154,7 @@ namespace CalleVik.Publish
                     action = Utils.ActionFlag.UPDATE;
 
 
-                connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.MESH, owner, action, out StreamPackArray, out currentStreamPack, thinking, baking);
+                connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.MESH, owner, action, out StreamPackArray, out currentStreamPack, reactMode, baking);
                 // Every solve that gets this far passes its result to the sequencer, whether or
                 // not a connection is up.
                 sequencer.Tick(StreamPackArray, currentStreamPack);
@@ -211,7 +211,7 @@ namespace CalleVik.Publish
             if (sequencer.Recording)
                 return;
 
-            if (!thinking)
+            if (!reactMode)
             {
                 Utils.CreateLogEntry(ref log, g.log.sync);
                 receiver = e.Receiver;
@@ -457,7 +457,7 @@ namespace CalleVik.Publish
             if (IsConnected())
             {
                 // INIT
-                if (!thinking)
+                if (!reactMode)
                 {
                     Menu_AppendCustomItem(menu, Utils.CreateHeader(g.log.init));
                     ToolStripMenuItem init = Menu_AppendItem(menu, "&Init (Ctrl + I)", LinkInitSender, sequencer.Recording == false);
@@ -470,11 +470,11 @@ namespace CalleVik.Publish
                     react.ToolTipText = g.printMesh.reactDescription;
                     react.Image = Icon_16x16.REACT;
                     react.CheckOnClick = true;
-                    react.Checked = thinking;
+                    react.Checked = reactMode;
                     react.CheckedChanged += (a, b) =>
                     {
                         // Toggling reschedules a solve so the new mode takes effect at once.
-                        thinking = react.Checked;
+                        reactMode = react.Checked;
                         SetSequenceTimer();
                     };
                     ToolStripMenuItem bake = Menu_AppendItem(menu, g.printMesh.bake);
