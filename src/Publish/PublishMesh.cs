@@ -556,16 +556,16 @@ namespace CalleVik.Publish
 
                 // Manual
                 Menu_AppendSeparator(menu);
-                ToolStripMenuItem auditon = Menu_AppendItem(menu, sequencer.Recording ? g.printMesh.recordOff : g.printMesh.recordOn);
-                auditon.CheckOnClick = true;
-                auditon.Image = Icon_16x16.RECORD;
-                auditon.Checked = sequencer.Recording;
-                auditon.ToolTipText = g.printMesh.recordOnDescription;
-                auditon.CheckedChanged += (a, b) =>
+                ToolStripMenuItem record = Menu_AppendItem(menu, sequencer.Recording ? g.printMesh.recordOff : g.printMesh.recordOn);
+                record.CheckOnClick = true;
+                record.Image = Icon_16x16.RECORD;
+                record.Checked = sequencer.Recording;
+                record.ToolTipText = g.printMesh.recordOnDescription;
+                record.CheckedChanged += (a, b) =>
                 {
                     // When recording starts or stops, the current pack is passed as the starting
                     // frame.
-                    sequencer.Record(auditon.Checked, [currentStreamPack]);
+                    sequencer.Record(record.Checked, [currentStreamPack]);
                 };
 
 
