@@ -569,7 +569,7 @@ namespace CalleVik.Publish
                 };
 
 
-                Menu_AppendItem(menu, g.printMesh.viewSequence + sequencer.GetSequenceCount() + g.printMesh.ignore, LinkViewSeqeunce).Image = Icon_16x16.RECORD_VIEW;
+                Menu_AppendItem(menu, g.printMesh.viewSequence + sequencer.GetSequenceCount() + g.printMesh.ignore, LinkViewSequence).Image = Icon_16x16.RECORD_VIEW;
             }
             else
                 Menu_AppendItem(menu, g.printMesh.inactive).Enabled = false;
@@ -618,7 +618,7 @@ namespace CalleVik.Publish
             action = Utils.ActionFlag.PUSH;
             SetSequenceTimer();
         }
-        private void LinkViewSeqeunce(object sender, EventArgs eventArgs)
+        private void LinkViewSequence(object sender, EventArgs eventArgs)
         {
             sequencer.OpenManager();
         }
