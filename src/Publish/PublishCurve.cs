@@ -37,7 +37,7 @@ namespace CalleVik.Publish
         private string receiver;
         private bool _autoSync;
         private bool _autoMatch;
-        private int totalNum;
+        private int totalPoints;
         private List<int> _sentNames = new List<int>();
         private ActionFlag _action;
         private StreamPack pack;
@@ -118,7 +118,7 @@ namespace CalleVik.Publish
 
                 // Log line combines the published curve count with the total point count worked
                 // out in ConvertToStream.
-                Utils.CreateLogEntry(ref _log, list.Count + g.DEFAULT__ITEMS + totalNum + g.PUBLISH__CURVE_Keyword);
+                Utils.CreateLogEntry(ref _log, list.Count + g.DEFAULT__ITEMS + totalPoints + g.PUBLISH__CURVE_Keyword);
 
                 // While recording, each solve is sent as an update, whatever action a menu item or
                 // a sync set before.
@@ -208,14 +208,14 @@ namespace CalleVik.Publish
 
         /// <summary>
         /// Converts every valid curve into a StreamCurve. Invalid and null curves are skipped, so
-        /// the result can be shorter than the input, or empty. Resets totalNum to the sum of all
+        /// the result can be shorter than the input, or empty. Resets totalPoints to the sum of all
         /// polyline points.
         /// </summary>
         private List<IStream> ConvertToStream(List<GH_Curve> curves, double minNodes, double maxNodes, in ObjectTable objectTable, in LayerTable layerTable)
         {
             List<IStream> list = new List<IStream>();
 
-            totalNum = 0;
+            totalPoints = 0;
             foreach (GH_Curve gh_Curve in curves)
             {
                 if (gh_Curve != null && gh_Curve.IsValid)
@@ -223,7 +223,7 @@ namespace CalleVik.Publish
                     // Tessellates with the document's absolute and angle tolerances. When the min
                     // and max inputs are not connected they both stay 0.
                     PolylineCurve polyline = gh_Curve.Value.ToPolyline(Utils.Doc.ModelAbsoluteTolerance, Utils.Doc.ModelAngleToleranceRadians, minNodes, maxNodes);
-                    totalNum += polyline.PointCount;
+                    totalPoints += polyline.PointCount;
 
                     StreamCurve thiscurve = new StreamCurve
                     {
