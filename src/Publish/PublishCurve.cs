@@ -158,11 +158,11 @@ namespace CalleVik.Publish
         {
             if (e.EventType == LayerTableEventType.Modified)
             {
-                ExpireSolutionLayerChanged();
+                ExpireComponent();
             }
         }
 
-        private void ExpireSolutionLayerChanged()
+        private void ExpireComponent()
         {
             // Expiring straight from an event or menu handler could land in the middle of a
             // running solution; scheduling it on the component's own document defers the expire
@@ -183,7 +183,7 @@ namespace CalleVik.Publish
             Utils.CreateLogEntry(ref _log, g.PUBLISH__MESSAGE_SYNC);
             receiver = e.Receiver;
             _action = ActionFlag.SYNC;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
 
         private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
@@ -398,7 +398,7 @@ namespace CalleVik.Publish
 
         private void _sequencer_Update(object sender, EventArgs e)
         {
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
 
         protected override System.Drawing.Bitmap Icon => j.bu.azy();
@@ -416,12 +416,12 @@ namespace CalleVik.Publish
         private void Menu_PushHander_FORCE(object sender, EventArgs e)
         {
             _action = ActionFlag.INIT;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
         private void Menu_PushHander_UPDATE(object sender, EventArgs e)
         {
             _action = ActionFlag.PUSH;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
         private void BakeMenu_Handler(object sender, EventArgs e)
         {
@@ -435,7 +435,7 @@ namespace CalleVik.Publish
             _autoMatch = ((ToolStripMenuItem)sender).Checked;
             SetValue(g.PC_SYNC_TAG, _autoMatch);
             _action = ActionFlag.PUSH;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
     }
 }
