@@ -339,10 +339,10 @@ namespace CalleVik.Publish
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(g.PUBLISH__TITLE_Name));
 
                 // Both push items are disabled while a sequence is being recorded.
-                var autoSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_INIT, Menu_PushHander_FORCE, !_sequencer.Recording);
+                var autoSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_INIT, Menu_PushHandler_FORCE, !_sequencer.Recording);
                 autoSendMenu.Image = j.bu.bah();
 
-                var forceSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_UPDATE, Menu_PushHander_UPDATE, !_sequencer.Recording);
+                var forceSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_UPDATE, Menu_PushHandler_UPDATE, !_sequencer.Recording);
                 forceSendMenu.Image = j.bu.bac();
 
                 Menu_AppendSeparator(menu);
@@ -413,12 +413,12 @@ namespace CalleVik.Publish
         /// <summary>
         /// Sets the action and schedules a fresh solve, which publishes with that action.
         /// </summary>
-        private void Menu_PushHander_FORCE(object sender, EventArgs e)
+        private void Menu_PushHandler_FORCE(object sender, EventArgs e)
         {
             _action = ActionFlag.INIT;
             ExpireComponent();
         }
-        private void Menu_PushHander_UPDATE(object sender, EventArgs e)
+        private void Menu_PushHandler_UPDATE(object sender, EventArgs e)
         {
             _action = ActionFlag.PUSH;
             ExpireComponent();
