@@ -364,7 +364,7 @@ namespace CalleVik.Publish
 
                 recordCacheMenu.CheckedChanged += RecordCacheMenu_CheckedChanged;
 
-                _ = Menu_AppendItem(menu, g.PUBLISH__CACHE_BAKE_Header + _sequencer.GetSequenceCount() + g.DEFAULT__SIZE_ENDING, BakeMenu_Handler).Image = j.bu.bax();
+                Menu_AppendItem(menu, g.PUBLISH__CACHE_BAKE_Header + _sequencer.GetSequenceCount() + g.DEFAULT__SIZE_ENDING, BakeMenu_Handler).Image = j.bu.bax();
 
             }
             else
