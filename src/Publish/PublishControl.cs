@@ -424,11 +424,11 @@ namespace CalleVik.Publish
         /// Schedules the re-solve 1 ms later rather than expiring at once, so it is safe to call
         /// from menu, dialog and event handlers while a solve may be running.
         /// </summary>
-        private void RhinoExpireSolution() { OnPingDocument()?.ScheduleSolution(1, assignmentexSol); }
+        private void RhinoExpireSolution() { OnPingDocument()?.ScheduleSolution(1, ExpireDelegate); }
         protected override System.Drawing.Bitmap Icon => j.bu.ayj();
         public override Guid ComponentGuid => new(g.dc.bul());
         private void OnSequencerChange(object s, EventArgs e) { RhinoExpireSolution(); }
-        private void assignmentexSol(GH_Document _) { this.ExpireSolution(false); }
+        private void ExpireDelegate(GH_Document _) { this.ExpireSolution(false); }
         #endregion
     }
 }
