@@ -40,7 +40,7 @@ namespace CalleVik.Publish
         private float customFOV;
         private float[] customPosition;
         private float[] customForward;
-        private float[] customUpper;
+        private float[] customUpward;
 
         public PublishControl() : base(g.dc.btd(), g.dc.btd(), g.dc.bte(), g.dc.bjc(), g.dc.brh()) { }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -136,7 +136,7 @@ namespace CalleVik.Publish
                 tmp.FOV = customFOV;
                 tmp.Position = customPosition;
                 tmp.Forward = customForward;
-                tmp.Upward = customUpper;
+                tmp.Upward = customUpward;
                 // When there is no login, controlStream stays null from the start of the solve, so
                 // the custom view is dropped rather than attached.
                 if (controlStream is not null) controlStream.Create = new List<IStream>{tmp};      // Create Hard Update for control stream
@@ -272,7 +272,7 @@ namespace CalleVik.Publish
                         customFOV = this.sceneControl.FOV;
                         customPosition = this.sceneControl.Position;
                         customForward = this.sceneControl.Forward;
-                        customUpper = this.sceneControl.Upward;
+                        customUpward = this.sceneControl.Upward;
                         sceneControl.CreatePreview();
                         RhinoExpireSolution();
                     }
