@@ -309,14 +309,14 @@ namespace CalleVik.Publish
                     Rhino.UI.Dialogs.ShowSunDialog(Utils.Doc.Lights.Sun);
                 };
                 Menu_AppendSeparator(menu);
-                ToolStripMenuItem itemUpdate = Menu_AppendItem(menu, sequencer.Recording ? g.dc.bsm() : g.dc.bsl());
-                itemUpdate.CheckOnClick = true;
-                itemUpdate.Image = (Image)j.bu.baf();
-                itemUpdate.Checked = sequencer.Recording;
-                itemUpdate.ToolTipText = g.dc.bsn();
+                ToolStripMenuItem itemRecord = Menu_AppendItem(menu, sequencer.Recording ? g.dc.bsm() : g.dc.bsl());
+                itemRecord.CheckOnClick = true;
+                itemRecord.Image = (Image)j.bu.baf();
+                itemRecord.Checked = sequencer.Recording;
+                itemRecord.ToolTipText = g.dc.bsn();
                 // Starts or stops recording with the stream from the latest solve, which can be
                 // null if the last solve had no login.
-                itemUpdate.CheckedChanged += (s, e) => { sequencer.Record(itemUpdate.Checked, new List<StreamPack> { this.controlStream }); };
+                itemRecord.CheckedChanged += (s, e) => { sequencer.Record(itemRecord.Checked, new List<StreamPack> { this.controlStream }); };
                 Menu_AppendItem(menu, g.dc.bso() + sequencer.GetSequenceCount() + g.dc.bok(), (s, e) => { sequencer.OpenManager(); }).Image = (Image)j.bu.bax();
             }
             else Menu_AppendItem(menu, g.dc.bqa()).Enabled = false;
