@@ -29,7 +29,7 @@ namespace CalleVik.Publish
         private ActionFlag action;
         private List<string> scaleOption = new() { g.dc.bss(), g.dc.bst(), g.dc.bsu(), g.dc.bsv(), g.dc.bsw(), g.dc.bsx() };
         private List<string> weatherOption = new() { g.dc.bmp(), g.dc.bsy(), g.dc.bsz(), g.dc.bta(), g.dc.btb(), g.dc.btc() };
-        private List<System.Drawing.Image> weatherImage = new() { (Image)j.bu.baw(), (Image)j.bu.ays(), (Image)j.bu.ays(), (Image)j.bu.ayd(), (Image)j.bu.bad(), (Image)j.bu.aza() };
+        private List<System.Drawing.Image> weatherImage = new() { j.bu.baw(), j.bu.ays(), j.bu.ays(), j.bu.ayd(), j.bu.bad(), j.bu.aza() };
         private StreamPack controlStream;
         private StreamControl defaultControl = new();
         private StreamControl sceneControl = new();
@@ -157,7 +157,7 @@ namespace CalleVik.Publish
             {
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(g.dc.btk()));
                 ToolStripMenuItem itemScale = Menu_AppendItem(menu, g.dc.btl());       // APPEND Display Scale
-                itemScale.Image = (Image)j.bu.bal();
+                itemScale.Image = j.bu.bal();
                 itemScale.ToolTipText = g.dc.btm();
                 for (int i = 0; i < scaleOption.Count; i++)
                 {
@@ -177,11 +177,11 @@ namespace CalleVik.Publish
                     itemScale.DropDownItems.Add(item);
                 }
                 ToolStripMenuItem itemWeather = Menu_AppendItem(menu, g.dc.btn());
-                itemWeather.Image = (Image)j.bu.baw();
+                itemWeather.Image = j.bu.baw();
                 itemWeather.ToolTipText = g.dc.bto();
                 Menu_AppendSeparator(menu);
                 ToolStripMenuItem itemBkColor = Menu_AppendItem(menu, g.dc.btp());
-                itemBkColor.Image = (Image)j.bu.ayf();
+                itemBkColor.Image = j.bu.ayf();
                 itemBkColor.ToolTipText = g.dc.btq();
                 Eto.Forms.ColorDialog colorDialog = new() { AllowAlpha = false };
                 colorDialog.ColorChanged += (s, e) => { sceneControl.BackgroundColor = new int[] { colorDialog.Color.Rb, colorDialog.Color.Gb, colorDialog.Color.Bb }; RhinoExpireSolution(); };
@@ -192,7 +192,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemBKGBackground = Menu_AppendItem(menu, g.dc.btr());
                 itemBKGBackground.CheckOnClick = true;
                 itemBKGBackground.Checked = sceneControl.Background;
-                itemBKGBackground.Image = (Image)j.bu.axy();
+                itemBKGBackground.Image = j.bu.axy();
                 itemBKGBackground.ToolTipText = g.dc.bts();
                 itemBKGBackground.CheckedChanged += (s, e) => { sceneControl.Background = itemBKGBackground.Checked; RhinoExpireSolution(); };
                 Menu_AppendSeparator(menu);
@@ -215,7 +215,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemGrid = Menu_AppendItem(menu, g.dc.btt());
                 itemGrid.CheckOnClick = true;
                 itemGrid.Checked = sceneControl.Grid;
-                itemGrid.Image = (Image)j.bu.ayy();
+                itemGrid.Image = j.bu.ayy();
                 itemGrid.ToolTipText = g.dc.btu();
                 itemGrid.CheckedChanged += (s, e) =>
                 {
@@ -225,7 +225,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemOrigin = Menu_AppendItem(menu, g.dc.btv());
                 itemOrigin.CheckOnClick = true;
                 itemOrigin.Checked = sceneControl.Origin;
-                itemOrigin.Image = (Image)j.bu.baa();
+                itemOrigin.Image = j.bu.baa();
                 itemOrigin.ToolTipText = g.dc.btw();
                 itemOrigin.CheckedChanged += (s, e) =>
                 {
@@ -235,7 +235,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemLabel = Menu_AppendItem(menu, g.dc.btx());
                 itemLabel.CheckOnClick = true;
                 itemLabel.Checked = sceneControl.Label;
-                itemLabel.Image = (Image)j.bu.azc();
+                itemLabel.Image = j.bu.azc();
                 itemLabel.ToolTipText = g.dc.bty();
                 itemLabel.CheckedChanged += (s, e) =>
                 {
@@ -246,7 +246,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemFlyMode = Menu_AppendItem(menu, g.dc.btz());
                 itemFlyMode.CheckOnClick = true;
                 itemFlyMode.Checked = sceneControl.Fly;
-                itemFlyMode.Image = (Image)j.bu.ayt();
+                itemFlyMode.Image = j.bu.ayt();
                 itemFlyMode.ToolTipText = g.dc.bua();
                 itemFlyMode.CheckedChanged += (s, e) =>
                 {
@@ -254,7 +254,7 @@ namespace CalleVik.Publish
                     RhinoExpireSolution();
                 };
                 ToolStripMenuItem itemCustomView = Menu_AppendItem(menu, g.dc.bub());
-                itemCustomView.Image = (Image)j.bu.baa();
+                itemCustomView.Image = j.bu.baa();
                 itemCustomView.ToolTipText = g.dc.buc();
                 itemCustomView.Click += (s, e) =>
                 {
@@ -280,7 +280,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemCustomPreview = Menu_AppendItem(menu, g.dc.bud());
                 itemCustomPreview.CheckOnClick = true;
                 itemCustomPreview.Checked = customPreview;
-                itemCustomPreview.Image = (Image)j.bu.bak();
+                itemCustomPreview.Image = j.bu.bak();
                 itemCustomPreview.ToolTipText = g.dc.bue();
                 itemCustomPreview.CheckedChanged += (s, e) =>
                 {
@@ -290,7 +290,7 @@ namespace CalleVik.Publish
                 Menu_AppendSeparator(menu);
                 ToolStripMenuItem itemCustomRecover = Menu_AppendItem(menu, g.dc.bmp());
                 itemCustomRecover.BackColor = Utils.ButtonWarning;
-                itemCustomRecover.Image = (Image)j.bu.ayk();
+                itemCustomRecover.Image = j.bu.ayk();
                 itemCustomRecover.ToolTipText = g.dc.buf();
                 itemCustomRecover.Click += (s, e) =>
                 {
@@ -301,7 +301,7 @@ namespace CalleVik.Publish
                 };
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(g.dc.bug()));
                 ToolStripMenuItem itemSun = Menu_AppendItem(menu, g.dc.buh());
-                itemSun.Image = (Image)j.bu.bap();
+                itemSun.Image = j.bu.bap();
                 itemSun.ToolTipText = g.dc.bui();
                 itemSun.Click += (s, e) =>
                 {
@@ -311,13 +311,13 @@ namespace CalleVik.Publish
                 Menu_AppendSeparator(menu);
                 ToolStripMenuItem itemRecord = Menu_AppendItem(menu, sequencer.Recording ? g.dc.bsm() : g.dc.bsl());
                 itemRecord.CheckOnClick = true;
-                itemRecord.Image = (Image)j.bu.baf();
+                itemRecord.Image = j.bu.baf();
                 itemRecord.Checked = sequencer.Recording;
                 itemRecord.ToolTipText = g.dc.bsn();
                 // Starts or stops recording with the stream from the latest solve, which can be
                 // null if the last solve had no login.
                 itemRecord.CheckedChanged += (s, e) => { sequencer.Record(itemRecord.Checked, new List<StreamPack> { this.controlStream }); };
-                Menu_AppendItem(menu, g.dc.bso() + sequencer.GetSequenceCount() + g.dc.bok(), (s, e) => { sequencer.OpenManager(); }).Image = (Image)j.bu.bax();
+                Menu_AppendItem(menu, g.dc.bso() + sequencer.GetSequenceCount() + g.dc.bok(), (s, e) => { sequencer.OpenManager(); }).Image = j.bu.bax();
             }
             else Menu_AppendItem(menu, g.dc.bqa()).Enabled = false;
             return true;
