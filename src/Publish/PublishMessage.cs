@@ -64,14 +64,14 @@ namespace CalleVik.Publish
                                         Command = connector.Nick + g.CalleVik.access + a.Text
                                     };
 
-                                    Stream.StreamPack StreamPack = new Stream.StreamPack
+                                    Stream.StreamPack pack = new Stream.StreamPack
                                     {
                                         Nick = connector.Nick,
                                         Type = 5,
                                         Create = [cmd]
                                     };
 
-                                    connector.PublishStream(g.log.command, StreamPack);
+                                    connector.PublishStream(g.log.command, pack);
                                     Message = g.log.publishCMD + connector.Topic;
                                     menu.Close();
                                     // Re-solves after sending so that the runtime messages
