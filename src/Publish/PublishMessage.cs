@@ -109,12 +109,12 @@ namespace CalleVik.Publish
         /// </summary>
         private void ScheduleUpdate()
         {
-            OnPingDocument()?.ScheduleSolution(1, LinkUpdateSender);
+            OnPingDocument()?.ScheduleSolution(1, ExpireDelegate);
         }
         protected override System.Drawing.Bitmap Icon => Icon_24x24.PUBLISH_MESSAGE;
         public override Guid ComponentGuid => new Guid(g.PublishMessage.id);
 
-        private void LinkUpdateSender(GH_Document doc)
+        private void ExpireDelegate(GH_Document doc)
         {
             ExpireSolution(false);
         }
