@@ -142,17 +142,17 @@ namespace CalleVik.Publish
 
                 // Overwrite packing to fit Stream Manager
                 connector.CreateStreamPack(ref sentNames, in stream, Utils.TypeFlag.ANIMATION,
-                    owner, action, out List<StreamPack> streamPack, out pack,
+                    owner, action, out List<StreamPack> packs, out pack,
                         animationPreview, autoPublish);
 
                 // Write to sequencer
-                sequencer.Tick(streamPack, pack);
+                sequencer.Tick(packs, pack);
 
                 // Publish animation
                 if (connector.HaveConnection())
                 {
                     // If we have any receiver, publish it.
-                    connector.PublishStream(g.dc.brr(), streamPack, receiver, OnPublished);
+                    connector.PublishStream(g.dc.brr(), packs, receiver, OnPublished);
 
                     // UPDATE flag will keep previous stream data.
                     action = Utils.ActionFlag.UPDATE;

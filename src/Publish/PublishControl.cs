@@ -108,13 +108,13 @@ namespace CalleVik.Publish
                 // branch below can still turn it to INIT.
                 if (sequencer.Recording) { action = ActionFlag.UPDATE; }                                                                                        // call UPDATE action
                 // The pack carries the action: INIT, UPDATE, or SYNC after a sync request.
-                connector.CreateSingleStreamPack(sceneControl, TypeFlag.CONTROL, owner, action, out List<StreamPack> control, out controlStream, setLocation, setSynConfig);          // convert control to control stream
+                connector.CreateSingleStreamPack(sceneControl, TypeFlag.CONTROL, owner, action, out List<StreamPack> packs, out controlStream, setLocation, setSynConfig);          // convert control to control stream
                 // Ticks on every solve that has a login, before and whether or not anything is
                 // published, so recording captures offline changes too.
-                sequencer.Tick(control, controlStream);                                                                                                   // tick the sequencer
+                sequencer.Tick(packs, controlStream);                                                                                                   // tick the sequencer
                 if (connector.HaveConnection())        // If connector have connection
                 {
-                    connector.PublishStream(g.dc.bpw(), control, null, OnPublished);        // publish control
+                    connector.PublishStream(g.dc.bpw(), packs, null, OnPublished);        // publish control
                     action = ActionFlag.UPDATE;                                                     // mark next action to UPDATE
                 }
                 else { action = ActionFlag.INIT; }   // If not have connection action = INIT

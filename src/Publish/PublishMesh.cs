@@ -147,23 +147,23 @@ namespace CalleVik.Publish
                 List<Stream.IStream> streams = CreateStream(goos, meshParam, objectTable, materialTable, layerTable);
                 Utils.CreateLogEntry(ref log, streams.Count + g.printMesh.count + totalFaces + g.printMesh.face);
 
-                List<Stream.StreamPack> StreamPackArray;
+                List<Stream.StreamPack> packs;
                 // While recording, every frame is sent as an update. This replaces any pending
                 // INIT, SYNC or PUSH request.
                 if (sequencer.Recording)
                     action = Utils.ActionFlag.UPDATE;
 
 
-                connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.MESH, owner, action, out StreamPackArray, out currentStreamPack, reactMode, baking);
+                connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.MESH, owner, action, out packs, out currentStreamPack, reactMode, baking);
                 // Every solve that gets this far passes its result to the sequencer, whether or
                 // not a connection is up.
-                sequencer.Tick(StreamPackArray, currentStreamPack);
+                sequencer.Tick(packs, currentStreamPack);
 
                 if (connector.HaveConnection())
                 {
                     // After a publish, later solves default to UPDATE. If there is no connection,
                     // the next solve that reaches a connection starts with INIT.
-                    connector.PublishStream(g.log.publish, StreamPackArray, receiver, OnPublished);
+                    connector.PublishStream(g.log.publish, packs, receiver, OnPublished);
                     action = Utils.ActionFlag.UPDATE;
                 }
                 else
