@@ -596,7 +596,7 @@ namespace CalleVik.Publish
                 {
                     foreach (var item in stream)
                     {
-                        if (((StreamAnimation)item) != null && ((StreamAnimation)item).Position != null)
+                        if (item != null && ((StreamAnimation)item).Position != null)
                         {
                             for (int i = 0; i < ((StreamAnimation)item).Position.Length; i += 3)
                             {
