@@ -31,7 +31,7 @@ namespace CalleVik.Publish
     public class PublishAnimation : GH_Component
     {
         // Internal
-        private readonly string id = Utils.CreateOwner();
+        private readonly string owner = Utils.CreateOwner();
         /// <summary>
         /// The log keeps ten entries and is output whole every solve.
         /// </summary>
@@ -42,7 +42,7 @@ namespace CalleVik.Publish
         private Sequencer sequencer = new Sequencer();
         private string receiver = null;
         private List<IStream> stream = new List<IStream>();
-        private List<int> itemIndex = new List<int>();
+        private List<int> sentNames = new List<int>();
 
         // Flag
         private Utils.ActionFlag action;
@@ -104,7 +104,7 @@ namespace CalleVik.Publish
             GH_Structure<StreamPack> contentTree = new GH_Structure<StreamPack>();
 
             // A rewired input must leave no sync handler on the connector wired before.
-            if (connector != null) connector.OnSync -= Streaming;
+            if (connector != null) connector.OnSync -= OnSync;
             // Get input connector
             if (!DA.GetData(0, ref connector)) return;
             DA.GetDataTree(1, out streamPoint);
@@ -130,29 +130,29 @@ namespace CalleVik.Publish
             // Stream animation logic
             if (connector != null && connector.HaveLogin())
             {
-                // Removing before adding keeps exactly one Streaming subscription on the
+                // Removing before adding keeps exactly one OnSync subscription on the
                 // connector, however many times the solution runs. Without the removal, every
                 // solve would attach another handler and each sync would fire once per past solve.
-                connector.OnSync -= Streaming;
-                connector.OnSync += Streaming;
+                connector.OnSync -= OnSync;
+                connector.OnSync += OnSync;
 
                 // Choose if we need to override item
                 if (sequencer.Recording)
                     action = Utils.ActionFlag.UPDATE;
 
                 // Overwrite packing to fit Stream Manager
-                connector.CreateStreamPack(ref itemIndex, in stream, Utils.TypeFlag.ANIMATION,
-                    id, action, out List<StreamPack> streamPack, out pack,
+                connector.CreateStreamPack(ref sentNames, in stream, Utils.TypeFlag.ANIMATION,
+                    owner, action, out List<StreamPack> packs, out pack,
                         animationPreview, autoPublish);
 
                 // Write to sequencer
-                sequencer.Tick(streamPack, pack);
+                sequencer.Tick(packs, pack);
 
                 // Publish animation
                 if (connector.HaveConnection())
                 {
                     // If we have any receiver, publish it.
-                    connector.PublishStream(g.dc.brr(), streamPack, receiver, Streaming);
+                    connector.PublishStream(g.dc.brr(), packs, receiver, OnPublished);
 
                     // UPDATE flag will keep previous stream data.
                     action = Utils.ActionFlag.UPDATE;
@@ -200,7 +200,7 @@ namespace CalleVik.Publish
             RhinoDoc.DocumentPropertiesChanged -= DocumentPropertiesChanged;
             // Detaching from the connector stops syncs from expiring a component that is no longer
             // in the document.
-            if (connector != null) connector.OnSync -= Streaming;
+            if (connector != null) connector.OnSync -= OnSync;
             sequencer.Update -= OnSequencerUpdate;
         }
 
@@ -209,7 +209,7 @@ namespace CalleVik.Publish
             ExpireSolutionThreadSafe();
         }
 
-        private void Streaming(object sender, SyncEventArgs e)
+        private void OnSync(object sender, SyncEventArgs e)
         {
             // Syncs are ignored while the sequencer records, so a sync cannot switch the action
             // away from the UPDATE that recording relies on.
@@ -224,12 +224,12 @@ namespace CalleVik.Publish
             ExpireSolutionThreadSafe();
         }
 
-        private void Streaming(bool publish, bool limitation, int currentValue, int publishLimit, int sizeLimit)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
-            if (publish)
+            if (success)
             {
-                Message = $"{g.dc.bqf()}{currentValue}{g.dc.boj()}{sizeLimit}{g.dc.brt()}";
-                Utils.CreateLogEntry(ref log, $"{g.dc.bqh()}{Utils.ConvertToMB(publishLimit)}{g.dc.bqi()}{currentValue}{g.dc.bqj()}{sizeLimit}{g.dc.bok()}");
+                Message = $"{g.dc.bqf()}{sent}{g.dc.boj()}{total}{g.dc.brt()}";
+                Utils.CreateLogEntry(ref log, $"{g.dc.bqh()}{Utils.ConvertToMB(bytes)}{g.dc.bqi()}{sent}{g.dc.bqj()}{total}{g.dc.bok()}");
             }
             else
             {
@@ -237,7 +237,7 @@ namespace CalleVik.Publish
                 Utils.CreateLogEntry(ref log, g.dc.bru());
             }
 
-            if (limitation)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, 
                     $"{g.dc.bqm()}{Utils.ConvertToMB(connector.CurrentClientConfig().PublishLimit)}{g.dc.bqn()}");
@@ -596,7 +596,7 @@ namespace CalleVik.Publish
                 {
                     foreach (var item in stream)
                     {
-                        if (((StreamAnimation)item) != null && ((StreamAnimation)item).Position != null)
+                        if (item != null && ((StreamAnimation)item).Position != null)
                         {
                             for (int i = 0; i < ((StreamAnimation)item).Position.Length; i += 3)
                             {

@@ -23,13 +23,13 @@ namespace CalleVik.Publish
         private readonly string owner = CreateOwner();
         private Parameter.Connector connector;
         private string[] log = new string[10];
-        private string domain;
+        private string receiver;
         private bool setLocation;
         private bool setSynConfig;
         private ActionFlag action;
         private List<string> scaleOption = new() { g.dc.bss(), g.dc.bst(), g.dc.bsu(), g.dc.bsv(), g.dc.bsw(), g.dc.bsx() };
         private List<string> weatherOption = new() { g.dc.bmp(), g.dc.bsy(), g.dc.bsz(), g.dc.bta(), g.dc.btb(), g.dc.btc() };
-        private List<System.Drawing.Image> weatherImage = new() { (Image)j.bu.baw(), (Image)j.bu.ays(), (Image)j.bu.ays(), (Image)j.bu.ayd(), (Image)j.bu.bad(), (Image)j.bu.aza() };
+        private List<System.Drawing.Image> weatherImage = new() { j.bu.baw(), j.bu.ays(), j.bu.ays(), j.bu.ayd(), j.bu.bad(), j.bu.aza() };
         private StreamPack controlStream;
         private StreamControl defaultControl = new();
         private StreamControl sceneControl = new();
@@ -40,7 +40,7 @@ namespace CalleVik.Publish
         private float customFOV;
         private float[] customPosition;
         private float[] customForward;
-        private float[] customUpper;
+        private float[] customUpward;
 
         public PublishControl() : base(g.dc.btd(), g.dc.btd(), g.dc.bte(), g.dc.bjc(), g.dc.brh()) { }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -63,7 +63,7 @@ namespace CalleVik.Publish
             // Reset first, so any early return or missing login outputs a null stream instead of
             // the previous solve's pack.
             controlStream = null;
-            if (connector is not null) connector.OnSync -= OnSynchronization;                  // leave the connector wired before
+            if (connector is not null) connector.OnSync -= OnSync;                  // leave the connector wired before
             if (!DA.GetData(0, ref connector)) { return; }          // Collect connecter data
             int year = DateTime.Now.Year;
             bool sunDaylightSaving = false;
@@ -102,19 +102,19 @@ namespace CalleVik.Publish
             {
                 // Removing before adding keeps exactly one handler, however many times the solve
                 // runs.
-                connector.OnSync -= OnSynchronization;                                                                                                          // deregister sync event
-                connector.OnSync += OnSynchronization;                                                                                                          // register sync event
+                connector.OnSync -= OnSync;                                                                                                          // deregister sync event
+                connector.OnSync += OnSync;                                                                                                          // register sync event
                 // While recording, the action becomes UPDATE even without a connection. The else
                 // branch below can still turn it to INIT.
                 if (sequencer.Recording) { action = ActionFlag.UPDATE; }                                                                                        // call UPDATE action
                 // The pack carries the action: INIT, UPDATE, or SYNC after a sync request.
-                connector.CreateSingleStreamPack(sceneControl, TypeFlag.CONTROL, owner, action, out List<StreamPack> control, out controlStream, setLocation, setSynConfig);          // convert control to control stream
+                connector.CreateSingleStreamPack(sceneControl, TypeFlag.CONTROL, owner, action, out List<StreamPack> packs, out controlStream, setLocation, setSynConfig);          // convert control to control stream
                 // Ticks on every solve that has a login, before and whether or not anything is
                 // published, so recording captures offline changes too.
-                sequencer.Tick(control, controlStream);                                                                                                   // tick the sequencer
+                sequencer.Tick(packs, controlStream);                                                                                                   // tick the sequencer
                 if (connector.HaveConnection())        // If connector have connection
                 {
-                    connector.PublishStream(g.dc.bpw(), control, null, OnSynchronization);        // publish control
+                    connector.PublishStream(g.dc.bpw(), packs, null, OnPublished);        // publish control
                     action = ActionFlag.UPDATE;                                                     // mark next action to UPDATE
                 }
                 else { action = ActionFlag.INIT; }   // If not have connection action = INIT
@@ -136,12 +136,12 @@ namespace CalleVik.Publish
                 tmp.FOV = customFOV;
                 tmp.Position = customPosition;
                 tmp.Forward = customForward;
-                tmp.Upward = customUpper;
+                tmp.Upward = customUpward;
                 // When there is no login, controlStream stays null from the start of the solve, so
                 // the custom view is dropped rather than attached.
                 if (controlStream is not null) controlStream.Create = new List<IStream>{tmp};      // Create Hard Update for control stream
             }
-            domain = null;
+            receiver = null;
             DA.SetDataList(0, log);
             DA.SetData(1, controlStream);
             DA.SetData(2, sequencer.streamPackSequence);
@@ -157,7 +157,7 @@ namespace CalleVik.Publish
             {
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(g.dc.btk()));
                 ToolStripMenuItem itemScale = Menu_AppendItem(menu, g.dc.btl());       // APPEND Display Scale
-                itemScale.Image = (Image)j.bu.bal();
+                itemScale.Image = j.bu.bal();
                 itemScale.ToolTipText = g.dc.btm();
                 for (int i = 0; i < scaleOption.Count; i++)
                 {
@@ -177,11 +177,11 @@ namespace CalleVik.Publish
                     itemScale.DropDownItems.Add(item);
                 }
                 ToolStripMenuItem itemWeather = Menu_AppendItem(menu, g.dc.btn());
-                itemWeather.Image = (Image)j.bu.baw();
+                itemWeather.Image = j.bu.baw();
                 itemWeather.ToolTipText = g.dc.bto();
                 Menu_AppendSeparator(menu);
                 ToolStripMenuItem itemBkColor = Menu_AppendItem(menu, g.dc.btp());
-                itemBkColor.Image = (Image)j.bu.ayf();
+                itemBkColor.Image = j.bu.ayf();
                 itemBkColor.ToolTipText = g.dc.btq();
                 Eto.Forms.ColorDialog colorDialog = new() { AllowAlpha = false };
                 colorDialog.ColorChanged += (s, e) => { sceneControl.BackgroundColor = new int[] { colorDialog.Color.Rb, colorDialog.Color.Gb, colorDialog.Color.Bb }; RhinoExpireSolution(); };
@@ -192,7 +192,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemBKGBackground = Menu_AppendItem(menu, g.dc.btr());
                 itemBKGBackground.CheckOnClick = true;
                 itemBKGBackground.Checked = sceneControl.Background;
-                itemBKGBackground.Image = (Image)j.bu.axy();
+                itemBKGBackground.Image = j.bu.axy();
                 itemBKGBackground.ToolTipText = g.dc.bts();
                 itemBKGBackground.CheckedChanged += (s, e) => { sceneControl.Background = itemBKGBackground.Checked; RhinoExpireSolution(); };
                 Menu_AppendSeparator(menu);
@@ -215,7 +215,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemGrid = Menu_AppendItem(menu, g.dc.btt());
                 itemGrid.CheckOnClick = true;
                 itemGrid.Checked = sceneControl.Grid;
-                itemGrid.Image = (Image)j.bu.ayy();
+                itemGrid.Image = j.bu.ayy();
                 itemGrid.ToolTipText = g.dc.btu();
                 itemGrid.CheckedChanged += (s, e) =>
                 {
@@ -225,7 +225,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemOrigin = Menu_AppendItem(menu, g.dc.btv());
                 itemOrigin.CheckOnClick = true;
                 itemOrigin.Checked = sceneControl.Origin;
-                itemOrigin.Image = (Image)j.bu.baa();
+                itemOrigin.Image = j.bu.baa();
                 itemOrigin.ToolTipText = g.dc.btw();
                 itemOrigin.CheckedChanged += (s, e) =>
                 {
@@ -235,7 +235,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemLabel = Menu_AppendItem(menu, g.dc.btx());
                 itemLabel.CheckOnClick = true;
                 itemLabel.Checked = sceneControl.Label;
-                itemLabel.Image = (Image)j.bu.azc();
+                itemLabel.Image = j.bu.azc();
                 itemLabel.ToolTipText = g.dc.bty();
                 itemLabel.CheckedChanged += (s, e) =>
                 {
@@ -246,7 +246,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemFlyMode = Menu_AppendItem(menu, g.dc.btz());
                 itemFlyMode.CheckOnClick = true;
                 itemFlyMode.Checked = sceneControl.Fly;
-                itemFlyMode.Image = (Image)j.bu.ayt();
+                itemFlyMode.Image = j.bu.ayt();
                 itemFlyMode.ToolTipText = g.dc.bua();
                 itemFlyMode.CheckedChanged += (s, e) =>
                 {
@@ -254,7 +254,7 @@ namespace CalleVik.Publish
                     RhinoExpireSolution();
                 };
                 ToolStripMenuItem itemCustomView = Menu_AppendItem(menu, g.dc.bub());
-                itemCustomView.Image = (Image)j.bu.baa();
+                itemCustomView.Image = j.bu.baa();
                 itemCustomView.ToolTipText = g.dc.buc();
                 itemCustomView.Click += (s, e) =>
                 {
@@ -272,7 +272,7 @@ namespace CalleVik.Publish
                         customFOV = this.sceneControl.FOV;
                         customPosition = this.sceneControl.Position;
                         customForward = this.sceneControl.Forward;
-                        customUpper = this.sceneControl.Upward;
+                        customUpward = this.sceneControl.Upward;
                         sceneControl.CreatePreview();
                         RhinoExpireSolution();
                     }
@@ -280,7 +280,7 @@ namespace CalleVik.Publish
                 ToolStripMenuItem itemCustomPreview = Menu_AppendItem(menu, g.dc.bud());
                 itemCustomPreview.CheckOnClick = true;
                 itemCustomPreview.Checked = customPreview;
-                itemCustomPreview.Image = (Image)j.bu.bak();
+                itemCustomPreview.Image = j.bu.bak();
                 itemCustomPreview.ToolTipText = g.dc.bue();
                 itemCustomPreview.CheckedChanged += (s, e) =>
                 {
@@ -290,7 +290,7 @@ namespace CalleVik.Publish
                 Menu_AppendSeparator(menu);
                 ToolStripMenuItem itemCustomRecover = Menu_AppendItem(menu, g.dc.bmp());
                 itemCustomRecover.BackColor = Utils.ButtonWarning;
-                itemCustomRecover.Image = (Image)j.bu.ayk();
+                itemCustomRecover.Image = j.bu.ayk();
                 itemCustomRecover.ToolTipText = g.dc.buf();
                 itemCustomRecover.Click += (s, e) =>
                 {
@@ -301,7 +301,7 @@ namespace CalleVik.Publish
                 };
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(g.dc.bug()));
                 ToolStripMenuItem itemSun = Menu_AppendItem(menu, g.dc.buh());
-                itemSun.Image = (Image)j.bu.bap();
+                itemSun.Image = j.bu.bap();
                 itemSun.ToolTipText = g.dc.bui();
                 itemSun.Click += (s, e) =>
                 {
@@ -309,15 +309,15 @@ namespace CalleVik.Publish
                     Rhino.UI.Dialogs.ShowSunDialog(Utils.Doc.Lights.Sun);
                 };
                 Menu_AppendSeparator(menu);
-                ToolStripMenuItem itemUpdate = Menu_AppendItem(menu, sequencer.Recording ? g.dc.bsm() : g.dc.bsl());
-                itemUpdate.CheckOnClick = true;
-                itemUpdate.Image = (Image)j.bu.baf();
-                itemUpdate.Checked = sequencer.Recording;
-                itemUpdate.ToolTipText = g.dc.bsn();
+                ToolStripMenuItem itemRecord = Menu_AppendItem(menu, sequencer.Recording ? g.dc.bsm() : g.dc.bsl());
+                itemRecord.CheckOnClick = true;
+                itemRecord.Image = j.bu.baf();
+                itemRecord.Checked = sequencer.Recording;
+                itemRecord.ToolTipText = g.dc.bsn();
                 // Starts or stops recording with the stream from the latest solve, which can be
                 // null if the last solve had no login.
-                itemUpdate.CheckedChanged += (s, e) => { sequencer.Record(itemUpdate.Checked, new List<StreamPack> { this.controlStream }); };
-                Menu_AppendItem(menu, g.dc.bso() + sequencer.GetSequenceCount() + g.dc.bok(), (s, e) => { sequencer.OpenManager(); }).Image = (Image)j.bu.bax();
+                itemRecord.CheckedChanged += (s, e) => { sequencer.Record(itemRecord.Checked, new List<StreamPack> { this.controlStream }); };
+                Menu_AppendItem(menu, g.dc.bso() + sequencer.GetSequenceCount() + g.dc.bok(), (s, e) => { sequencer.OpenManager(); }).Image = j.bu.bax();
             }
             else Menu_AppendItem(menu, g.dc.bqa()).Enabled = false;
             return true;
@@ -343,22 +343,22 @@ namespace CalleVik.Publish
             sequencer.Update -= OnSequencerChange;
         }
         private void OnRhinoSunChange(object sender, RenderPropertyChangedEvent e) { RhinoExpireSolution(); }
-        private void OnSynchronization(object s, Stream.SyncEventArgs e)
+        private void OnSync(object s, Stream.SyncEventArgs e)
         {
             // A sync request while recording is ignored, so it cannot overwrite the action set by
             // the recording.
             if (sequencer.Recording) { return; }
             CreateLogEntry(ref log, g.dc.bqe());
-            domain = e.Receiver;
+            receiver = e.Receiver;
             action = ActionFlag.SYNC;
             RhinoExpireSolution();
         }
-        private void OnSynchronization(bool stream, bool upperLim, int byteCount, int storagePub, int storageSub)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
-            if (stream)
+            if (success)
             {
-                Message = g.dc.bqf() + byteCount + g.dc.boj() + storageSub + g.dc.bqg();
-                CreateLogEntry(ref log, g.dc.bqh() + ConvertToMB(storagePub) + g.dc.bqi() + byteCount + g.dc.bqj() + storageSub + g.dc.bok());
+                Message = g.dc.bqf() + sent + g.dc.boj() + total + g.dc.bqg();
+                CreateLogEntry(ref log, g.dc.bqh() + ConvertToMB(bytes) + g.dc.bqi() + sent + g.dc.bqj() + total + g.dc.bok());
             }
             else
             {
@@ -367,7 +367,7 @@ namespace CalleVik.Publish
             }
             // Shows the publish limit from the connector's current client config, so it assumes a
             // connector is set.
-            if (upperLim) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.dc.bqm() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.dc.bqn());
+            if (overLimit) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.dc.bqm() + ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.dc.bqn());
         }
         public override bool IsPreviewCapable => true;
         public override void DrawViewportWires(IGH_PreviewArgs args)
@@ -424,11 +424,11 @@ namespace CalleVik.Publish
         /// Schedules the re-solve 1 ms later rather than expiring at once, so it is safe to call
         /// from menu, dialog and event handlers while a solve may be running.
         /// </summary>
-        private void RhinoExpireSolution() { OnPingDocument()?.ScheduleSolution(1, assignmentexSol); }
+        private void RhinoExpireSolution() { OnPingDocument()?.ScheduleSolution(1, ExpireDelegate); }
         protected override System.Drawing.Bitmap Icon => j.bu.ayj();
         public override Guid ComponentGuid => new(g.dc.bul());
         private void OnSequencerChange(object s, EventArgs e) { RhinoExpireSolution(); }
-        private void assignmentexSol(GH_Document _) { this.ExpireSolution(false); }
+        private void ExpireDelegate(GH_Document _) { this.ExpireSolution(false); }
         #endregion
     }
 }

@@ -34,11 +34,11 @@ namespace CalleVik.Publish
 
         private Connector _connector;
 
-        private string newSessionID;
+        private string receiver;
         private bool _autoSync;
         private bool _autoMatch;
-        private int totalNum;
-        private List<int> _sequence = new List<int>();
+        private int totalPoints;
+        private List<int> _sentNames = new List<int>();
         private ActionFlag _action;
         private StreamPack pack;
 
@@ -118,18 +118,18 @@ namespace CalleVik.Publish
 
                 // Log line combines the published curve count with the total point count worked
                 // out in ConvertToStream.
-                Utils.CreateLogEntry(ref _log, list.Count + g.DEFAULT__ITEMS + totalNum + g.PUBLISH__CURVE_Keyword);
+                Utils.CreateLogEntry(ref _log, list.Count + g.DEFAULT__ITEMS + totalPoints + g.PUBLISH__CURVE_Keyword);
 
                 // While recording, each solve is sent as an update, whatever action a menu item or
                 // a sync set before.
                 if (_sequencer.Recording) _action = ActionFlag.UPDATE;
-                _connector.CreateStreamPack(ref _sequence, in list, TypeFlag.CURVE, _owner, _action, out List<StreamPack> sequence, out pack, _autoSync, _autoMatch);
+                _connector.CreateStreamPack(ref _sentNames, in list, TypeFlag.CURVE, _owner, _action, out List<StreamPack> packs, out pack, _autoSync, _autoMatch);
 
-                _sequencer.Tick(sequence, pack);
+                _sequencer.Tick(packs, pack);
 
                 if (_connector.HaveConnection())
                 {
-                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, sequence, newSessionID, PublishCallBack);
+                    _connector.PublishStream(g.PUBLISH__TABLE_Keyword, packs, receiver, OnPublished);
                     // After a publish the next solve defaults to an update; with no connection the
                     // next one starts again as an initial send.
                     _action = ActionFlag.UPDATE;
@@ -145,9 +145,9 @@ namespace CalleVik.Publish
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Blank, g.PUBLISH__LOGIN_WARNING);
             }
 
-            // The session id from a sync is used for one publish only, then dropped, so later
+            // The receiver from a sync is used for one publish only, then dropped, so later
             // solves go out without a receiver.
-            newSessionID = null;
+            receiver = null;
 
             DA.SetDataList(0, _log);
             DA.SetData(1, pack);
@@ -158,11 +158,11 @@ namespace CalleVik.Publish
         {
             if (e.EventType == LayerTableEventType.Modified)
             {
-                ExpireSolutionLayerChanged();
+                ExpireComponent();
             }
         }
 
-        private void ExpireSolutionLayerChanged()
+        private void ExpireComponent()
         {
             // Expiring straight from an event or menu handler could land in the middle of a
             // running solution; scheduling it on the component's own document defers the expire
@@ -181,17 +181,17 @@ namespace CalleVik.Publish
             // action or trigger a solve mid-sequence.
             if (_sequencer.Recording) return;
             Utils.CreateLogEntry(ref _log, g.PUBLISH__MESSAGE_SYNC);
-            newSessionID = e.Receiver;
+            receiver = e.Receiver;
             _action = ActionFlag.SYNC;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
 
-        private void PublishCallBack(bool success, bool over_limit, int num, int size, int limit)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
             if (success)
             {
-                Message = g.PUBLISH__PROGRESS_Header + num + g.DEFAULT__ITEMS_DIVIDER + limit + g.DEFAULT__ITEMS;
-                Utils.CreateLogEntry(ref _log, g.PUBLISH__SUCCESS_Header + Utils.ConvertToMB(size) + g.PUBLISH__SUCCESS_MID + limit + g.DEFAULT__SIZE_ENDING);
+                Message = g.PUBLISH__PROGRESS_Header + sent + g.DEFAULT__ITEMS_DIVIDER + total + g.DEFAULT__ITEMS;
+                Utils.CreateLogEntry(ref _log, g.PUBLISH__SUCCESS_Header + Utils.ConvertToMB(bytes) + g.PUBLISH__SUCCESS_MID + total + g.DEFAULT__SIZE_ENDING);
             }
             else
             {
@@ -200,7 +200,7 @@ namespace CalleVik.Publish
             }
             // Checked separately from success, so a send can both succeed and report that it is
             // over the limit.
-            if (over_limit)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.PUBLISH__EXCEED_SIZE_Message0 + Utils.ConvertToMB(_connector.CurrentClientConfig().PublishLimit) + g.PUBLISH__EXCEED_SIZE_Message1);
             }
@@ -208,14 +208,14 @@ namespace CalleVik.Publish
 
         /// <summary>
         /// Converts every valid curve into a StreamCurve. Invalid and null curves are skipped, so
-        /// the result can be shorter than the input, or empty. Resets totalNum to the sum of all
+        /// the result can be shorter than the input, or empty. Resets totalPoints to the sum of all
         /// polyline points.
         /// </summary>
         private List<IStream> ConvertToStream(List<GH_Curve> curves, double minNodes, double maxNodes, in ObjectTable objectTable, in LayerTable layerTable)
         {
             List<IStream> list = new List<IStream>();
 
-            totalNum = 0;
+            totalPoints = 0;
             foreach (GH_Curve gh_Curve in curves)
             {
                 if (gh_Curve != null && gh_Curve.IsValid)
@@ -223,7 +223,7 @@ namespace CalleVik.Publish
                     // Tessellates with the document's absolute and angle tolerances. When the min
                     // and max inputs are not connected they both stay 0.
                     PolylineCurve polyline = gh_Curve.Value.ToPolyline(Utils.Doc.ModelAbsoluteTolerance, Utils.Doc.ModelAngleToleranceRadians, minNodes, maxNodes);
-                    totalNum += polyline.PointCount;
+                    totalPoints += polyline.PointCount;
 
                     StreamCurve thiscurve = new StreamCurve
                     {
@@ -339,10 +339,10 @@ namespace CalleVik.Publish
                 Menu_AppendCustomItem(menu, Utils.CreateHeader(g.PUBLISH__TITLE_Name));
 
                 // Both push items are disabled while a sequence is being recorded.
-                var autoSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_INIT, Menu_PushHander_FORCE, !_sequencer.Recording);
+                var autoSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_INIT, Menu_PushHandler_FORCE, !_sequencer.Recording);
                 autoSendMenu.Image = j.bu.bah();
 
-                var forceSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_UPDATE, Menu_PushHander_UPDATE, !_sequencer.Recording);
+                var forceSendMenu = Menu_AppendItem(menu, g.PUBLISH__FORCE_UPDATE, Menu_PushHandler_UPDATE, !_sequencer.Recording);
                 forceSendMenu.Image = j.bu.bac();
 
                 Menu_AppendSeparator(menu);
@@ -364,7 +364,7 @@ namespace CalleVik.Publish
 
                 recordCacheMenu.CheckedChanged += RecordCacheMenu_CheckedChanged;
 
-                _ = Menu_AppendItem(menu, g.PUBLISH__CACHE_BAKE_Header + _sequencer.GetSequenceCount() + g.DEFAULT__SIZE_ENDING, BakeMenu_Handler).Image = j.bu.bax();
+                Menu_AppendItem(menu, g.PUBLISH__CACHE_BAKE_Header + _sequencer.GetSequenceCount() + g.DEFAULT__SIZE_ENDING, BakeMenu_Handler).Image = j.bu.bax();
 
             }
             else
@@ -398,7 +398,7 @@ namespace CalleVik.Publish
 
         private void _sequencer_Update(object sender, EventArgs e)
         {
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
 
         protected override System.Drawing.Bitmap Icon => j.bu.azy();
@@ -413,15 +413,15 @@ namespace CalleVik.Publish
         /// <summary>
         /// Sets the action and schedules a fresh solve, which publishes with that action.
         /// </summary>
-        private void Menu_PushHander_FORCE(object sender, EventArgs e)
+        private void Menu_PushHandler_FORCE(object sender, EventArgs e)
         {
             _action = ActionFlag.INIT;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
-        private void Menu_PushHander_UPDATE(object sender, EventArgs e)
+        private void Menu_PushHandler_UPDATE(object sender, EventArgs e)
         {
             _action = ActionFlag.PUSH;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
         private void BakeMenu_Handler(object sender, EventArgs e)
         {
@@ -435,7 +435,7 @@ namespace CalleVik.Publish
             _autoMatch = ((ToolStripMenuItem)sender).Checked;
             SetValue(g.PC_SYNC_TAG, _autoMatch);
             _action = ActionFlag.PUSH;
-            ExpireSolutionLayerChanged();
+            ExpireComponent();
         }
     }
 }

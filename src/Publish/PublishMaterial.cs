@@ -17,11 +17,11 @@ namespace CalleVik.Publish
         private bool _isPublic;
         private long _size;
         private Utils.ActionFlag _actionFlag;
-        private List<int> _receivedMeterialNames = new List<int>();
-        private List<int> _preReceivedMeterialNames = new List<int>();
-        private List<int> _currentMeterialNames = new List<int>();
+        private List<int> _sentNames = new List<int>();
+        private List<int> _previousTextureNames = new List<int>();
+        private List<int> _currentTextureNames = new List<int>();
 
-        private Dictionary<string, StreamTexture> dictionary = new Dictionary<string, StreamTexture>();
+        private Dictionary<string, StreamTexture> textureCache = new Dictionary<string, StreamTexture>();
 
         private StreamPack streamPack;
         Stream.Util.Sequencer sequencer = new Stream.Util.Sequencer();
@@ -63,12 +63,12 @@ namespace CalleVik.Publish
                 // While a sequence is being recorded, every solution is sent as an update,
                 // whatever a menu action or sync requested.
                 if (sequencer.Recording) _actionFlag = Utils.ActionFlag.UPDATE;
-                conn.CreateStreamPack(ref _receivedMeterialNames, streams, Utils.TypeFlag.MATERIAL, owner, _actionFlag, out streamPacks, out streamPack, _reuseSource, _isPublic);
+                conn.CreateStreamPack(ref _sentNames, streams, Utils.TypeFlag.MATERIAL, owner, _actionFlag, out streamPacks, out streamPack, _reuseSource, _isPublic);
                 sequencer.Tick(streamPacks, streamPack);
 
                 if (conn.HaveConnection())
                 {
-                    conn.PublishStream(g.dc.bvb(), streamPacks, receiver, OnPublish);
+                    conn.PublishStream(g.dc.bvb(), streamPacks, receiver, OnPublished);
                     // Once something has been published, later solutions default to updates unless
                     // an event sets another flag.
                     _actionFlag = Utils.ActionFlag.UPDATE;
@@ -95,8 +95,8 @@ namespace CalleVik.Publish
                     {
                         string key = ((StreamMaterial)stream).Id;
                         streams.Add(stream);
-                        if (dictionary.ContainsKey(key))
-                            streams.Add(dictionary[key]);
+                        if (textureCache.ContainsKey(key))
+                            streams.Add(textureCache[key]);
                     }
                 }
                 streamPack.Create = streams;
@@ -149,16 +149,16 @@ namespace CalleVik.Publish
             ExpireComponent();
         }
         /// <summary>
-        /// a reports success and b reports that the size limit was exceeded. d is a byte count,
-        /// shown in MB.
+        /// overLimit reports that the size limit was exceeded. bytes is a byte count, shown in
+        /// MB.
         /// </summary>
-        private void OnPublish(bool a, bool b, int c, int d, int e)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
-            if (a) // success
+            if (success)
             {
-                Message = g.dc.bqf() + c.ToString() + g.dc.boj() + 
-                    e.ToString() + g.dc.bvc();
-                Utils.CreateLogEntry(ref logEntries, g.dc.bqh() + Utils.ConvertToMB(d) + g.dc.bqi() + e.ToString() + g.dc.bok());
+                Message = g.dc.bqf() + sent.ToString() + g.dc.boj() + 
+                    total.ToString() + g.dc.bvc();
+                Utils.CreateLogEntry(ref logEntries, g.dc.bqh() + Utils.ConvertToMB(bytes) + g.dc.bqi() + total.ToString() + g.dc.bok());
             }
             else
             {
@@ -166,7 +166,7 @@ namespace CalleVik.Publish
                 Utils.CreateLogEntry(ref logEntries, g.dc.bql());
             }
 
-            if (b) // limit size exceeded
+            if (overLimit)
                 AddRuntimeMessage(Grasshopper.Kernel.GH_RuntimeMessageLevel.Error,
                     g.dc.bqm() + Utils.ConvertToMB(conn.CurrentClientConfig().PublishLimit) + g.dc.bqn());
         }
@@ -175,8 +175,8 @@ namespace CalleVik.Publish
         {
             // The fingerprints from the previous run are kept, so a texture whose fingerprint is
             // unchanged is not read and encoded again.
-            _preReceivedMeterialNames = new List<int>(_currentMeterialNames);
-            _currentMeterialNames.Clear();
+            _previousTextureNames = new List<int>(_currentTextureNames);
+            _currentTextureNames.Clear();
 
             List<IStream> streams = new List<IStream>();
 
@@ -186,7 +186,7 @@ namespace CalleVik.Publish
             // Sync, push and init must resend every texture, so forgetting the previous
             // fingerprints forces all of them to be rebuilt.
             if (_actionFlag == Utils.ActionFlag.SYNC || _actionFlag == Utils.ActionFlag.PUSH || _actionFlag == Utils.ActionFlag.INIT)
-                _preReceivedMeterialNames.Clear();
+                _previousTextureNames.Clear();
 
             foreach (Rhino.Render.RenderMaterial material in materials)
             {
@@ -248,7 +248,7 @@ namespace CalleVik.Publish
                 Rhino.DocObjects.Texture alphaTexture = null;
                 Rhino.DocObjects.Texture bumpTexture = null;
 
-                SLTexture.Id = SLMaterial.Id.ToString();
+                SLTexture.Id = SLMaterial.Id;
                 textureName = textureName*Utils.Prime + SLTexture.Id.GetHashCode();
 
                 Rhino.DocObjects.Texture[] textures = tempMaterial.GetTextures();
@@ -314,8 +314,8 @@ namespace CalleVik.Publish
 
                 // Recorded every run, even when skipped below, so that next run it counts as
                 // already sent.
-                _currentMeterialNames.Add(textureName);
-                if (!_preReceivedMeterialNames.Contains(textureName))
+                _currentTextureNames.Add(textureName);
+                if (!_previousTextureNames.Contains(textureName))
                 {
                     if (diffuseTexture != null)
                         SLTexture.Diffuse = GetTexture(diffuseTexture);
@@ -332,11 +332,11 @@ namespace CalleVik.Publish
                     SLTexture.Name = textureName;
                     // Cached by material id so the Create list can be rebuilt with the texture
                     // when this run did not resend it.
-                    dictionary[SLMaterial.Id] = SLTexture;
+                    textureCache[SLMaterial.Id] = SLTexture;
                     streams.Add(SLTexture);
                 }
                 // The cached texture stays in the list, so the connector's update does not expire it.
-                else if (dictionary.ContainsKey(SLMaterial.Id)) streams.Add(dictionary[SLMaterial.Id]);
+                else if (textureCache.ContainsKey(SLMaterial.Id)) streams.Add(textureCache[SLMaterial.Id]);
             }
 
             return streams;

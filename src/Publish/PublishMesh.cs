@@ -38,7 +38,7 @@ namespace CalleVik.Publish
         /// Receiver taken from the last sync event. It is used for a single publish and then
         /// cleared at the end of SolveInstance.
         /// </summary>
-        private string publisher = null;
+        private string receiver = null;
         private bool collision = true;
         private bool render = true;
         private bool rigidBody = false;
@@ -48,7 +48,7 @@ namespace CalleVik.Publish
         /// React mode. While set, sync requests are ignored and the Init/Push/React/Bake menu
         /// entries are hidden.
         /// </summary>
-        private bool thinking = false;
+        private bool reactMode = false;
         /// <summary>
         /// Kept in the component's values under renderKey when toggled or removed from a
         /// document, and read back when it is added.
@@ -62,10 +62,10 @@ namespace CalleVik.Publish
         private Stream.Util.Sequencer sequencer = new Stream.Util.Sequencer();
         private GH_MeshingParameters meshParam = new GH_MeshingParameters();
         /// <summary>
-        /// Passed by reference to CreateStreamPack, which keeps its indices here from one solve to
+        /// Passed by reference to CreateStreamPack, which keeps sent names here from one solve to
         /// the next.
         /// </summary>
-        private List<int> streamPackIndex = new List<int>();
+        private List<int> sentNames = new List<int>();
         private Stream.StreamPack currentStreamPack = null;
 
         // Flags
@@ -147,23 +147,23 @@ namespace CalleVik.Publish
                 List<Stream.IStream> streams = CreateStream(goos, meshParam, objectTable, materialTable, layerTable);
                 Utils.CreateLogEntry(ref log, streams.Count + g.printMesh.count + totalFaces + g.printMesh.face);
 
-                List<Stream.StreamPack> StreamPackArray;
+                List<Stream.StreamPack> packs;
                 // While recording, every frame is sent as an update. This replaces any pending
                 // INIT, SYNC or PUSH request.
                 if (sequencer.Recording)
                     action = Utils.ActionFlag.UPDATE;
 
 
-                connector.CreateStreamPack(ref streamPackIndex, in streams, Utils.TypeFlag.MESH, owner, action, out StreamPackArray, out currentStreamPack, thinking, baking);
+                connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.MESH, owner, action, out packs, out currentStreamPack, reactMode, baking);
                 // Every solve that gets this far passes its result to the sequencer, whether or
                 // not a connection is up.
-                sequencer.Tick(StreamPackArray, currentStreamPack);
+                sequencer.Tick(packs, currentStreamPack);
 
                 if (connector.HaveConnection())
                 {
                     // After a publish, later solves default to UPDATE. If there is no connection,
                     // the next solve that reaches a connection starts with INIT.
-                    connector.PublishStream(g.log.publish, StreamPackArray, publisher, OnPublished);
+                    connector.PublishStream(g.log.publish, packs, receiver, OnPublished);
                     action = Utils.ActionFlag.UPDATE;
                 }
                 else
@@ -173,7 +173,7 @@ namespace CalleVik.Publish
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, g.Alert.requiredConnector);
 
             // A sync receiver only applies to the solve that followed the sync event.
-            publisher = null;
+            receiver = null;
 
             DA.SetDataList(0, log);
             DA.SetData(1, currentStreamPack);
@@ -211,10 +211,10 @@ namespace CalleVik.Publish
             if (sequencer.Recording)
                 return;
 
-            if (!thinking)
+            if (!reactMode)
             {
                 Utils.CreateLogEntry(ref log, g.log.sync);
-                publisher = e.Receiver;
+                receiver = e.Receiver;
                 action = Utils.ActionFlag.SYNC;
                 SetSequenceTimer();
             }
@@ -236,16 +236,16 @@ namespace CalleVik.Publish
                 SetSequenceTimer();
         }
         /// <summary>
-        /// Callback from PublishStream. The pushSize and totalFaces values go into the component
+        /// Callback from PublishStream. The sent and total values go into the component
         /// message and the log. A partial push warns the user with the client's publish limit.
         /// </summary>
-        private void OnPublished(bool success, bool partialSuccessDueToLimit, int pushSize, int pushLimit, int totalFaces)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
             // Success
             if (success)
             {
-                Message = g.printMesh.sent + pushSize.ToString() + g.printMesh.face1 + totalFaces.ToString() + g.printMesh.face2;
-                Utils.CreateLogEntry(ref log, g.log.publishSize + Utils.ConvertToMB(pushLimit) + g.log.publishSize2 + pushSize.ToString() + g.log.publishSize3 + totalFaces.ToString() + g.log.publishSize4);
+                Message = g.printMesh.sent + sent.ToString() + g.printMesh.face1 + total.ToString() + g.printMesh.face2;
+                Utils.CreateLogEntry(ref log, g.log.publishSize + Utils.ConvertToMB(bytes) + g.log.publishSize2 + sent.ToString() + g.log.publishSize3 + total.ToString() + g.log.publishSize4);
             }
             else
             {
@@ -255,7 +255,7 @@ namespace CalleVik.Publish
             }
 
             // Alert user...
-            if (partialSuccessDueToLimit)
+            if (overLimit)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, g.PublishMesh.partialPushAlert1 + Utils.ConvertToMB(connector.CurrentClientConfig().PublishLimit) + g.PublishMesh.partialPushAlert2);
             }
@@ -457,7 +457,7 @@ namespace CalleVik.Publish
             if (IsConnected())
             {
                 // INIT
-                if (!thinking)
+                if (!reactMode)
                 {
                     Menu_AppendCustomItem(menu, Utils.CreateHeader(g.log.init));
                     ToolStripMenuItem init = Menu_AppendItem(menu, "&Init (Ctrl + I)", LinkInitSender, sequencer.Recording == false);
@@ -470,11 +470,11 @@ namespace CalleVik.Publish
                     react.ToolTipText = g.printMesh.reactDescription;
                     react.Image = Icon_16x16.REACT;
                     react.CheckOnClick = true;
-                    react.Checked = thinking;
+                    react.Checked = reactMode;
                     react.CheckedChanged += (a, b) =>
                     {
                         // Toggling reschedules a solve so the new mode takes effect at once.
-                        thinking = react.Checked;
+                        reactMode = react.Checked;
                         SetSequenceTimer();
                     };
                     ToolStripMenuItem bake = Menu_AppendItem(menu, g.printMesh.bake);
@@ -556,20 +556,20 @@ namespace CalleVik.Publish
 
                 // Manual
                 Menu_AppendSeparator(menu);
-                ToolStripMenuItem auditon = Menu_AppendItem(menu, sequencer.Recording ? g.printMesh.recordOff : g.printMesh.recordOn);
-                auditon.CheckOnClick = true;
-                auditon.Image = Icon_16x16.RECORD;
-                auditon.Checked = sequencer.Recording;
-                auditon.ToolTipText = g.printMesh.recordOnDescription;
-                auditon.CheckedChanged += (a, b) =>
+                ToolStripMenuItem record = Menu_AppendItem(menu, sequencer.Recording ? g.printMesh.recordOff : g.printMesh.recordOn);
+                record.CheckOnClick = true;
+                record.Image = Icon_16x16.RECORD;
+                record.Checked = sequencer.Recording;
+                record.ToolTipText = g.printMesh.recordOnDescription;
+                record.CheckedChanged += (a, b) =>
                 {
                     // When recording starts or stops, the current pack is passed as the starting
                     // frame.
-                    sequencer.Record(auditon.Checked, [currentStreamPack]);
+                    sequencer.Record(record.Checked, [currentStreamPack]);
                 };
 
 
-                Menu_AppendItem(menu, g.printMesh.viewSequence + sequencer.GetSequenceCount() + g.printMesh.ignore, LinkViewSeqeunce).Image = Icon_16x16.RECORD_VIEW;
+                Menu_AppendItem(menu, g.printMesh.viewSequence + sequencer.GetSequenceCount() + g.printMesh.ignore, LinkViewSequence).Image = Icon_16x16.RECORD_VIEW;
             }
             else
                 Menu_AppendItem(menu, g.printMesh.inactive).Enabled = false;
@@ -618,7 +618,7 @@ namespace CalleVik.Publish
             action = Utils.ActionFlag.PUSH;
             SetSequenceTimer();
         }
-        private void LinkViewSeqeunce(object sender, EventArgs eventArgs)
+        private void LinkViewSequence(object sender, EventArgs eventArgs)
         {
             sequencer.OpenManager();
         }

@@ -64,14 +64,14 @@ namespace CalleVik.Publish
                                         Command = connector.Nick + g.CalleVik.access + a.Text
                                     };
 
-                                    Stream.StreamPack StreamPack = new Stream.StreamPack
+                                    Stream.StreamPack pack = new Stream.StreamPack
                                     {
                                         Nick = connector.Nick,
                                         Type = 5,
                                         Create = [cmd]
                                     };
 
-                                    connector.PublishStream(g.log.command, StreamPack);
+                                    connector.PublishStream(g.log.command, pack);
                                     Message = g.log.publishCMD + connector.Topic;
                                     menu.Close();
                                     // Re-solves after sending so that the runtime messages
@@ -109,12 +109,12 @@ namespace CalleVik.Publish
         /// </summary>
         private void ScheduleUpdate()
         {
-            OnPingDocument()?.ScheduleSolution(1, LinkUpdateSender);
+            OnPingDocument()?.ScheduleSolution(1, ExpireDelegate);
         }
         protected override System.Drawing.Bitmap Icon => Icon_24x24.PUBLISH_MESSAGE;
         public override Guid ComponentGuid => new Guid(g.PublishMessage.id);
 
-        private void LinkUpdateSender(GH_Document doc)
+        private void ExpireDelegate(GH_Document doc)
         {
             ExpireSolution(false);
         }
