@@ -33,7 +33,7 @@ namespace CalleVik.Open
 		private Utils.ActionFlag actionFlag;
 		private readonly string owner = Utils.CreateOwner();
 		private string[] log = new string[10];
-		private List<int> packIds = new List<int> { };
+		private List<int> sentNames = new List<int> { };
 
 		public OpenAsset() : base(g.dc.cey(), g.dc.cez(), g.dc.cfa(), g.dc.bjc(), g.dc.cfb()) { }
 		protected override void RegisterInputParams(GH_InputParamManager pManager)
@@ -61,9 +61,9 @@ namespace CalleVik.Open
 				connector.OnSync += HandleSync;
 				List<IStream> streams = CollectAssets(paths);
 				Utils.CreateLogEntry(ref log, streams.Count.ToString() + g.dc.cfe());
-				// packIds is passed by ref so the connector can keep pack ids across solutions;
+				// sentNames is passed by ref so the connector can keep pack ids across solutions;
 				// the lock and push settings are passed through unchanged.
-				connector.CreateStreamPack(ref packIds, in streams, Utils.TypeFlag.ASSET, owner, actionFlag, out packs, out streamPack, locked, pushFlag);
+				connector.CreateStreamPack(ref sentNames, in streams, Utils.TypeFlag.ASSET, owner, actionFlag, out packs, out streamPack, locked, pushFlag);
 				if (connector.HaveConnection())
 				{
 					connector.PublishStream(g.dc.bmv(), packs, receiver, OnPublished);

@@ -28,7 +28,7 @@ namespace CalleVik.Publish
     private readonly string _owner = CreateOwner();
     private bool _saveInDocument = false;
     private bool _useTextureEmbedding = true;
-    private List<int> _streamPackSequence = new List<int>();
+    private List<int> _sentNames = new List<int>();
     private Sequencer _sequencer = new Sequencer();
     private string[] _log = new string[10];
 
@@ -69,7 +69,7 @@ namespace CalleVik.Publish
         // While a sequence is recording, every solve is sent as an update, whatever action a menu
         // or sync request set.
         if (_sequencer.Recording) _action = ActionFlag.UPDATE;
-        _connector.CreateStreamPack(ref _streamPackSequence, stream, TypeFlag.PARAMETER, _owner, _action, out List<StreamPack> pack, out _streamPack, _useTextureEmbedding, _saveInDocument);
+        _connector.CreateStreamPack(ref _sentNames, stream, TypeFlag.PARAMETER, _owner, _action, out List<StreamPack> pack, out _streamPack, _useTextureEmbedding, _saveInDocument);
         _sequencer.Tick(pack, _streamPack);
 
         if (_connector.HaveConnection())
@@ -127,15 +127,15 @@ namespace CalleVik.Publish
     }
 
     /// <summary>
-    /// The callback for the publish result. inUse and limit describe usage against the allowed
-    /// total, and count is the size just sent, shown in MB.
+    /// The callback for the publish result. sent of total packs went out, and bytes
+    /// is the size just sent, shown in MB.
     /// </summary>
-    private void A_OnPublishResponseReceived(bool success, bool overLimit, int inUse, int count, int limit)
+    private void A_OnPublishResponseReceived(bool success, bool overLimit, int sent, int bytes, int total)
     {
       if (success)
       {
-        Message = D_PU_MSG_C + inUse + D_PU_MSG_PART + limit + D_PU_MSG_S;
-        CreateLogEntry(ref _log, D_PU_FINAL_S + ConvertToMB(count) + D_PU_FINAL_C + inUse + D_PU_FINAL_PART + limit + D_QUEUE_POSTFIX);
+        Message = D_PU_MSG_C + sent + D_PU_MSG_PART + total + D_PU_MSG_S;
+        CreateLogEntry(ref _log, D_PU_FINAL_S + ConvertToMB(bytes) + D_PU_FINAL_C + sent + D_PU_FINAL_PART + total + D_QUEUE_POSTFIX);
       }
       else
       {

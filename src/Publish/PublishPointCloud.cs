@@ -27,7 +27,7 @@ namespace CalleVik.Publish
     private bool _useDocColor = false;
     private bool _saveInDocument = false;
     private long _pointCount = 0;
-    private List<int> _streamPackSequence = new List<int>();
+    private List<int> _sentNames = new List<int>();
     private ActionFlag _action;
     private StreamPack _streamPack;
     private Sequencer _sequencer = new Sequencer();
@@ -76,7 +76,7 @@ namespace CalleVik.Publish
         // While a sequence is recording, every solve is sent as an update, whatever action a menu
         // or sync request set.
         if (_sequencer.Recording) _action = ActionFlag.UPDATE;
-        _connector.CreateStreamPack(ref _streamPackSequence, rhinoPointCloudAssembly, TypeFlag.POINTCLOUD, _owner, _action, out List<StreamPack> pack, out _streamPack, _useDocColor, _saveInDocument);
+        _connector.CreateStreamPack(ref _sentNames, rhinoPointCloudAssembly, TypeFlag.POINTCLOUD, _owner, _action, out List<StreamPack> pack, out _streamPack, _useDocColor, _saveInDocument);
         _sequencer.Tick(pack, _streamPack);
 
         if (_connector.HaveConnection())
@@ -116,15 +116,15 @@ namespace CalleVik.Publish
     }
 
     /// <summary>
-    /// The callback for the publish result, reporting usage against the limit and the sent size in
+    /// The callback for the publish result, reporting the packs sent of all packs and the sent size in
     /// MB.
     /// </summary>
-    private void A_OnPublishResponseReceived(bool success, bool overLimit, int inUse, int count, int limit)
+    private void A_OnPublishResponseReceived(bool success, bool overLimit, int sent, int bytes, int total)
     {
       if (success)
       {
-        Message = D_PU_MSG_C + inUse + D_PU_MSG_PART + limit + D_PU_MSG_P;
-        CreateLogEntry(ref _log, D_PU_FINAL_S + ConvertToMB(count) + D_PU_FINAL_C + inUse + D_PU_FINAL_PART + limit + D_QUEUE_POSTFIX);
+        Message = D_PU_MSG_C + sent + D_PU_MSG_PART + total + D_PU_MSG_P;
+        CreateLogEntry(ref _log, D_PU_FINAL_S + ConvertToMB(bytes) + D_PU_FINAL_C + sent + D_PU_FINAL_PART + total + D_QUEUE_POSTFIX);
       }
       else
       {

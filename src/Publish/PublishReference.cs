@@ -34,7 +34,7 @@ public class PublishReference : GH_Component
     /// <summary>
     /// The name hashes of the last pack's references, kept by CreateStreamPack
     /// </summary>
-    private List<int> packIds = [];
+    private List<int> sentNames = [];
     private Stream.Util.Sequencer sequencer = new();
     #endregion
 
@@ -111,7 +111,7 @@ public class PublishReference : GH_Component
 
         // The component's active and visible fields are passed as share and save.
         // These are separate from the per-item flags in referenceFilter.
-        _ = connector.CreateStreamPack(ref packIds, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, share: active, save: visible);
+        _ = connector.CreateStreamPack(ref sentNames, packListReferences, Utils.TypeFlag.REFERENCE, componentId, action, out var streamRefs, out streamPack, share: active, save: visible);
         sequencer.Tick(streamRefs, streamPack);
 
         if (connector.HaveConnection())
@@ -270,12 +270,12 @@ public class PublishReference : GH_Component
       status.Text = messageText;
     }
 
-    private void OnPublished(bool success, bool overLimit, int current, int sizeInBytes, int max)
+    private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
     {
       if (success)
       {
-        Message = $"{g.CountPath}{current}{g.PathReadSeparator}{max}{g.Reads}";
-        Utils.CreateLogEntry(ref log, $"{g.SendPath}{Utils.ConvertToMB(sizeInBytes)}{g.SendCountPath}{current}{g.SendReads}{max}{g.CountSuffix}");
+        Message = $"{g.CountPath}{sent}{g.PathReadSeparator}{total}{g.Reads}";
+        Utils.CreateLogEntry(ref log, $"{g.SendPath}{Utils.ConvertToMB(bytes)}{g.SendCountPath}{sent}{g.SendReads}{total}{g.CountSuffix}");
       }
       else
       {

@@ -45,7 +45,7 @@ namespace CalleVik.Publish
 
 		private float duration = .3f;
 		private List<IStream> sectionStrms = new List<IStream>();
-		private List<int> streamPackIds = new List<int>();
+		private List<int> sentNames = new List<int>();
 
 		private Guid clipPlaneId = Guid.Empty;
 		private BoundingFlag clipPlaneFlag;
@@ -205,7 +205,7 @@ namespace CalleVik.Publish
 				connector.OnSync -= ReceiveSync;
 				connector.OnSync += ReceiveSync;
 
-				connector.CreateStreamPack(ref streamPackIds, sectionStrms, TypeFlag.SECTION, 
+				connector.CreateStreamPack(ref sentNames, sectionStrms, TypeFlag.SECTION, 
 					owner, queryAction, out var packstack, out outPack, receive, publishN);
 				sequencer.Tick(packstack, outPack);
 
@@ -308,12 +308,12 @@ namespace CalleVik.Publish
 		*	MANAGER
 		*/
 
-		private void OnPublished(bool success, bool overLimit, int position, int bytes, int sequences)
+		private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
 		{
 			if (success)
 			{
-				Message = syncOk() + position.ToString() + streamCount() + sequences.ToString() + sequenceSuffix();
-				CreateLogEntry(ref logEntries, messageSyncLog() + ConvertToMB(bytes) + fileLog() + position.ToString() + publishSucLog() + sequences.ToString() + bytesLog());
+				Message = syncOk() + sent.ToString() + streamCount() + total.ToString() + sequenceSuffix();
+				CreateLogEntry(ref logEntries, messageSyncLog() + ConvertToMB(bytes) + fileLog() + sent.ToString() + publishSucLog() + total.ToString() + bytesLog());
 			}
 			else 
 			{

@@ -28,7 +28,7 @@ namespace CalleVik.Publish
         private Sequencer sequencer = new Sequencer();
         private List<IStream> stream = new List<IStream>(), streamSound = new List<IStream>();
         private List<StreamPack> streamPackCache = new List<StreamPack>();
-        private List<int> streamCountCache = new List<int>(), streamSoundCountCache = new List<int>();
+        private List<int> sentAudioNames = new List<int>(), sentSoundNames = new List<int>();
         private ActionFlag action = ActionFlag.INIT;
         private StreamSound template = new StreamSound() { Action = 25 };    // set default action
         private GH_Structure<GH_String> paths;
@@ -107,8 +107,8 @@ namespace CalleVik.Publish
                     action = ActionFlag.UPDATE;
                 // The audio files go out as one pack and the sound sources as a second pack; each
                 // pack keeps its own count cache.
-                connector.CreateStreamPack(ref streamCountCache, in stream, TypeFlag.AUDIO, streamOwner, action, out audio, out pack, enableCache, enableAutomaticPublish);
-                connector.CreateStreamPack(ref streamSoundCountCache, in streamSound, TypeFlag.SOUND, streamOwner, action, out sound, out packSound, enableCache, enableAutomaticPublish);
+                connector.CreateStreamPack(ref sentAudioNames, in stream, TypeFlag.AUDIO, streamOwner, action, out audio, out pack, enableCache, enableAutomaticPublish);
+                connector.CreateStreamPack(ref sentSoundNames, in streamSound, TypeFlag.SOUND, streamOwner, action, out sound, out packSound, enableCache, enableAutomaticPublish);
                 sequencer.Tick(audio, pack);
                 sequencer.Tick(sound, packSound);
                 // After a successful publish the next solve sends an update; without a connection

@@ -45,7 +45,7 @@ namespace CalleVik.Publish
 
         //Tools
         private Sequencer sequencer = new Sequencer();
-        private List<int> packIds = new List<int>();
+        private List<int> sentNames = new List<int>();
         private List<IStream> streams = new List<IStream>();
         GH_Transform identity = new GH_Transform(Rhino.Geometry.Transform.Scale(Rhino.Geometry.Point3d.Origin, 1));
 
@@ -161,7 +161,7 @@ namespace CalleVik.Publish
 
                 // The animation flag is true only for a duration above zero; a zero duration
                 // publishes the transform as an immediate change.
-                connector.CreateStreamPack(ref packIds, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
+                connector.CreateStreamPack(ref sentNames, in streams, TypeFlag.TRANSFORM, owner, lastAction, out inPacks, out pack, ViewportReset, duration > 0);
                 // The sequencer is ticked after the packs are built so it sees the same inPacks
                 // and pack this solution publishes.
                 sequencer.Tick(inPacks, pack);
@@ -273,16 +273,16 @@ namespace CalleVik.Publish
         }
 
         /// <summary>
-        /// Callback from PublishStream. On success chunkReceived of totalLimit packs went out,
-        /// totalData bytes in all; overLimit adds a warning that shows the client's publish limit
+        /// Callback from PublishStream. On success sent of total packs went out,
+        /// bytes in all; overLimit adds a warning that shows the client's publish limit
         /// in MB.
         /// </summary>
-        private void OnPublished(bool success, bool overLimit, int chunkReceived, int totalData, int totalLimit)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
             if (success)
             {
-                Message = biaotuo_name + chunkReceived.ToString() + onlyin_connector + totalLimit.ToString() + specs_unit;
-                CreateLogEntry(ref loglist, greenhouse_basename + ConvertToMB(totalData) + biaotuo_logname + chunkReceived.ToString() + biaotuo_nottnickname + totalLimit.ToString() + only_connector);
+                Message = biaotuo_name + sent.ToString() + onlyin_connector + total.ToString() + specs_unit;
+                CreateLogEntry(ref loglist, greenhouse_basename + ConvertToMB(bytes) + biaotuo_logname + sent.ToString() + biaotuo_nottnickname + total.ToString() + only_connector);
             }
             else
             {

@@ -33,7 +33,7 @@ namespace CalleVik.Publish
         private int               trackIndex = -1;
         private float             duration = 0.3f;
         private List<IStream>     streams = new List<IStream>();
-        private List<int>         packIds = new List<int>();
+        private List<int>         sentNames = new List<int>();
 
         private enum SyncType
         {
@@ -194,7 +194,7 @@ namespace CalleVik.Publish
                 if ( sequencer.Recording ) { actionFlag = Utils.ActionFlag.UPDATE; }
 
                 // Create a stream package.
-                connector.CreateStreamPack( ref packIds, in streams, Utils.TypeFlag.VIEW, owner, actionFlag, out packs, out streamPack, false, false );
+                connector.CreateStreamPack( ref sentNames, in streams, Utils.TypeFlag.VIEW, owner, actionFlag, out packs, out streamPack, false, false );
                 
                 sequencer.Tick( packs, streamPack );
                 if (connector.HaveConnection())
@@ -255,12 +255,12 @@ namespace CalleVik.Publish
             ScheduleUpdate();
         }
 
-        private void OnPublished(bool success, bool overLimit, int current, int sizeInBytes, int max)
+        private void OnPublished(bool success, bool overLimit, int sent, int bytes, int total)
         {
             if ( success ) 
             {
-                Message = g.dc.bqf() + current.ToString() + g.dc.boj() + max.ToString() + g.dc.caw();
-                Utils.CreateLogEntry(ref log, g.dc.bqh() + Utils.ConvertToMB(sizeInBytes) + g.dc.bqi() + current.ToString() + g.dc.bqj() + max.ToString() + g.dc.bok());
+                Message = g.dc.bqf() + sent.ToString() + g.dc.boj() + total.ToString() + g.dc.caw();
+                Utils.CreateLogEntry(ref log, g.dc.bqh() + Utils.ConvertToMB(bytes) + g.dc.bqi() + sent.ToString() + g.dc.bqj() + total.ToString() + g.dc.bok());
             }
             else 
             { 
