@@ -29,7 +29,6 @@ namespace CalleVik
 			public static string bot() => "bot";
 			public static string bow() => "yyyy-MM-dd HH:mm:ss";
 			public static string boy() => "boy";
-			public static string boz() => "boz";
 			public static string bpa() => "Output";
 			public static string bpb() => "Title";
 			public static string bpc() => "StepTime";
